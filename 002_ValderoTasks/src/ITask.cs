@@ -1,0 +1,10 @@
+namespace Valdero.Tasks
+{
+    /// <summary>
+    /// Represents a remote executable task unit
+    /// </summary>
+    public interface ITask
+    {
+        void Execute();
+    }
+}

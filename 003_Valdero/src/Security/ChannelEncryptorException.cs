@@ -1,0 +1,11 @@
+using Valdero;
+using System;
+
+namespace Valdero.Security
+{
+    public class ChannelEncryptorException : Exception
+    {
+        public ChannelEncryptorException(string message) : base(message)
+        {}
+    }
+}

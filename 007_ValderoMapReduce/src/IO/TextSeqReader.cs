@@ -1,0 +1,229 @@
+using System;
+using System.IO;
+using System.Text;
+using Valdero.MapReduce.Common;
+
+namespace Valdero.MapReduce.IO
+{
+	public class TextSeqReader: SeqReaderBase
+	{
+		private StreamReader reader;
+		private ReadLine DoReadLine;
+
+		private char[] textBuffer;
+		private int textPointer;
+		private int cache;
+
+		private string line;
+		private long pointer;
+
+		public string NewLine
+		{
+			get
+			{
+				return newLine;
+			}
+			set
+			{
+				if (string.IsNullOrEmpty(value))
+				{
+					throw new InvalidOperationException("New line cannot be null or empty");
+				}
+
+				if (newLine != value)
+				{
+					newLine = value;
+					UpdateLineReader();
+				}
+			}
+		}
+		private string newLine = Environment.NewLine;
+
+		#region ctor
+		public TextSeqReader(string file)
+			: base(file, typeof(long), typeof(string))
+		{
+		}
+
+		public TextSeqReader(string file, int bufferSize)
+			: base(file, typeof(long), typeof(string), bufferSize)
+		{
+		}
+		#endregion
+
+		public override bool HaxNext()
+		{
+			try
+			{
+				pointer = CurrentPosition();
+				line = DoReadLine();
+				return line != null;
+			}
+			catch(Exception)
+			{
+				return false;
+			}
+		}
+
+		public override object NextKey()
+		{
+			return pointer;
+		}
+		
+		public override object NextValue()
+		{
+			return line;
+		}
+
+		public override BufferInMemory NextRawKey()
+		{
+			byte[] k = BitConverter.GetBytes(pointer);
+			BufferInMemory bm = new BufferInMemory();
+			bm.Reset(k, 0, k.Length);
+			return bm;
+		}
+		
+		public override BufferInMemory NextRawValue()
+		{
+			byte[] k = Encoding.UTF8.GetBytes(line);
+			BufferInMemory bm = new BufferInMemory();
+			bm.Reset(k, 0, k.Length);
+			return bm;
+		}
+
+		public override void Close()
+		{
+			if (reader != null)
+				reader.Close();
+			base.Close();
+		}
+
+		protected override void Initialize(int bufferSize)
+		{
+			base.Initialize(bufferSize);
+
+			reader = new StreamReader(this.buffer);
+			line = null;
+			pointer = -1;
+			UpdateLineReader();
+		}
+
+		private void UpdateLineReader()
+		{
+			if (newLine == Environment.NewLine)
+			{
+				this.DoReadLine = reader.ReadLine;
+				textBuffer = null;
+			}
+			else
+			{
+				DoReadLine = CustomReadLine;
+				textPointer = 0;
+				cache = 0;
+				textBuffer = new char[512];
+			}
+		}
+
+		private string CustomReadLine()
+		{
+			StringBuilder sb = new StringBuilder();
+			bool fin = false;
+
+			while (!fin)
+			{
+				int buffLeft = textBuffer.Length - textPointer;
+				if (buffLeft == 0)
+				{
+					if (cache == 0)
+					{
+						textPointer = 0;
+					}
+					else
+					{
+						char[] newBuffer = new char[512];
+						Array.Copy(textBuffer, textPointer - cache, newBuffer, 0, buffLeft + cache);
+						textPointer = cache;
+						textBuffer = newBuffer;
+					}
+				}
+
+				int rd = reader.Read(textBuffer, textPointer, buffLeft);
+				if (rd > 0)
+				{
+					int nl = SearchNewLine(this.textBuffer, this.textPointer - cache, rd + cache);
+					if (nl != -1)
+					{
+						sb.Append(textBuffer, this.textPointer - cache, nl);
+						
+						textPointer += nl + 1;
+						cache = 0;
+						fin = true;
+					}
+					else
+					{
+						int copyLen = rd - newLine.Length + 1;
+						sb.Append(textBuffer, textPointer, copyLen);
+
+						textPointer += rd;
+						cache = newLine.Length - 1;
+					}
+				}
+				else
+				{
+					if (reader.EndOfStream)
+					{
+						fin = true;
+					}
+				}
+
+			}
+
+			string ret = sb.Length == 0 ? null : sb.ToString();
+			return ret;
+		}
+
+		private int SearchNewLine(char[] lineBuffer, int start, int count)
+		{
+			if (count < newLine.Length)
+				return -1;
+
+			int where = -1;
+
+			int status = 0;
+			
+			for (int i = start, j=0; i < count; i++)
+				{
+					switch (status)
+					{
+						case 0:
+							if (lineBuffer[i] == newLine[j])
+							{
+								j++;
+								status = 1;
+							}
+							break;
+						case 1:
+							if (lineBuffer[i] == newLine[j])
+							{
+								j++;
+								if (j == newLine.Length)
+								{
+									where = i - j;
+									continue;
+								}
+							}
+							else
+							{
+								status = 0;
+								j = 0;
+							}
+							break;
+					}
+				}
+
+			return where;
+		}
+	
+		delegate string ReadLine();
+	}
+}

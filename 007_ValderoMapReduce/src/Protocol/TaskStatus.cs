@@ -1,0 +1,21 @@
+using System;
+
+namespace Valdero.MapReduce.Protocol
+{
+    /// <summary>
+    /// Status of a task (map or reduce)
+    /// </summary>
+    [Serializable]
+    public enum TaskStatus
+    {
+        /// <summary>
+        /// Waiting is the first member and so the default; the enum is Serializable for transfer.
+        /// </summary>
+        Waiting,
+        InputUnavailable,
+        Executing,       
+        Completed,       
+        Failed,       
+        Aborted       
+    }
+}

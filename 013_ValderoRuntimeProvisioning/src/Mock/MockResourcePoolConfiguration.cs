@@ -1,0 +1,16 @@
+using Valdero.Util;
+
+
+namespace Valdero.Runtime.Provisioning.Mock
+{
+    public class MockResourcePoolConfiguration : ResourcePoolConfiguration
+    {
+
+        /// <summary>
+        /// Needs no settings beyond those of ResourcePoolConfiguration.
+        /// </summary>
+        public MockResourcePoolConfiguration()
+        { 
+        }
+    }
+}

@@ -1,0 +1,12 @@
+#region Using Directives
+
+
+#endregion
+
+namespace Valdero.Threading
+{
+    public interface ITargetMethodProvider
+    {
+        RemoteMethodInfo TargetMethodInfo { get; }
+    }
+}
