@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 using System.Diagnostics.CodeAnalysis;
 
-using Valdero.Util;
 using Valdero.Data.Entity;
 using Valdero.Entity;
 

@@ -11,9 +11,8 @@ using Valdero.Runtime;
 using Valdero.Security;
 using Valdero.Security.Authentication;
 using Valdero.Security.Cryptography;
-using Valdero.Util;
 using Valdero.Entity;
-using Logger = Valdero.Util.Logger;
+using Logger = Valdero.Logger;
 
 
 namespace Valdero

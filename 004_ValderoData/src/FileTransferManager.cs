@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Collections.Generic;
 
-using Valdero.Threading;
 using Valdero.Data.Entity;
 
 namespace Valdero.Data

@@ -4,7 +4,6 @@ using System.IO;
 using System.Net;
 
 using Valdero.Data.Entity;
-using Valdero.Util;
 
 namespace Valdero.Data
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Valdero.Data.Entity;
-using Valdero.Util;
 
 namespace Valdero.Data
 {

@@ -5,7 +5,6 @@ namespace Valdero.MapReduce.Execution
     using System.Collections.Generic;
 
     using Valdero;
-    using Valdero.Util;
     using Valdero.Logging;
     using Valdero.Management;
     using Valdero.Runtime.Client;

@@ -4,7 +4,6 @@ namespace Valdero.MapReduce.Execution {
     using System.Collections.Generic;
     using System.IO;
     using System.Threading;
-    using Valdero.Util;
 
     using Valdero.MapReduce;
     using Valdero.MapReduce.Common;

@@ -8,7 +8,6 @@ namespace Valdero.MapReduce.Execution {
 
     using Valdero;
     using Valdero.Entity;
-    using Valdero.Util;
     using Valdero.Logging;
     using Valdero.Management;
     using Valdero.Security;

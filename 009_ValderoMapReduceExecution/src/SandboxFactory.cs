@@ -7,7 +7,6 @@ using System.Security.Policy;
 
 namespace Valdero.MapReduce.Execution
 {
-    using Valdero.Util;
 
     /// <summary>
     /// Creates a sandbox for executing a task. The sandbox is implemented using a separate AppDomain,

@@ -7,7 +7,6 @@ using Valdero.MapReduce.Protocol;
 namespace Valdero.MapReduce.Execution
 {
     using Valdero.MapReduce.SimFTP;
-    using Valdero.Util;
 
     /// <summary>
     /// Items in datetable.

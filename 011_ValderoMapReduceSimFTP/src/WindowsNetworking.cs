@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using Valdero.Util;
 
 namespace Valdero.MapReduce.SimFTP
 {

@@ -6,7 +6,6 @@ namespace Valdero.Runtime.Provisioning
 
 	using Valdero.Provisioning;
 
-	using Valdero.Util;
 
 	/// <summary>
 	/// This class provides a common foundation for all the services which deal with resource

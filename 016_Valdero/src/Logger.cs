@@ -143,7 +143,7 @@ namespace Valdero
 		/// </summary>
 		/// <param name="msg"> The message. </param>
 		/// <param name="ex"> The ex. </param>
-		public void Error(string msg, Exception ex)
+		public void Error(string msg, Exception ex = null)
 		{
 			OnLogEvent(msg, LogLevel.Error, ex);
 		}

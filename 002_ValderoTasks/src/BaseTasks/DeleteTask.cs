@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
-using Valdero.Util;
 
 namespace Valdero.Tasks.BaseTasks
 {

@@ -6,7 +6,6 @@ using System.Diagnostics.CodeAnalysis;
 using Valdero.Entity;
 using System.IO;
 
-using Valdero.Util;
 
 namespace Valdero.Tasks.BaseTasks
 {

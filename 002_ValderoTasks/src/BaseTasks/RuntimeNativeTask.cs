@@ -4,7 +4,6 @@ using Valdero.Entity;
 using System.IO;
 using System.Reflection;
 
-using Valdero.Util;
 using Valdero.Tasks.BaseTasks;
 
 namespace Valdero.Tasks.BaseTasks

@@ -1,6 +1,5 @@
 using System;
 
-using Valdero.Util;
 
 namespace Valdero.Tasks.BaseTasks
 {

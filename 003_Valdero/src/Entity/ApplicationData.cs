@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 
-using Valdero.Util;
 using Valdero.Security;
 using Valdero.Runtime;
 using Valdero.Data.Entity;

@@ -4,12 +4,11 @@ using System.Collections.Generic;
 using Valdero.Entity;
 
 using Debug = Valdero.Util.Debug;
-using Logger = Valdero.Util.Logger;
+using Logger = Valdero.Logger;
 
 using System.IO;
 using Valdero.Runtime.Common;
 using Valdero.Runtime;
-using Valdero.Util;
 using Valdero.Runtime.Queuing;
 using Valdero.Data.Entity;
 using Valdero.Runtime.Heartbeat;
@@ -105,7 +104,7 @@ namespace Valdero.Entity
             MessageDispatcher.Configure();
 
             // Expand eventual env variables in workspace
-            string workspace = Util.Util.ExpandVariables(applicationData.Workspace);
+            string workspace = Util.ExpandVariables(applicationData.Workspace);
 
             // transform to full path if needed
             if (!Path.IsPathRooted(workspace))

@@ -6,7 +6,6 @@ using System.Xml.Schema;
 using System.Net.Sockets;
 using System.Security;
 using Valdero.Security;
-using Valdero.Util;
 using System.Diagnostics;
 using System.Net;
 using System.IO;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Valdero.Util;
 using Valdero.Entity;
 using Valdero.Data.Entity;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-using Valdero.Util;
 using Valdero.Entity;
 using Valdero.Runtime.Common;
 using Valdero.Runtime.Membership;

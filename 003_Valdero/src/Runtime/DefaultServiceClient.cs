@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using System.Text;
 
-using Valdero.Util;
 using Valdero.Entity;
 
 namespace Valdero.Runtime {

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.Serialization;
-using Valdero.Util;
 
 using Valdero.Provisioning;
 using Valdero.Entity;

@@ -4,7 +4,6 @@ namespace Valdero.Security
 
     using System;
     using System.Collections.Generic;
-    using Valdero.Util;
     using System.IO;
     using System.Xml.Serialization;
 

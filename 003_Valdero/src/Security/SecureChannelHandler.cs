@@ -1,6 +1,5 @@
 using Valdero;
 using Valdero.Security.Authentication;
-using Valdero.Util;
 using System;
 
 namespace Valdero.Security

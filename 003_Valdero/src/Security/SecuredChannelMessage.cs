@@ -1,5 +1,4 @@
 using Valdero.Security.Authentication;
-using Valdero.Util;
 using System;
 
 namespace Valdero.Security

@@ -1,6 +1,5 @@
 using System;
 using Valdero.Security.Authentication;
-using Valdero.Util;
 
 namespace Valdero.Security
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 
-using Valdero.Util;
 
 namespace Valdero.Data.Entity
 {

@@ -1,4 +1,3 @@
-using Valdero.Util;
 
 
 namespace Valdero.Runtime.Provisioning.Mock

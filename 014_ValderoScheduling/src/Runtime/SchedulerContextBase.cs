@@ -4,7 +4,6 @@ using Valdero.Scheduling.Event;
 using Valdero.Scheduling.Entity;
 using Valdero.Reservation;
 using Valdero.Provisioning;
-using Valdero.Util;
 
 namespace Valdero.Scheduling.Runtime
 {

@@ -12,7 +12,6 @@ using System.Collections;
 using System.Threading;
 using Valdero.Runtime.Util;
 using Valdero.Entity.Permission;
-using Valdero.Util;
 using Valdero.Monitoring;
 using Valdero.Security.Permission;
 using Valdero.Provisioning;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Valdero.Util;
 
 namespace Valdero.Runtime.Common
 {
@@ -362,7 +361,7 @@ namespace Valdero.Runtime.Common
                 Valdero.Runtime.Membership.MemberInfoMessage memInfoMsg =
                     msgRes as Valdero.Runtime.Membership.MemberInfoMessage;
 
-                nInfos = Util.Util.ListToArray(memInfoMsg.Members);
+                nInfos = Util.ListToArray(memInfoMsg.Members);
             }
             else if (msgRes is Valdero.Entity.ErrorMessage)
             {

@@ -6,7 +6,6 @@ namespace Valdero.Scheduling.Algorithms.Independent {
 
   using Valdero.Scheduling.Entity;
   using Valdero.Provisioning;
-  using Valdero.Util;
 
   #endregion
 

@@ -7,7 +7,6 @@ namespace Valdero.Scheduling.Algorithms.Independent {
   using System.Threading;
   using Valdero.Entity;
   using Valdero.Scheduling.Entity;
-  using Valdero.Util;
 
   #endregion
 

@@ -9,7 +9,7 @@ using Valdero.Reservation.Messaging;
 using Valdero.Runtime;
 using Valdero.Scheduling.Entity;
 
-using Logger = Valdero.Util.Logger;
+using Logger = Valdero.Logger;
 
 namespace Valdero.Scheduling.Algorithms.Independent
 {
