@@ -31,7 +31,7 @@ namespace Valdero
         /// Gets the content of this message, in our world this method will
         /// ALWAYS return an Valdero.Entity.Message implementing object
         /// </summary>
-        Valdero.Entity.Message Message
+        Valdero.Message Message
         {
             // Expected always to hold an Valdero.Entity.Message, so handlers can rely on it without
             // type checks.

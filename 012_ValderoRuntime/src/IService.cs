@@ -12,7 +12,8 @@ namespace Valdero.Runtime {
 		Stopped, 
 		Pausing, 
 		Paused, 
-		Resuming
+		Resuming,
+		Stoped = Stopped
 	}
 	public interface IService {
         string Name { get; set; }

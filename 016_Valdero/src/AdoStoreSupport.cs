@@ -58,7 +58,7 @@ namespace Valdero {
 
         public IDbCommand CreateStoreProcedureCommand(String commandName,
                                                       IList<AdoParameter> parameters,
-                                                      DbConnection connection,
+                                                      IDbConnection connection,
                                                       IDbTransaction transaction) {
             IDbCommand command = connection.CreateCommand();
             command.CommandText = commandName;

@@ -3,18 +3,14 @@ using System.Collections.Generic;
 
 using Valdero.Entity;
 
-using Debug = Valdero.Util.Debug;
 using Logger = Valdero.Logger;
 
 using System.IO;
 using Valdero.Runtime.Common;
 using Valdero.Runtime;
-using Valdero.Runtime.Queuing;
 using Valdero.Data.Entity;
 using Valdero.Runtime.Heartbeat;
 using Valdero.Security;
-using Valdero.Security.Authorization;
-using Valdero.Runtime.Security;
 
 namespace Valdero.Entity
 {

@@ -47,6 +47,9 @@ namespace Valdero.Entity
         Finished = 8,
         Error = 16,
         Unknown = 32,
-        Paused = 64
+        Paused = 64,
+        Completed = Finished,
+        Aborted = 128,
+        ExternPending = 256
     }
 }

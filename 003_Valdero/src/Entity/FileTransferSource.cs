@@ -17,6 +17,8 @@ namespace Valdero.Entity
         /// protocol specific as return with the path information. Put differently,
         /// this source is for querying external locations within the cluster.
         /// </summary>
-        External = 1
+        External = 1,
+        Local = 2,
+        Source = 3
     }
 }

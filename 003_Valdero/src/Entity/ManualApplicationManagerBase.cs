@@ -728,7 +728,7 @@ namespace Valdero.Entity
             domain.AssemblyResolve += OnAssemblyResolve;
             domain.TypeResolve += OnTypeResolve;
 
-            fileTransferManager = new FileTransferManager(GetApplicationDirectory(), storageServer);
+            fileTransferManager = new FileTransferManager(GetApplicationDirectory(), storageServer, domain.BaseDirectory);
             fileTransferManager.Done += OnFileTransferDone;
         }
 

@@ -13,6 +13,8 @@ namespace Valdero.Entity
         [Text("TIME", "optimize for time")]
         TIME_OPTIMIZATION,
         [Text("COST", "optimize for cost")]
-        COST_OPTIMIZATION
+        COST_OPTIMIZATION,
+        OptimizeTime = TIME_OPTIMIZATION,
+        OptimizeCost = COST_OPTIMIZATION
     }
 }

@@ -18,5 +18,11 @@ namespace Valdero.Entity
         AboveNormal = 7,
         [Text("HIGHEST", "highest priority")]
         Highest = 9,
+        Low = Lowest,
+        Below = BelowNormal,
+        Medium = Normal,
+        Stat = Normal,
+        High = AboveNormal,
+        Critical = Highest,
     }
 }

@@ -7,6 +7,7 @@ namespace Valdero.Entity
     {
         AUTO,
         MANUAL,
-        INHERIT
+        INHERIT,
+        ResubmitSame = AUTO
     }
 }

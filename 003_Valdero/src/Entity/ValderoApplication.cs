@@ -134,7 +134,7 @@ namespace Valdero.Entity
         protected override void AfterApplicationManagerInit()
         {
             // Runs once the manager exists; subscribing earlier would hit a null manager.
-            this.Manager.WorkUnitStateChanged += this.OnWorkUnitStatusChanged;
+            this.ApplicationManager.WorkUnitStateChanged += this.OnWorkUnitStatusChanged;
         }
 
         private void OnWorkUnitStatusChanged(object sender, WorkUnitStateEventArgs<WorkUnit> e)

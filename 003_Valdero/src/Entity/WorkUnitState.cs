@@ -84,6 +84,29 @@ namespace Valdero.Entity
          * WorkUnit is re-scheduled.
          */
         [Text("RESCHEDULED", "waiting for being re-scheduled")]
-        ReScheduled
+        ReScheduled,
+
+        // Other names of the states above, as the models and services use them.
+        None = Unstarted,
+        Unknown = Unstarted,
+        Submitted = Started,
+        Assigned = Running,
+        Executed = Stopped,
+        RemoteOutput = Stopped,
+        Finished = Completed,
+        Done = Aborted,
+        Canceled = Aborted,
+        Cancelled = Aborted,
+        ReSchedulable = ReScheduled,
+        Scheduled = Queued,
+        // States of the scheduler's own.
+        Complete = 100,
+        Paused,
+        Unassigned,
+        ForwardFailed,
+        RemoteInput,
+        DispatchedWaitingForFiles,
+        FailedWaitingForFiles,
+        ReadyForDispatch
     }
 }

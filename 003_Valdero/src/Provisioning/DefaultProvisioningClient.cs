@@ -62,7 +62,7 @@ namespace Valdero.Provisioning
                 // create the message
                 ProvisionRequestMessage message = new ProvisionRequestMessage(hostName, request);
                 // send the message
-                Message response = this.MessageDispatcher.SendMessage(this.serviceUrl, message);
+                Message response = MessageDispatcher.SendMessage(this.serviceUrl, message);
 
                 // if we receive an EmptyMessage, means that operation has been successfully completed
                 if (response is Valdero.Entity.EmptyMessage)
@@ -130,7 +130,7 @@ namespace Valdero.Provisioning
             // send the message and receive a confirmation
             try
             {
-                Message response = this.MessageDispatcher.SendMessage(this.serviceUrl, request);
+                Message response = MessageDispatcher.SendMessage(this.serviceUrl, request);
 
                 if (response is EmptyMessage)
                 {
@@ -166,7 +166,7 @@ namespace Valdero.Provisioning
             // send the message and receive a response
             try
             {
-                Message response = this.MessageDispatcher.SendMessage(this.serviceUrl, message);
+                Message response = MessageDispatcher.SendMessage(this.serviceUrl, message);
 
                 // A null identifier list with the Pool method asks the service for the pools
                 // themselves rather than their resources.
@@ -245,7 +245,7 @@ namespace Valdero.Provisioning
                 {
                     // With the Pool method and one pool name the service replies with resource
                     // items rather than pool views.
-                    Message response = this.MessageDispatcher.SendMessage(this.serviceUrl, message);
+                    Message response = MessageDispatcher.SendMessage(this.serviceUrl, message);
 
                     if (response is CollectionMessage<ResourcePoolItemView>)
                     {
@@ -316,7 +316,7 @@ namespace Valdero.Provisioning
             // create the resource query message
             ProvisionQueryMessage message = new ProvisionQueryMessage(ProvisionQueryMethod.Resource, resources);
             // send the message and read back the result
-            Message response = this.MessageDispatcher.SendMessage(this.serviceUrl, message);
+            Message response = MessageDispatcher.SendMessage(this.serviceUrl, message);
 
             if (response is CollectionMessage<ResourcePoolItemView>)
             {
@@ -383,7 +383,7 @@ namespace Valdero.Provisioning
             // create the message
             ProvisionQueryMessage message = new ProvisionQueryMessage(ProvisionQueryMethod.Request, requests);
             // send the message and read back the response
-            Message response = this.MessageDispatcher.SendMessage(this.serviceUrl, message);
+            Message response = MessageDispatcher.SendMessage(this.serviceUrl, message);
 
             if (response is CollectionMessage<ProvisionResponse>)
             {

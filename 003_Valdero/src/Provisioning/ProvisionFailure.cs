@@ -12,6 +12,13 @@ namespace Valdero.Provisioning
         Permanent = 0,
         Temporary = 1,
         CapacityExceeded = 2,
-        Other = 3
+        Other = 3,
+        Error = Other,
+        QuotaExceeded = CapacityExceeded,
+        External = 4,
+        PoolError = 5,
+        Rejected = 6,
+        RequestNotFound = 7,
+        Unreachable = 8
     }
 }

@@ -10,6 +10,9 @@ namespace Valdero.Provisioning
         /// </summary>
         Succeeded = 0,
         Failed = 1,
-        Pending = 2
+        Pending = 2,
+        Fulfilled = Succeeded,
+        Success = Succeeded,
+        Processed = 3
     }
 }

@@ -91,7 +91,7 @@ namespace Valdero.Runtime
 		public IList<NodeInfo> GetInfos(string[] elements, MemberFilterCriteria filter)
         {
             MemberQueryMessage message = new MemberQueryMessage(
-                ServiceManager.MembershipCatalogue, elements, filter);
+                Constants.MembershipCatalogue, elements, filter);
             Message reply = this.SendMessage(message);
             MemberInfoMessage replyMsg = reply as MemberInfoMessage;
             IList<NodeInfo> result = new List<NodeInfo>();
@@ -111,7 +111,7 @@ namespace Valdero.Runtime
 		public PerformanceInfo GetPerformanceInfo()
         {
             NodeInfo info = GetInfo();
-            PerformanceQueryMessage message = new PerformanceQueryMessage(string.Empty, ServiceManager.MembershipCatalogue,
+            PerformanceQueryMessage message = new PerformanceQueryMessage(string.Empty, Constants.MembershipCatalogue,
                 new string[] { info.Id });
             PerformanceInfo result = null;
             Message reply = SendMessage(message);
@@ -132,7 +132,7 @@ namespace Valdero.Runtime
             }
 
             throw new UnknownReplyException("Unknown reply from " +
-                ServiceManager.MembershipCatalogue, reply);
+                Constants.MembershipCatalogue, reply);
         }
 
         /// <summary> 
@@ -183,7 +183,7 @@ namespace Valdero.Runtime
 
             List<PerformanceInfo> result = new List<PerformanceInfo>();
             PerformanceQueryMessage message = new PerformanceQueryMessage(string.Empty,
-                ServiceManager.MembershipCatalogue, elements);
+                Constants.MembershipCatalogue, elements);
             Message reply = SendMessage(message);
             Type type = reply.GetType();
 
@@ -201,7 +201,7 @@ namespace Valdero.Runtime
                 }
 
                 throw new UnknownReplyException("Unknown reply from " +
-                    ServiceManager.MembershipCatalogue, reply);
+                    Constants.MembershipCatalogue, reply);
             }
 
             return result;

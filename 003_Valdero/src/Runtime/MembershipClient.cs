@@ -22,7 +22,7 @@ namespace Valdero.Runtime
         /// </returns>
         public static IMembershipClient GetClient(Configuration configuration)
         {
-            IServiceClient memberClient = GetClient("MembershipClient", ServiceManager.MembershipCatalogue, configuration);
+            IServiceClient memberClient = GetClient("MembershipClient", Constants.MembershipCatalogue, configuration);
 
             if (memberClient != null)
             {
@@ -43,7 +43,7 @@ namespace Valdero.Runtime
         /// </returns>
         public static IMembershipClient GetClient(string nodeUri, byte[] securityToken)
         {
-            IServiceClient memberClient = GetClient("MembershipClient", ServiceManager.MembershipCatalogue, nodeUri, securityToken, null);
+            IServiceClient memberClient = GetClient("MembershipClient", Constants.MembershipCatalogue, nodeUri, securityToken, null);
 
             if (memberClient != null)
             {

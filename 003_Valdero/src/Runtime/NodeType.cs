@@ -44,6 +44,7 @@ namespace Valdero.Runtime
         /// A node that is capable of hosting services that are charecterized by virtualization.
         /// Typically virtual nodes are hosted whithin worker or master or mixed containers.
         /// </summary>
-        Virtual = 0x0004
+        Virtual = 0x0004,
+        Free = None
     }
 }

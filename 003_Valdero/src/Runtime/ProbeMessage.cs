@@ -35,7 +35,7 @@ namespace Valdero.Runtime
         /// <seealso cref="Message"/>
         /// <seealso cref="ServiceManager"/>
         public ProbeQueryMessage(string sourceService) :
-            base(sourceService, ServiceManager.MembershipCatalogue) { }
+            base(sourceService, Constants.MembershipCatalogue) { }
         #endregion
     }
 
@@ -78,7 +78,7 @@ namespace Valdero.Runtime
         /// <seealso cref="Message"/>
         /// <seealso cref="ServiceManager" />
         public ProbeReplyMessage(ProbeQueryMessage message) :
-            base(ServiceManager.MembershipCatalogue, message.SourceService) { }
+            base(Constants.MembershipCatalogue, message.SourceService) { }
         #endregion
     }
 }

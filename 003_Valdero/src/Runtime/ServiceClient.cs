@@ -40,7 +40,7 @@ namespace Valdero.Runtime
         {
             string[] names = new string[] { serviceName };
             MemberQueryMessage memberQuery = new MemberQueryMessage(
-                ServiceManager.MembershipCatalogue, names, MemberFilterCriteria.ServiceName);
+                Constants.MembershipCatalogue, names, MemberFilterCriteria.ServiceName);
             memberQuery.SecurityToken = securityToken;
             Message reply = MessageDispatcher.SendMessage(clientName, masterUri, memberQuery);
 

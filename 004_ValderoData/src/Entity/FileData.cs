@@ -18,7 +18,19 @@ namespace Valdero.Data.Entity {
         Input = 1,
         Output = 2,
         Shared = 4,
-        All = 7
+        All = 7,
+        Any = All,
+        FILE_INPUT = Input,
+        FileInput = Input,
+        FileOutput = Output,
+        SHARED_FILE = Shared,
+        SharedData = Shared,
+        SharedInput = Shared,
+        RemoteInput = 8,
+        TMP_SHARED_FILE = 16,
+        WorkUnit = 32,
+        DirectInput = 64,
+        ExecutableInput = 128
     }
 
     /// <summary>
@@ -50,7 +62,11 @@ namespace Valdero.Data.Entity {
         /// correctly the transfer manager does not raise an exception but
         /// simply logs the error.
         /// </summary>
-        Optional = 4
+        Optional = 4,
+        LocalStorage = Local,
+        Remote = 8,
+        Directory = 16,
+        Required = 32
     }
 
     /// <summary>

@@ -16,6 +16,17 @@ namespace Valdero.MapReduce.Protocol
         Executing,       
         Completed,       
         Failed,       
-        Aborted       
+        Aborted,
+        // Other names of the states above, as the executors use them.
+        READY = Waiting,
+        TaskCreated = Waiting,
+        PROGRESS = Executing,
+        TaskExecuting = Executing,
+        COMPLETED = Completed,
+        TaskCompleted = Completed,
+        FAILED = Failed,
+        ERROR = Failed,
+        TaskFailed = Failed,
+        Unknown = 100
     }
 }

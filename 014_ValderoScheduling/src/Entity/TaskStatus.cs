@@ -29,6 +29,7 @@ namespace Valdero.Scheduling.Entity
         /// Indicates a task has been requeued and thus awaiting a new execution
         /// by the scheduler.
         /// </summary>
-        Requeued
+        Requeued,
+        Rescheduled = Requeued
     }
 }

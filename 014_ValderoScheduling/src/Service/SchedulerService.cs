@@ -460,7 +460,7 @@ namespace Valdero.Scheduling.Service
 					// if there is a file staging, choose a file transfer server to handle all the request for this application.
 					if (newApp.UseFileTransfer)
 					{
-						IList<NodeInfo> storageServers = this.nodeStore.FindMembers((String)ValderoServiceNames.StorageService);
+						IList<NodeInfo> storageServers = this.nodeStore.FindMembers((String)Constants.StorageService);
 						logger.Debug("SchedulerService: There are {0} storage servers available in the Valdero Cloud.",  
 							storageServers.Count);
 						HostData primaryStorage = null;
@@ -861,13 +861,13 @@ namespace Valdero.Scheduling.Service
 				byte[] userCredentials = appData.UserCredential;
 				// need to broadcast the cancellation message to all storage servers
 				logger.Info("SchedulerService: Cleaning the related files on the storage service for ownerId {0}", applicationId);
-				IList<NodeInfo> nodes = this.NodeStore.FindMembers((String)ValderoServiceNames.StorageService);
+				IList<NodeInfo> nodes = this.NodeStore.FindMembers((String)Constants.StorageService);
 				foreach(NodeInfo node in nodes)
 				{
 					try
 					{
                         Message cleanUpMessage = new ApplicationCleanUpMessage(SchedulingHandler.SchedulerServiceName,
-                            (String)ValderoServiceNames.StorageService, applicationId);
+                            (String)Constants.StorageService, applicationId);
                         cleanUpMessage.SecurityToken = userCredentials;
                         Message dummy = 
                             MessageDispatcher.SendMessage(Container.NodeInfo.Uri, node.Uri, cleanUpMessage);
@@ -911,7 +911,7 @@ namespace Valdero.Scheduling.Service
 			// look for the AccountingService.
 			// call all accounting service with the completed application
 			logger.Info("SchedulerService: Record application in the accounting system {0}", applicationId);
-			IList<NodeInfo> accountingNodes = this.NodeStore.FindMembers((String)ValderoServiceNames.AccountingService);
+			IList<NodeInfo> accountingNodes = this.NodeStore.FindMembers((String)Constants.AccountingService);
 
 			foreach(NodeInfo node in accountingNodes)
 			{
@@ -1039,7 +1039,7 @@ namespace Valdero.Scheduling.Service
 
 		protected IList<NodeInfo> GetServices(string svcName)
 		{
-			MembershipCatalogue catalogue = (MembershipCatalogue)Container.GetService(ValderoServiceNames.MembershipCatalogue);
+			MembershipCatalogue catalogue = (MembershipCatalogue)Container.GetService(Constants.MembershipCatalogue);
 			IList<NodeInfo> available = catalogue.FindMembers((String)svcName);
 			return available;
 		}
