@@ -124,7 +124,7 @@ namespace Valdero
             this.wrappedAssembly = exceptionType.Assembly.FullName;
 
             // Entries are copied by reference, with the same keys and values as the source.
-            foreach (Object obj in error.Data)
+            foreach (Object obj in error.Data.Keys)
             {
                 this.Data.Add(obj, error.Data[obj]);
             }

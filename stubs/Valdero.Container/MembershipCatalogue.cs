@@ -3,6 +3,10 @@
 // back or goes silent.
 using System;
 using System.Collections.Generic;
+using System.Threading;
+using Valdero.Entity;
+using Valdero.Runtime.Common;
+using Valdero.Runtime.Membership;
 
 namespace Valdero.Runtime
 {
@@ -33,10 +37,70 @@ namespace Valdero.Runtime
     {
         private readonly Dictionary<string, NodeInfo> members = new Dictionary<string, NodeInfo>();
         private readonly List<IMembershipEventSink> sinks = new List<IMembershipEventSink>();
+        private Timer livenessTimer;
+        private int heartbeatInterval = Configuration.DefaultHeartbeatInterval;
+
+        /// <summary>
+        /// Gets or sets the interval of the nodes' heartbeat, in milliseconds: a node silent for
+        /// three intervals is marked disconnected.
+        /// </summary>
+        public int HeartbeatInterval
+        {
+            get { return heartbeatInterval; }
+            set { heartbeatInterval = value; }
+        }
 
         public MembershipCatalogue()
         {
             Name = Constants.MembershipCatalogue;
+        }
+
+        /// <summary>
+        /// Answers the membership protocol: a member info message registers its nodes (the
+        /// heartbeat of a node), queries are answered from the members kept.
+        /// </summary>
+        public override Message HandleMessage(Message input)
+        {
+            if (input is MemberInfoMessage)
+            {
+                foreach (NodeInfo node in ((MemberInfoMessage)input).Members)
+                {
+                    node.Connected = true;
+                    node.LastPingTime = DateTime.Now;
+                    Save(node);
+                }
+                return new EmptyMessage();
+            }
+            if (input is MemberQueryMessage)
+            {
+                MemberQueryMessage query = (MemberQueryMessage)input;
+                IList<NodeInfo> found;
+                if (query.Filter == MemberFilterCriteria.NodeId)
+                {
+                    found = new List<NodeInfo>(GetMembersByIds(query.Names)).FindAll(n => n != null);
+                }
+                else if (query.Filter == MemberFilterCriteria.ServiceName)
+                {
+                    found = FindMembers(query.Names);
+                }
+                else
+                {
+                    lock (members)
+                    {
+                        found = new List<NodeInfo>(members.Values);
+                    }
+                }
+                return new MemberInfoMessage(input.SourceService, found);
+            }
+            if (input is NodeInfoQueryMessage)
+            {
+                return new NodeInfoReplyMessage(Container.NodeInfo);
+            }
+            if (input is ProbeQueryMessage)
+            {
+                return new ProbeReplyMessage((ProbeQueryMessage)input);
+            }
+            return base.HandleMessage(input);
         }
 
         /// <summary>
@@ -115,13 +179,43 @@ namespace Valdero.Runtime
             }
         }
 
+        /// <summary>
+        /// Marks the nodes silent for three heartbeat intervals as disconnected and tells the sinks.
+        /// </summary>
+        private void CheckLiveness(object state)
+        {
+            List<NodeInfo> silent = new List<NodeInfo>();
+            DateTime limit = DateTime.Now.AddMilliseconds(-3.0 * heartbeatInterval);
+            lock (members)
+            {
+                foreach (NodeInfo node in members.Values)
+                {
+                    if (node.Connected && node.LastPingTime < limit && Container.NodeInfo != null && node.Id != Container.NodeInfo.Id)
+                    {
+                        node.Connected = false;
+                        silent.Add(node);
+                    }
+                }
+            }
+            foreach (NodeInfo node in silent)
+            {
+                logger.Warn(String.Format("MembershipCatalogue: node {0} is silent, marked disconnected.", node.Id));
+                Save(node);
+            }
+        }
+
         protected override bool DoStart()
         {
+            livenessTimer = new Timer(CheckLiveness, null, heartbeatInterval, heartbeatInterval);
             return true;
         }
 
         protected override bool DoStop()
         {
+            if (livenessTimer != null)
+            {
+                livenessTimer.Dispose();
+            }
             return true;
         }
 
