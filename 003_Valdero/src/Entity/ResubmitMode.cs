@@ -8,6 +8,6 @@ namespace Valdero.Entity
         AUTO,
         MANUAL,
         INHERIT,
-        ResubmitSame = AUTO
+        ResubmitSame
     }
 }
