@@ -5,11 +5,6 @@ namespace Valdero.MapReduce.Execution
     using System.Collections.Generic;
 
     using Valdero;
-    using Valdero.Logging;
-    using Valdero.Management;
-    using Valdero.Runtime.Client;
-    using Valdero.Runtime.Container;
-    using Valdero.Runtime.Services;
     using Valdero.MapReduce.SimFTP;
     using Valdero.MapReduce.Protocol;
  

@@ -8,12 +8,7 @@ namespace Valdero.MapReduce.Execution {
 
     using Valdero;
     using Valdero.Entity;
-    using Valdero.Logging;
-    using Valdero.Management;
     using Valdero.Security;
-    using Valdero.Runtime.Client;
-    using Valdero.Runtime.Container;
-    using Valdero.Runtime.Services;
     using Valdero.MapReduce.SimFTP;
     using Valdero.MapReduce.Protocol;
     using Valdero.Runtime;
@@ -137,7 +132,7 @@ namespace Valdero.MapReduce.Execution {
         public string DefaultSchedulerUri {
             get {
                 if (defaultSchedulerUri == null) {
-                    defaultSchedulerUri = NodeInfo.IndexServerUri;
+                    defaultSchedulerUri = Container.NodeInfo.IndexServerUri;
                 }
                 return defaultSchedulerUri;
             }
@@ -272,7 +267,7 @@ namespace Valdero.MapReduce.Execution {
             // With the built-in store the client config points back at this node; otherwise it
             // points at the external meta host and chunk server ports.
             if(this.isBuiltInStore) {
-                storageCfg = new StorageClientCfg(NodeInfo.Uri, "MapReduceExecutor",
+                storageCfg = new StorageClientCfg(Container.NodeInfo.Uri, "MapReduceExecutor",
                     "MapReduceExecutor");
                 try {
                     storageServer = new Server(Dns.GetHostName(), 
@@ -284,9 +279,9 @@ namespace Valdero.MapReduce.Execution {
                     //if we have existing files then we should sent those list to the scheduler
                     if (storageServer != null && storageServer.HasExistingFiles) {
                         IDictionary<string, long> files = storageServer.ExistingFiles;
-                        FilesNotifyMessage message = new FilesNotifyMessage(files, NodeInfo.Uri);
+                        FilesNotifyMessage message = new FilesNotifyMessage(files, Container.NodeInfo.Uri);
                         message.InternalMessage = true;
-                        Message reply_msg = MessageDispatcher.SendMessage(NodeInfo.Uri,DefaultSchedulerUri,message);
+                        Message reply_msg = MessageDispatcher.SendMessage(Container.NodeInfo.Uri,DefaultSchedulerUri,message);
                         FilesReplyMessage reply = reply_msg as FilesReplyMessage;
                         bool flag = (reply != null && reply.Acknowledged);
                         if (!flag) {
@@ -359,7 +354,7 @@ namespace Valdero.MapReduce.Execution {
                 }
                 msg.InternalMessage = true;
 
-                Message replyMsg = MessageDispatcher.SendMessage(NodeInfo.Uri,uri, msg);
+                Message replyMsg = MessageDispatcher.SendMessage(Container.NodeInfo.Uri,uri, msg);
                 if (replyMsg == null) {
                     logger.Warn(String.Format("MapReduceExecutor: Received <NULL> reply from {0}.", uri));
                 }
@@ -384,7 +379,7 @@ namespace Valdero.MapReduce.Execution {
                 {
                   // The finished task is stamped with this node's URI so the scheduler knows which
                   // executor ran it.
-                  args.Task.Executor = NodeInfo.Uri;
+                  args.Task.Executor = Container.NodeInfo.Uri;
 
                   // A report carries at most one completed task; without a task only the manager
                   // status is sent.
@@ -394,7 +389,7 @@ namespace Valdero.MapReduce.Execution {
                 }
                 msg.InternalMessage = true;
 
-                Message replyMsg = MessageDispatcher.SendMessage(NodeInfo.Uri,uri, msg);
+                Message replyMsg = MessageDispatcher.SendMessage(Container.NodeInfo.Uri,uri, msg);
                 if (replyMsg == null) {
                     logger.Warn(String.Format("MapReduceExecutor: Received <NULL> reply from {0}.", uri));
                 }
