@@ -21,7 +21,7 @@ namespace Valdero.Data.Entity {
         All = 7,
         Any = All,
         FILE_INPUT = Input,
-        FileInput = Input,
+        FileInput = Shared,
         FileOutput = Output,
         SHARED_FILE = Shared,
         SharedData = Shared,
