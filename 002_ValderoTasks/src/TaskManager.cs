@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Valdero.Entity;
 using System.IO;
-using Valdero.Tasks.Moo;
 using System.Net;
 using System.Diagnostics;
 

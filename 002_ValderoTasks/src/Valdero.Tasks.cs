@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Valdero.Entity;
 using System.IO;
-using Valdero.Tasks.Moo;
-using Valdero.Runtime.Services;
 using System.Net;
 
 namespace Valdero.Tasks

@@ -1,9 +1,7 @@
 using System;
 using Valdero.Runtime;
-using Valdero.Runtime.Services;
 using Valdero.Entity;
 using System.Runtime.Serialization.Formatters.Binary;
-using Valdero.Tasks.Moo;
 using System.Security.Cryptography;
 
 namespace Valdero.Tasks.BaseTasks

@@ -3,6 +3,7 @@ using System.Threading;
 
 namespace Valdero.Tasks.BaseTasks
 {
+    [Serializable]
     public class WaitTask : ITask 
     {
         protected TimeSpan delay = new TimeSpan(0, 0, 10);
