@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using System.Reflection;
 
 using Valdero.PAL;
-using Valdero.PAL.Model;
 
 namespace Valdero.Licensing
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using Valdero.Runtime;
-using Valdero.PAL.Model;
 using Valdero.PAL;
 
 namespace Valdero.Licensing
