@@ -39,6 +39,16 @@ namespace Valdero.Runtime
         private readonly List<IMembershipEventSink> sinks = new List<IMembershipEventSink>();
         private Timer livenessTimer;
         private int heartbeatInterval = Configuration.DefaultHeartbeatInterval;
+        private int maxWorkerNodes = 1;
+
+        /// <summary>
+        /// Gets or sets the number of nodes besides this one that the licence allows to join.
+        /// </summary>
+        public int MaxWorkerNodes
+        {
+            get { return maxWorkerNodes; }
+            set { maxWorkerNodes = value; }
+        }
 
         /// <summary>
         /// Gets or sets the interval of the nodes' heartbeat, in milliseconds: a node silent for
@@ -65,6 +75,13 @@ namespace Valdero.Runtime
             {
                 foreach (NodeInfo node in ((MemberInfoMessage)input).Members)
                 {
+                    if (!IsAllowed(node))
+                    {
+                        logger.Warn(String.Format("MembershipCatalogue: node {0} refused, the licence allows {1} worker node(s).",
+                            node.Id, maxWorkerNodes));
+                        return new ErrorMessage(Name, input.SourceService, String.Format(
+                            "The licence allows {0} worker node(s): node {1} is refused.", maxWorkerNodes, node.Id));
+                    }
                     node.Connected = true;
                     node.LastPingTime = DateTime.Now;
                     Save(node);
@@ -122,6 +139,30 @@ namespace Valdero.Runtime
                 {
                     logger.Error("MembershipCatalogue: a membership sink failed.", ex);
                 }
+            }
+        }
+
+        /// <summary>
+        /// A node may join when it is known already, or when the nodes besides this one are
+        /// fewer than the licence allows.
+        /// </summary>
+        private bool IsAllowed(NodeInfo node)
+        {
+            lock (members)
+            {
+                if (members.ContainsKey(node.Id))
+                {
+                    return true;
+                }
+                int others = 0;
+                foreach (string id in members.Keys)
+                {
+                    if (Container.NodeInfo == null || id != Container.NodeInfo.Id)
+                    {
+                        others++;
+                    }
+                }
+                return others < maxWorkerNodes;
             }
         }
 

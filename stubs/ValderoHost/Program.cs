@@ -2,8 +2,9 @@
 // program does the host's part and no more: it reads the node configuration (012
 // Valdero.Runtime.Configuration) and a file naming the services to host with their settings,
 // fills the Valdero.Runtime.Container facade, publishes the node's message handler over .NET
-// Remoting, hosts the membership catalogue on a master and sends the heartbeat of a worker to
-// its index server, starts the services and stops them on exit.
+// Remoting, hosts the membership catalogue and the licence service on a master (the catalogue
+// refuses nodes past the licence) and sends the heartbeat of a worker to its index server,
+// starts the services and stops them on exit.
 //
 //   mono ValderoHost.exe <node configuration> [<services file>]
 using System;
@@ -18,6 +19,7 @@ using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
 using System.Runtime.Serialization.Formatters;
 using System.Threading;
+using Valdero.Licensing;
 using Valdero.Runtime.Common;
 using Valdero.Runtime.Membership;
 
@@ -48,8 +50,11 @@ namespace Valdero.Runtime.Hosting
             MembershipCatalogue catalogue = null;
             if (isMaster)
             {
+                LicenseService license = new LicenseService();
                 catalogue = new MembershipCatalogue();
                 catalogue.HeartbeatInterval = config.HeartbeatInterval;
+                catalogue.MaxWorkerNodes = license.GetMaxWorkerNodes();
+                services.Insert(0, license);
                 services.Insert(0, catalogue);
             }
             NodeInfo node = CreateNodeInfo(config, services);
