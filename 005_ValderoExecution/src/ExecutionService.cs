@@ -398,7 +398,7 @@ namespace Valdero.Execution {
                             {
                                 appDir = Path.Combine(BaseDirectory, submitInfo.SubmitWorkUnit.ApplicationId);
                                 appDir = Path.Combine(appDir, "Shared");
-                                int count = executor.DownloadSharedFiles(appDir);
+                                executor.DownloadSharedFiles(appDir);
                             }
                         }
                         // now try to download the input files

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Valdero.PAL.Management.Model;
-using Valdero.PAL.Management.Impl;
 using Valdero.PAL.Management.Service;
 
 namespace Valdero.Runtime.Provisioning

@@ -80,9 +80,9 @@ namespace Valdero.Runtime.Provisioning
                 // kept across restarts in that case.
                 store.Init();
 
-                String indexServerUri = this.Container.NodeInfo.IndexServerUri;
-                String containerIP = this.Container.NodeInfo.Host;
-                String containerPort = this.Container.NodeInfo.Port.ToString();
+                String indexServerUri = Container.NodeInfo.IndexServerUri;
+                String containerIP = Container.NodeInfo.Host;
+                String containerPort = Container.NodeInfo.Port.ToString();
                 logger.Info("IndexServerUri*****:" + indexServerUri);
 
                 Dictionary<String, String> properties = new Dictionary<string, string>();
@@ -254,11 +254,11 @@ namespace Valdero.Runtime.Provisioning
             {
                 //connect to the resource
                 IndexServerRegistrationMessage message =
-                    new IndexServerRegistrationMessage(this.Container.NodeInfo.Uri);
+                    new IndexServerRegistrationMessage(Container.NodeInfo.Uri);
                 // Tells the new resource where to register so it can send heartbeats; a failed
                 // contact is only logged and monitoring is still updated.
                 Message response = MessageDispatcher.SendMessage(
-                    this.Container.NodeInfo.Uri,
+                    Container.NodeInfo.Uri,
                     args.ResourceUri,
                     message);
 
@@ -336,7 +336,7 @@ namespace Valdero.Runtime.Provisioning
                 // If the request is not in the store, data is null, so this line throws and the
                 // prepared error message is never sent; the catch only logs it.
                 MessageDispatcher.SendMessage(
-                    this.Container.NodeInfo.Uri,
+                    Container.NodeInfo.Uri,
                     data.NodeUri,
                     result);
             }

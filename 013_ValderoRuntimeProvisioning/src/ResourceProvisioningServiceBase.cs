@@ -70,7 +70,7 @@ namespace Valdero.Runtime.Provisioning
 		/// <returns>an <see cref="IServiceClient"/> object used for communicating with this service.</returns>
 		protected override IServiceClient CreateClient(ClientMessage message)
 		{
-			DefaultProvisioningClient client = new DefaultProvisioningClient(message.ClientName, this.Name, this.Container.NodeInfo.Uri);
+			DefaultProvisioningClient client = new DefaultProvisioningClient(message.ClientName, this.Name, Container.NodeInfo.Uri);
             return client;
 		}
 

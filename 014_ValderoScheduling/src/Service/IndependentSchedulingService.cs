@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Valdero.Entity;
 using Valdero.Runtime;
-using Valdero.Management;
 using Valdero.Scheduling.Event;
 using Valdero.Scheduling.Utils;
 using Valdero.Scheduling.Entity;
@@ -10,12 +9,10 @@ using Valdero.Scheduling.Runtime;
 using Valdero.Scheduling.Algorithms.Independent;
 using System.Collections;
 using System.Threading;
-using Valdero.Runtime.Util;
 using Valdero.Entity.Permission;
 using Valdero.Monitoring;
 using Valdero.Security.Permission;
 using Valdero.Provisioning;
-using Valdero.Runtime.Services;
 using Valdero.Reservation;
 using Valdero.Data.Entity;
 using Valdero.Runtime.Common;
@@ -67,7 +64,7 @@ namespace Valdero.Scheduling.Service
                     //first lookup for a valid reservation service
                     MembershipCatalogue members = (MembershipCatalogue)Container.GetService("MembershipCatalogue");
                     IList<NodeInfo> reservationServices = members.FindMembers(new string[] { "ReservationService" });
-                    Configuration connectionConfiguration = new Configuration();
+                    Valdero.Entity.Configuration connectionConfiguration = new Valdero.Entity.Configuration();
                     connectionConfiguration.SchedulerUri = new Uri(reservationServices[0].Uri);
                     IReservationClient reservationClient = ReservationClient.GetClient(connectionConfiguration);
 

@@ -11,7 +11,6 @@ using Valdero.Data.Entity;
 using Valdero.Accounting;
 using Valdero.Runtime.Membership;
 using Valdero.Persistence;
-using Valdero.Runtime.Security;
 using Valdero.Provisioning;
 using Valdero.Scheduling.Runtime;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using Valdero.Reservation;
+using Valdero.Provisioning;
 using Valdero.Runtime;
 using Valdero.Scheduling.Entity;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Valdero.Common;
 using Valdero.Scheduling;
 using Valdero.Scheduling.Entity;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Valdero.Common;
 using Valdero.Scheduling;
 using Valdero.Scheduling.Entity;
 

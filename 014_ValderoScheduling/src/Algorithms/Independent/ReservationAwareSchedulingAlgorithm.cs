@@ -5,7 +5,6 @@ using System.Threading;
 
 using Valdero.Entity;
 using Valdero.Reservation;
-using Valdero.Reservation.Messaging;
 using Valdero.Runtime;
 using Valdero.Scheduling.Entity;
 
@@ -170,7 +169,7 @@ namespace Valdero.Scheduling.Algorithms.Independent
             MembershipCatalogue mc = (MembershipCatalogue)Container.GetService("MembershipCatalogue");
             IList<NodeInfo> infos = mc.FindMembers(new String[] { "ReservationService" });
 
-            Configuration conf = new Configuration();
+            Valdero.Entity.Configuration conf = new Valdero.Entity.Configuration();
             // The first member that offers ReservationService is used as the reservation endpoint.
             conf.SchedulerUri = new Uri(infos[0].Uri);
 
