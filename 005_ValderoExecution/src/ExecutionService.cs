@@ -552,7 +552,7 @@ namespace Valdero.Execution {
                 string destNode = nodeUri;
                 string localNode = Container.NodeInfo.Uri;
 
-                if (this.status != ServiceStatus.Running)
+                if (this.status == ServiceStatus.Running)
                 {
                     // update the slot created to end in the current moment.
                     TimeSlot slot = null;
@@ -954,8 +954,8 @@ namespace Valdero.Execution {
 
             try
             {
-                // remove the whole application directory - only when KeepFiles == true
-                if (bKeepFiles)
+                // remove the whole application directory - only when KeepFiles == false
+                if (!bKeepFiles)
                 {
                     String appdir = Path.Combine(BaseDirectory, cleanupMessage.ApplicationId);
 

@@ -276,12 +276,13 @@ namespace Valdero.Runtime.Provisioning
         /// <param name="request">provisionied request</param>
         public virtual void Provision(ProvisionRequest request)
         {
-            // The flag is set before the argument check, so a request with fewer than one resource
-            // still fires no event and leaves the flag set when the exception escapes.
+            // The flag is set before the argument check; a request with fewer than one resource
+            // fires no event, and the finally block below clears the flag on every exit.
             lock (this.synchLock)
             {
                 this.isProvisioning = true;
             }
+            try {
             logger.Info("ResourcePoolBase: Provision", "");
 
             int nRequested = request.Resources;
@@ -418,9 +419,11 @@ namespace Valdero.Runtime.Provisioning
             // The event fires outside synchLock, so handlers can call back into the pool without
             // blocking; isProvisioning is still true while they run.
             this.FireProvisionEvent(request, response);
+            } finally {
             lock (this.synchLock)
             {
                 this.isProvisioning = false;
+            }
             }
         }
 

@@ -380,9 +380,8 @@ namespace Valdero.Runtime.Provisioning
 				if (string.IsNullOrEmpty(resourceId) == false)
 				{
                     logger.Info("ResourcePoolManagerBase:OnProvisionCompleted:Associating resource "+resourceId+" to pool "+pool);
-					// Dictionary Add throws if the same resource identifier is reported twice, and
-					// the ping and the event below are then skipped.
-					this.resourceMapping.Add(resourceId, pool);
+					// A released identifier that the pool hands out again maps to its pool anew.
+					this.resourceMapping[resourceId] = pool;
 				}
 			}
 

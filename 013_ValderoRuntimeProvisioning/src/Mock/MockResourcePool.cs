@@ -30,7 +30,7 @@ namespace Valdero.Runtime.Provisioning.Mock
 
         private List<ResourcePoolItem> active = new List<ResourcePoolItem>();
 
-        public MockResourcePool(MockResourcePoolConfiguration mockConfig)
+        public MockResourcePool(MockResourcePoolConfiguration mockConfig) : base(mockConfig)
         {
             configuration = mockConfig;
         }
@@ -111,6 +111,7 @@ namespace Valdero.Runtime.Provisioning.Mock
                 MockResourcePoolItem mri = new MockResourcePoolItem(id, "MockItem #" + id, DateTime.Now,
                     ItemState.Running);
                 this.AddResourcePoolItem(mri);
+                active.Add(mri);
                 ids.Add(mri.Id);
             }
             return ids;
@@ -121,12 +122,13 @@ namespace Valdero.Runtime.Provisioning.Mock
         /// </summary>
         /// <param name="resources">A list of resources.</param>
         /// <returns>A list of reallocated resource identifiers.</returns>
-        protected virtual List<string> ReallocateResources(List<ResourcePoolItem> resources)
+        protected override List<string> ReallocateResources(List<ResourcePoolItem> resources)
         {
             var reallocatedResources = new List<string>();
             foreach (var item in resources)
             {
                 this.RemoveReleasedResourcePoolItem(item.Id);
+                this.active.Add(item);
                 reallocatedResources.Add(item.Id);
             }
 
@@ -139,7 +141,7 @@ namespace Valdero.Runtime.Provisioning.Mock
         /// </summary>
         /// <param name="provisionedIds">The identifiers composing the provisioning response..</param>
         /// <param name="reallocatedIds">The identifiers of reallocated failed resources.</param>
-        protected virtual void RollbackProvision(List<string> provisionedIds, List<string> reallocatedIds)
+        protected override void RollbackProvision(List<string> provisionedIds, List<string> reallocatedIds)
         {
             // The index is stepped back after RemoveAt so the item that shifts into the removed
             // slot is still checked.

@@ -171,9 +171,7 @@ namespace Valdero.Scheduling.Runtime
         {
             try
             {
-                // This log line dereferences TaskFinished before the null check, so with no
-                // subscribers it throws and the event is reported only as a warning.
-                logger.Info("FireTaskFinished:TaskFinished:" + TaskFinished + " " + TaskFinished.GetType());
+                logger.Info("FireTaskFinished:TaskFinished:" + TaskFinished);
                 if (TaskFinished != null)
                 {
                     TaskFinished(this, new TaskEventArgs(resourceId, taskId));

@@ -150,7 +150,7 @@ namespace Valdero.Scheduling.Service
 		{
 			if (this.status == ServiceStatus.Running)
 			{
-				Wrap( ServiceStatus.Starting, ServiceStatus.Running,
+				Wrap( ServiceStatus.Stopping, ServiceStatus.Stopped,
 					"{0} Service has been stopped.",
 					"{0} Could not stop the service.",
 					new ServiceOperationCallback(this.DoStop));
@@ -161,7 +161,7 @@ namespace Valdero.Scheduling.Service
 		{
 			if (this.status == ServiceStatus.Running)
 			{
-				Wrap( ServiceStatus.Starting, ServiceStatus.Running,
+				Wrap( ServiceStatus.Pausing, ServiceStatus.Paused,
 					"{0} Service has been paused.",
 					"{0} Could not pause the service.",
 					new ServiceOperationCallback(this.DoPause));
@@ -172,7 +172,7 @@ namespace Valdero.Scheduling.Service
 		{
 			if (this.status == ServiceStatus.Paused)
 			{
-				Wrap( ServiceStatus.Starting, ServiceStatus.Running,
+				Wrap( ServiceStatus.Resuming, ServiceStatus.Running,
 					"{0} Service has been resumed.",
 					"{0} Could not resume the service.",
 					new ServiceOperationCallback(this.DoContinue));
