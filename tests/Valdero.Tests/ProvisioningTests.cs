@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Valdero.Provisioning;
+using Valdero.Runtime.Provisioning;
+using Valdero.Runtime.Provisioning.Mock;
+using Xunit;
+
+namespace Valdero.Tests
+{
+    /// <summary>
+    /// The resource pool manager serving provision and release requests from a mock pool, as the
+    /// provisioning service uses it.
+    /// </summary>
+    public class ProvisioningTests
+    {
+        private sealed class Manager : IDisposable
+        {
+            private readonly List<ProvisionResponse> responses = new List<ProvisionResponse>();
+
+            public Manager(int maximumSize)
+            {
+                MockResourcePoolConfiguration configuration = new MockResourcePoolConfiguration();
+                configuration.Name = "mock";
+                configuration.MaximumSize = maximumSize;
+                this.Pool = new MockResourcePool(configuration);
+                this.PoolManager = new ResourcePoolManager();
+                this.PoolManager.ResourcePools.Add(this.Pool);
+                this.PoolManager.Init(new Dictionary<string, string>
+                {
+                    { "IndexServerUri", "tcp://127.0.0.1:9090/Valdero" }, { "ContainerIP", "127.0.0.1" }, { "ContainerPort", "9090" }
+                });
+                this.PoolManager.ProvisionCompleted += this.OnResponse;
+                this.PoolManager.ProvisionFailed += this.OnResponse;
+            }
+
+            public MockResourcePool Pool { get; private set; }
+
+            public ResourcePoolManager PoolManager { get; private set; }
+
+            private void OnResponse(object sender, ProvisionEventArgs e)
+            {
+                lock (responses)
+                {
+                    responses.Add(e.Response);
+                    Monitor.PulseAll(responses);
+                }
+            }
+
+            /// <summary>Asks for resources and waits for the asynchronous answer.</summary>
+            public ProvisionResponse Provision(int resources)
+            {
+                ProvisionRequest request = new ProvisionRequest();
+                request.Resources = resources;
+                lock (responses)
+                {
+                    int seen = responses.Count;
+                    PoolManager.Provision(request);
+                    while (responses.Count == seen)
+                    {
+                        Assert.True(Monitor.Wait(responses, 10000), "no provision response");
+                    }
+                    Assert.Equal(request.RequestId, responses[seen].RequestId);
+                    return responses[seen];
+                }
+            }
+
+            public void Dispose()
+            {
+                PoolManager.Shutdown();
+            }
+        }
+
+        private static List<string> ActiveIds(MockResourcePool pool)
+        {
+            return new List<ResourcePoolItem>(pool.List()).ConvertAll(delegate(ResourcePoolItem i) { return i.Id; });
+        }
+
+        [Fact]
+        public void ManagerGrantsFromThePoolAndReleasedResourcesAreGrantedAgain()
+        {
+            using (Manager m = new Manager(3))
+            {
+                ProvisionResponse granted = m.Provision(2);
+                Assert.Equal(ProvisionRequestStatus.Succeeded, granted.Status);
+                Assert.Equal(2, granted.Resources.Length);
+                Assert.Equal(granted.Resources, ActiveIds(m.Pool));
+
+                m.PoolManager.Release(new[] { granted.Resources[0] });
+                Assert.Equal(new[] { granted.Resources[1] }, ActiveIds(m.Pool));
+
+                ProvisionResponse again = m.Provision(1);
+                Assert.Equal(ProvisionRequestStatus.Succeeded, again.Status);
+                Assert.Equal(new[] { granted.Resources[0] }, again.Resources);
+                Assert.Equal(2, ActiveIds(m.Pool).Count);
+            }
+        }
+
+        [Fact]
+        public void RequestBeyondThePoolSizeFailsWithQuotaExceededAndThePoolStaysAvailable()
+        {
+            using (Manager m = new Manager(1))
+            {
+                ProvisionResponse refused = m.Provision(2);
+                Assert.Equal(ProvisionRequestStatus.Failed, refused.Status);
+                Assert.Equal(ProvisionFailure.QuotaExceeded, refused.Failure);
+                Assert.True(m.Pool.Available());
+
+                Assert.Equal(ProvisionRequestStatus.Succeeded, m.Provision(1).Status);
+                Assert.False(m.Pool.Available());
+            }
+        }
+    }
+}
