@@ -13,6 +13,6 @@ namespace Valdero.Provisioning
         Pending = 2,
         Fulfilled = Succeeded,
         Success = Succeeded,
-        Processed = 3
+        Processed = Succeeded
     }
 }
