@@ -62,7 +62,7 @@ namespace ValderoTaskDemo
     {
 
       Valdero.Logger.Start();
-      Configuration conf = Configuration.GetConfiguration("C:\\Users\\demo\\Desktop\\conf.xml");
+      Configuration conf = Configuration.GetConfiguration(args.Length > 0 ? args[0] : "C:\\Users\\demo\\Desktop\\conf.xml");
       conf.SingleSubmission = false;
       conf.ResubmitMode = ResubmitMode.ResubmitSame;
       conf.UseFileTransfer = false; 

@@ -6,7 +6,7 @@
 // refuses nodes past the licence) and sends the heartbeat of a worker to its index server,
 // starts the services and stops them on exit.
 //
-//   mono ValderoHost.exe <node configuration> [<services file>]
+//   mono ValderoHost.exe <node configuration> [<services file>, by default NAME.services.xml beside NAME.xml]
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -41,8 +41,7 @@ namespace Valdero.Runtime.Hosting
                 return 2;
             }
             Configuration config = Configuration.GetConfiguration(args[0]);
-            string servicesPath = args.Length > 1 ? args[1]
-                : Path.Combine(Path.GetDirectoryName(Path.GetFullPath(args[0])), "Services.xml");
+            string servicesPath = args.Length > 1 ? args[1] : Path.ChangeExtension(args[0], null) + ".services.xml";
             StartLogging(config.Id + ".log");
 
             List<IService> services = CreateServices(ConfigurationBase.FromFile(servicesPath));

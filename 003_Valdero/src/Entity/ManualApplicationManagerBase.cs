@@ -1422,10 +1422,11 @@ namespace Valdero.Entity
                         KillEventThread();
                     }
                 }
-                else
+                else if (!Environment.HasShutdownStarted)
                 {
                     // A dead event thread is cleared on a low-priority helper, so the caller does
-                    // not wait out the timeout.
+                    // not wait out the timeout. No thread can start once the runtime shuts down,
+                    // when the finalizer comes here.
                     Thread killEventThread = new Thread(KillEventThread);
                     killEventThread.Priority = ThreadPriority.BelowNormal;
                     killEventThread.Start();
