@@ -95,10 +95,12 @@ namespace Valdero.Tests
             }
             finally
             {
-                master.Kill();
-                if (worker != null)
+                foreach (Process node in new[] { master, worker })
                 {
-                    worker.Kill();
+                    if (node != null && !node.HasExited)
+                    {
+                        node.Kill();
+                    }
                 }
             }
         }
