@@ -63,6 +63,7 @@ namespace Valdero.MapReduce.Local
                         mapper.Map(mapEntry, emitter);
                     }
                 }
+                mapStream.Close();
             }
             finally
             {
@@ -117,9 +118,10 @@ namespace Valdero.MapReduce.Local
             // caller-supplied emitter receives only values.
             ReduceEmitDelegate Emitter = null;
             SeqMerger merger = new SeqMerger(inputs, comparator, converter);
+            // Merge gives null when no input holds a record; the output is then left empty.
             System.Collections.IDictionaryEnumerator enumerator = merger.Merge();
             ValuesEnumerator values = new ValuesEnumerator(enumerator, reduceKeyType, reduceValueType);
-            values.Reset();
+            if (enumerator != null) values.Reset();
             while (values.MoreKey())
             {
                 object key = values.CurrentKey;
@@ -135,7 +137,7 @@ namespace Valdero.MapReduce.Local
                 // Advances to the next key after the reducer has consumed this key's values.
                 values.NexKey();
             }
-            merger.Close();
+            if (enumerator != null) merger.Close();
             writer.Close();
             return taskID;
         }

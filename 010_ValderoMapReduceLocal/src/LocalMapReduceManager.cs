@@ -40,8 +40,8 @@ namespace Valdero.MapReduce.Local
         }
 
         /// <summary>
-        /// Runs the whole job synchronously; only an exception escaping the phases reports failure,
-        /// because individual task errors are logged and swallowed.
+        /// Runs the whole job synchronously; a task error is logged and then fails the job, so no
+        /// partial result is reported as complete.
         /// </summary>
         public override void SubmitApplication()
         {
@@ -76,8 +76,7 @@ namespace Valdero.MapReduce.Local
                 //description of result of reduce tasks
                 ReduceTaskResult[] results = new ReduceTaskResult[job.ReduceTasks.Count];
                 // Relies on the reduce dictionary keys being exactly 0..NumPartition-1, as
-                // CreateJob builds them; a task that failed is reported as Failed rather than
-                // dropping the job.
+                // CreateJob builds them; a task whose output was not stored is reported as Failed.
                 for (int i = 0; i < results.Length; i++)
                 {
                     ReduceTaskInfo reduceTask = job.ReduceTasks[i];
@@ -138,6 +137,7 @@ namespace Valdero.MapReduce.Local
         protected void ExecuteMapPhase(LocalJob job)
         {
             string outputServer = null;
+            String cwd = Environment.CurrentDirectory;
             foreach (MapTaskInfo task in job.MapTasks.Values)
             {
                 try
@@ -153,11 +153,12 @@ namespace Valdero.MapReduce.Local
                         Valdero.Entity.ApplicationManagerBase.logger.Warn(
                             string.Format("Error: [Map:{0}, {1}] <== Storage.", task.TaskID, localInput));
                     }
-                    // The engine looks for its outputs in the current directory while they are
-                    // uploaded from localDir, so both must refer to the same folder for uploads to
-                    // succeed.
+                    // The engine writes and finds its outputs in the current directory, so the task
+                    // runs with localDir as the current directory, where they are uploaded from.
+                    Environment.CurrentDirectory = localDir;
                     IList<String> outputs = LocalEngine.ExecuteMapTask(task.TaskID, localInput, job.Info.NumPartition,
                         typeof(M), typeof(C), mapReduceSetup);
+                    Environment.CurrentDirectory = cwd;
                     // Upload map outputs
                     foreach (String output in outputs)
                     {
@@ -181,14 +182,15 @@ namespace Valdero.MapReduce.Local
                             reducer.AddInput(fileID, outputServer);
                         }
                     }
-                    // The task folder is deleted only on success; after an error it stays until
-                    // CleanExecution removes the whole execution root.
+                    // The task folder is deleted only on success; after an error it stays behind.
                     Directory.Delete(localDir, true);
                 }
                 catch (Exception e)
                 {
+                    Environment.CurrentDirectory = cwd;
                     Valdero.Entity.ApplicationManagerBase.logger.Error(
                         string.Format("Error: [Map:{0}, Msg:{1}, Type:{2}]", task.TaskID, e.Message, e.GetType().FullName), e);
+                    throw;
                 }
             }
         }
@@ -200,14 +202,15 @@ namespace Valdero.MapReduce.Local
         protected void ExecuteReducePhase(LocalJob job)
         {
             String outputServer = "localhost";
+            String cwd = Environment.CurrentDirectory;
             foreach (ReduceTaskInfo task in job.ReduceTasks.Values)
             {
                 try
                 {
                     List<String> localInputs = new List<string>();
                     String localDir = GetTaskRoot(task.TaskID);
-                    //Download inputs
-                    foreach (KeyValuePair<String, String> input in task.InputFiles)
+                    //Download inputs; a partition no map task wrote to has none and gives an empty output
+                    foreach (KeyValuePair<String, String> input in task.InputFiles ?? new Dictionary<String, String>())
                     {
                         String localInput = Path.Combine(localDir, input.Key);
                         long length = storageClient.DownloadFile(input.Key, localInput, input.Value);
@@ -223,7 +226,9 @@ namespace Valdero.MapReduce.Local
                             localInputs.Add(localInput);
                         }
                     }
+                    Environment.CurrentDirectory = localDir;
                     String localOutput = LocalEngine.ExecuteReduceTask(task.TaskID, localInputs, typeof(R),mapReduceSetup);
+                    Environment.CurrentDirectory = cwd;
                     //Store the output file in storage.
                     outputServer = GetOutputServer(task.TaskID);
                     String localOutputFile = Path.Combine(localDir, localOutput);
@@ -246,8 +251,10 @@ namespace Valdero.MapReduce.Local
                 }
                 catch (Exception e)
                 {
+                    Environment.CurrentDirectory = cwd;
                     Valdero.Entity.ApplicationManagerBase.logger.Error(
                         String.Format("Error: [Reduce:{0}, Msg:{1}, Type:{2}]", task.TaskID, e.Message, e.GetType().FullName), e);
+                    throw;
                 }
             }
         }
@@ -268,7 +275,7 @@ namespace Valdero.MapReduce.Local
 
         private String GetTaskRoot(String taskID)
         {
-            String taskdir = Path.Combine(executionRoot, taskID);
+            String taskdir = Path.GetFullPath(Path.Combine(executionRoot, taskID));
             if (!Directory.Exists(taskdir))
             {
                 Directory.CreateDirectory(taskdir);

@@ -198,7 +198,7 @@ namespace Valdero.MapReduce.Internal
                 string logfile = mapReduceSetup["LogFile"];
                 if(null == logfile)
                 {
-                    mapReduceSetup["LogFile"] = DefaultLogFile;
+                    mapReduceSetup.Add(new Property("LogFile", DefaultLogFile));
                 }
             }
             else

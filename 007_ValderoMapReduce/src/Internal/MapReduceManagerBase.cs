@@ -62,6 +62,7 @@ namespace Valdero.MapReduce.Internal
         {
             if (null != this.configuration)
             {
+                base.Initialize();
                 // Configuration is set up before the storage client, so the client can read the
                 // MapReduce settings.
                 this.InitConfiguration();
@@ -115,10 +116,9 @@ namespace Valdero.MapReduce.Internal
                     new Property("SynchReduce", true));
                 this.mapReduceSetup.Add(
                     new Property("UseCombiner", false));
-                // This key is "FetchResult", which is the key the job-end handlers read.
-                // MapReduceApplicationBase writes "FetchResults".
+                // The job-end handlers read this key, which MapReduceApplicationBase also writes.
                 this.mapReduceSetup.Add(
-                    new Property("FetchResult", true));
+                    new Property("FetchResults", true));
                 this.mapReduceSetup.Add(
                     new Property("IsInputReady", false));
                 // One partition by default here, while the application class defaults to ten.
@@ -379,7 +379,7 @@ namespace Valdero.MapReduce.Internal
 
             // Partial outputs are fetched even though the job failed.
             bool isfetch =
-                this.mapReduceSetup.GetBoolean("FetchResult");
+                this.mapReduceSetup.GetBoolean("FetchResults");
 
             Exception error = null;
             ApplicationEventArgs args = null;
@@ -410,9 +410,7 @@ namespace Valdero.MapReduce.Internal
                     elapsed, ce, outfiles);
             }
 
-            // Error fires before Finished, and both receive the same arguments.
-            this.FireApplicationError(args);
-
+            // The application ends on this one event; the error travels in the arguments.
             this.FireApplicationFinished(args);
         }
 
@@ -430,7 +428,7 @@ namespace Valdero.MapReduce.Internal
             IList<string> outfiles = null;
             Exception exception = null;
             bool isfetch =
-                this.mapReduceSetup.GetBoolean("FetchResult");
+                this.mapReduceSetup.GetBoolean("FetchResults");
             if (isfetch)
             {
                 outfiles = this.DownloadOutputFiles(
