@@ -25,7 +25,13 @@ namespace Valdero {
             this.listener.Start();
             this.listen = true;
             while (this.listen) {
-                TcpClient tcpClient = this.listener.AcceptTcpClient();
+                TcpClient tcpClient;
+                try {
+                    tcpClient = this.listener.AcceptTcpClient();
+                } catch (SocketException) {
+                    // Stop closes the listener, which ends a pending accept.
+                    break;
+                }
                 Thread internalThread = new Thread(new ParameterizedThreadStart(this.MessageHandler));
                 internalThread.Start(tcpClient);
             }
@@ -53,6 +59,6 @@ namespace Valdero {
         private const int ReceiveBufferSize = 4096;
         private bool listen;
         private TcpListener listener;
-        private EventHandler<MessageArgs> OnReceive;
+        public event EventHandler<MessageArgs> OnReceive;
     }
 }

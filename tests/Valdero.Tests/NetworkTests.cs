@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Threading;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using Xunit;
@@ -23,27 +24,23 @@ namespace Valdero.Tests
         }
 
         [Fact]
-        public async Task Probe_And_ValderoTcpClient_OnLoopback()
+        public void Probe_And_ValderoTcpClientToListener_OnLoopback()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            var ep = (IPEndPoint)free.LocalEndpoint;
+            free.Stop();
+            var listener = new ValderoTcpListener(ep);
+            var received = new TaskCompletionSource<IDictionary<string, string>>();
+            listener.OnReceive += (s, e) => { if (e.Properties != null) received.TrySetResult(e.Properties); };  // a probe sends nothing
             listener.Start();
-            var ep = (IPEndPoint)listener.LocalEndpoint;
             try
             {
+                for (int i = 0; i < 50 && !NetworkUtil.Probe("127.0.0.1", ep.Port); i++) Thread.Sleep(100);
                 Assert.True(NetworkUtil.Probe("127.0.0.1", ep.Port));
-                listener.AcceptTcpClient().Close();
-                Task<byte[]> receive = Task.Run(() =>
-                {
-                    using (TcpClient c = listener.AcceptTcpClient())
-                    using (var ms = new MemoryStream())
-                    {
-                        c.GetStream().CopyTo(ms);          // client closes after sending
-                        return ms.ToArray();
-                    }
-                });
                 new ValderoTcpClient(ep).Send(new Dictionary<string, string> { { "cmd", "stop" } });
-                Assert.Same(receive, await Task.WhenAny(receive, Task.Delay(10000)));
-                Assert.Equal("stop", ((IDictionary<string, string>)IOUtil.Deserialize(await receive))["cmd"]);
+                Assert.True(received.Task.Wait(10000));
+                Assert.Equal("stop", received.Task.Result["cmd"]);
             }
             finally { listener.Stop(); }
             Assert.False(NetworkUtil.Probe(IPAddress.Loopback, ep.Port));
