@@ -53,15 +53,15 @@ namespace Valdero.Entity
     }
 
     /// <summary>
-    /// Asks the storage service for a ticket to the storage of an application.
+    /// A request to the storage service about the ticket of an application.
     /// </summary>
     [Serializable]
-    public class ApplicationTicketCreationMessage : Message
+    public abstract class ApplicationTicketRequestMessage : Message
     {
         private readonly string applicationId;
         private readonly FileTransferSource source;
 
-        public ApplicationTicketCreationMessage(string sourceService, string applicationId, FileTransferSource source, byte[] securityToken)
+        protected ApplicationTicketRequestMessage(string sourceService, string applicationId, FileTransferSource source, byte[] securityToken)
             : base(sourceService, Constants.StorageService)
         {
             this.applicationId = applicationId;
@@ -81,30 +81,26 @@ namespace Valdero.Entity
     }
 
     /// <summary>
+    /// Asks the storage service for a ticket to the storage of an application.
+    /// </summary>
+    [Serializable]
+    public class ApplicationTicketCreationMessage : ApplicationTicketRequestMessage
+    {
+        public ApplicationTicketCreationMessage(string sourceService, string applicationId, FileTransferSource source, byte[] securityToken)
+            : base(sourceService, applicationId, source, securityToken)
+        {
+        }
+    }
+
+    /// <summary>
     /// Asks the storage service for the ticket of an application created before.
     /// </summary>
     [Serializable]
-    public class RestoreApplicationTicketMessage : Message
+    public class RestoreApplicationTicketMessage : ApplicationTicketRequestMessage
     {
-        private readonly string applicationId;
-        private readonly FileTransferSource source;
-
         public RestoreApplicationTicketMessage(string sourceService, string applicationId, FileTransferSource source, byte[] securityToken)
-            : base(sourceService, Constants.StorageService)
+            : base(sourceService, applicationId, source, securityToken)
         {
-            this.applicationId = applicationId;
-            this.source = source;
-            SecurityToken = securityToken;
-        }
-
-        public string ApplicationId
-        {
-            get { return applicationId; }
-        }
-
-        public FileTransferSource Source
-        {
-            get { return source; }
         }
     }
 
@@ -145,17 +141,17 @@ namespace Valdero.Entity
     }
 
     /// <summary>
-    /// Asks the storage service to bring remote files of a work unit into its buckets.
+    /// A request to the storage service about the remote files of a work unit.
     /// </summary>
     [Serializable]
-    public class ImportRemoteFilesMessage : Message
+    public abstract class RemoteFilesMessage : Message
     {
         private readonly string applicationId;
         private readonly string workUnitId;
         private readonly IList<FileData> files;
         private readonly PropertyGroup storageBuckets;
 
-        public ImportRemoteFilesMessage(string sourceService, string applicationId, string workUnitId,
+        protected RemoteFilesMessage(string sourceService, string applicationId, string workUnitId,
             IList<FileData> files, PropertyGroup storageBuckets)
             : base(sourceService, Constants.StorageService)
         {
@@ -187,44 +183,28 @@ namespace Valdero.Entity
     }
 
     /// <summary>
+    /// Asks the storage service to bring remote files of a work unit into its buckets.
+    /// </summary>
+    [Serializable]
+    public class ImportRemoteFilesMessage : RemoteFilesMessage
+    {
+        public ImportRemoteFilesMessage(string sourceService, string applicationId, string workUnitId,
+            IList<FileData> files, PropertyGroup storageBuckets)
+            : base(sourceService, applicationId, workUnitId, files, storageBuckets)
+        {
+        }
+    }
+
+    /// <summary>
     /// Asks the storage service to send files of a work unit out to their remote locations.
     /// </summary>
     [Serializable]
-    public class ExportRemoteFilesMessage : Message
+    public class ExportRemoteFilesMessage : RemoteFilesMessage
     {
-        private readonly string applicationId;
-        private readonly string workUnitId;
-        private readonly IList<FileData> files;
-        private readonly PropertyGroup storageBuckets;
-
         public ExportRemoteFilesMessage(string sourceService, string applicationId, string workUnitId,
             IList<FileData> files, PropertyGroup storageBuckets)
-            : base(sourceService, Constants.StorageService)
+            : base(sourceService, applicationId, workUnitId, files, storageBuckets)
         {
-            this.applicationId = applicationId;
-            this.workUnitId = workUnitId;
-            this.files = files;
-            this.storageBuckets = storageBuckets;
-        }
-
-        public string ApplicationId
-        {
-            get { return applicationId; }
-        }
-
-        public string WorkUnitId
-        {
-            get { return workUnitId; }
-        }
-
-        public IList<FileData> Files
-        {
-            get { return files; }
-        }
-
-        public PropertyGroup StorageBuckets
-        {
-            get { return storageBuckets; }
         }
     }
 }
