@@ -98,8 +98,8 @@ namespace Valdero.Threading
                     throw new InvalidOperationException("Cannot start a thread which is already in running state!");
                 }
                 
-                manager.SubmitWorkUnit(this);
                 State = WorkUnitState.Submitted;
+                manager.SubmitWorkUnit(this);
             }
             catch
             {
