@@ -17,7 +17,7 @@ namespace Valdero.Persistence
 	{
 		#region Private members
 
-		private object syncLock = new object();
+		private static object syncLock = new object();
 		private string pool = WorkUnitStore;
 
 		#endregion
