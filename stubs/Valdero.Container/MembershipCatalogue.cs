@@ -84,7 +84,20 @@ namespace Valdero.Runtime
                     }
                     node.Connected = true;
                     node.LastPingTime = DateTime.Now;
-                    Save(node);
+                    NodeInfo known = GetMemberById(node.Id);
+                    if (known != null && known.Connected)
+                    {
+                        // A heartbeat of a connected node only refreshes it: the sinks hear of
+                        // joins, returns and silences, not of every heartbeat.
+                        lock (members)
+                        {
+                            members[node.Id] = node;
+                        }
+                    }
+                    else
+                    {
+                        Save(node);
+                    }
                 }
                 return new EmptyMessage();
             }
