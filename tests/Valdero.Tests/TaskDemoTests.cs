@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -10,11 +11,14 @@ using Xunit;
 namespace Valdero.Tests
 {
     /// <summary>
-    /// The task demo (001) run as its user runs it, against a master and a worker container.
+    /// Starts a master and a worker container (stubs/ValderoHost with its services files) on free
+    /// ports, each in its own temp directory.
     /// </summary>
-    public class TaskDemoTests : TempDirTest
+    public abstract class ContainerTest : TempDirTest
     {
-        private static readonly string Root = FindRoot();
+        protected static readonly string Root = FindRoot();
+        protected readonly StringBuilder MasterOut = new StringBuilder(), WorkerOut = new StringBuilder();
+        private readonly List<Process> nodes = new List<Process>();
 
         private static string FindRoot()
         {
@@ -35,7 +39,7 @@ namespace Valdero.Tests
             return port;
         }
 
-        private static Process Start(string exe, string args, string dir, StringBuilder output)
+        protected static Process Start(string exe, string args, string dir, StringBuilder output)
         {
             ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" " + args);
             info.WorkingDirectory = dir;
@@ -63,45 +67,66 @@ namespace Valdero.Tests
             return dir;
         }
 
-        [Fact]
-        public void DemoRunsItsTaskOnTheWorkerAndEnds()
+        /// <summary>
+        /// Starts the master, then the worker registered with it; gives the master's URI.
+        /// </summary>
+        protected string StartContainers()
         {
             string host = Path.Combine(Root, "stubs", "ValderoHost", "bin", "Debug", "ValderoHost.exe");
-            string demo = Path.Combine(Root, "001_ValderoTaskDemo", "bin", "Debug", "ValderoTaskDemo.exe");
             int masterPort = FreePort(), workerPort = FreePort();
             string masterUri = "tcp://127.0.0.1:" + masterPort + "/Valdero";
             string masterDir = Node("master", masterPort, null);
             string workerDir = Node("worker", workerPort, "<IndexServerUri>" + masterUri + "</IndexServerUri><Queue>1</Queue>");
-            string conf = File.ReadAllText(Path.Combine(Root, "001_ValderoTaskDemo", "conf.xml"))
-                .Replace("tcp://127.0.0.1:9090/Valdero", masterUri).Replace("value=\".\"", "value=\"" + T("") + "\"");
-            File.WriteAllText(T("conf.xml"), conf);
+            nodes.Add(Start(host, "master.xml", masterDir, MasterOut));
+            Thread.Sleep(2000);
+            nodes.Add(Start(host, "worker.xml", workerDir, WorkerOut));
+            return masterUri;
+        }
 
-            StringBuilder masterOut = new StringBuilder(), workerOut = new StringBuilder(), demoOut = new StringBuilder();
-            Process master = Start(host, "master.xml", masterDir, masterOut);
-            Process worker = null;
+        /// <summary>
+        /// Kills the containers still running.
+        /// </summary>
+        protected void StopContainers()
+        {
+            foreach (Process node in nodes)
+            {
+                if (!node.HasExited)
+                {
+                    node.Kill();
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The task demo (001) run as its user runs it, against a master and a worker container.
+    /// </summary>
+    public class TaskDemoTests : ContainerTest
+    {
+        [Fact]
+        public void DemoRunsItsTaskOnTheWorkerAndEnds()
+        {
+            string demo = Path.Combine(Root, "001_ValderoTaskDemo", "bin", "Debug", "ValderoTaskDemo.exe");
+            StringBuilder demoOut = new StringBuilder();
             try
             {
-                Thread.Sleep(2000);
-                worker = Start(host, "worker.xml", workerDir, workerOut);
+                string masterUri = StartContainers();
+                string conf = File.ReadAllText(Path.Combine(Root, "001_ValderoTaskDemo", "conf.xml"))
+                    .Replace("tcp://127.0.0.1:9090/Valdero", masterUri).Replace("value=\".\"", "value=\"" + T("") + "\"");
+                File.WriteAllText(T("conf.xml"), conf);
                 Process client = Start(demo, "\"" + T("conf.xml") + "\"", T(""), demoOut);
                 bool ended = client.WaitForExit(120000);
                 client.WaitForExit();
                 string output = demoOut.ToString();
-                Assert.True(ended && client.ExitCode == 0, output + masterOut + workerOut);
+                Assert.True(ended && client.ExitCode == 0, output + MasterOut + WorkerOut);
                 Assert.Contains("WorkUnit Finished", output);
                 Assert.Contains("hostname : " + Dns.GetHostName(), output);
                 Assert.Contains("Application Finished", output);
-                Assert.Contains("ExecutionService: completed execution", workerOut.ToString());
+                Assert.Contains("ExecutionService: completed execution", WorkerOut.ToString());
             }
             finally
             {
-                foreach (Process node in new[] { master, worker })
-                {
-                    if (node != null && !node.HasExited)
-                    {
-                        node.Kill();
-                    }
-                }
+                StopContainers();
             }
         }
     }
