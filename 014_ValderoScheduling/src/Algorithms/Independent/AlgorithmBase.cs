@@ -119,8 +119,17 @@ namespace Valdero.Scheduling.Algorithms.Independent
                 }
                 catch (Exception ex)
                 {
+                    // A pass ends this way when nothing is queued (the queues throw when empty).
+                    // The loop waits again unless work came in meanwhile: the check and the reset
+                    // hold the lock that adding tasks and freeing resources take.
                     _logger.Debug("Scheduling pass ended by " + ex.GetType().Name + ": " + ex.Message);
-                    canSchedule.Reset();
+                    lock (synchLock)
+                    {
+                        if (TasksInQueue == 0 || !HaveFreeResources())
+                        {
+                            canSchedule.Reset();
+                        }
+                    }
                 }
             }
         }
