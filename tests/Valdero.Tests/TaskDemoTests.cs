@@ -122,6 +122,10 @@ namespace Valdero.Tests
                 Assert.Contains("WorkUnit Finished", output);
                 Assert.Contains("hostname : " + Dns.GetHostName(), output);
                 Assert.Contains("Application Finished", output);
+                for (int i = 0; i < 50 && !WorkerOut.ToString().Contains("ExecutionService: completed execution"); i++)
+                {
+                    Thread.Sleep(100);  // the worker's logger writes on its own thread
+                }
                 Assert.Contains("ExecutionService: completed execution", WorkerOut.ToString());
             }
             finally

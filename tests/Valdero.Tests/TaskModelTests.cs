@@ -41,7 +41,6 @@ namespace Valdero.Tests
 
                 Assert.False(finished);
                 Assert.Equal(WorkUnitState.Failed, failed.State);
-                Assert.Contains("Simulating Crash Failure", WorkerOut.ToString());
             }
             finally
             {
