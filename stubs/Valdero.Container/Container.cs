@@ -79,17 +79,6 @@ namespace Valdero.Runtime
         }
 
         /// <summary>
-        /// Gets the services hosted on this node.
-        /// </summary>
-        public static IList<IService> GetServices()
-        {
-            lock (services)
-            {
-                return new List<IService>(services.Values);
-            }
-        }
-
-        /// <summary>
         /// Tells whether the service is hosted on this node and running.
         /// </summary>
         public static bool IsServiceAvailable(string serviceName)
@@ -104,18 +93,6 @@ namespace Valdero.Runtime
         public static void BecomeActiveMaster()
         {
             EventHandler handler = OnActiveMaster;
-            if (handler != null)
-            {
-                handler(null, EventArgs.Empty);
-            }
-        }
-
-        /// <summary>
-        /// Tells the services that this node is a passive master.
-        /// </summary>
-        public static void BecomePassiveMaster()
-        {
-            EventHandler handler = OnPassiveMaster;
             if (handler != null)
             {
                 handler(null, EventArgs.Empty);

@@ -84,6 +84,21 @@ namespace Valdero.Tests
         }
 
         /// <summary>
+        /// Starts the containers and gives the configuration of a client of their master.
+        /// </summary>
+        protected Valdero.Entity.Configuration StartContainersForClient()
+        {
+            Valdero.Entity.Configuration configuration = new Valdero.Entity.Configuration();
+            configuration.SchedulerUri = new Uri(StartContainers());
+            configuration.UserCredential = new Valdero.Security.UserCredentials("demo", "demo");
+            configuration.UseFileTransfer = false;
+            configuration.SingleSubmission = false;
+            configuration.PollingTime = 200;
+            configuration.Workspace = Dir;
+            return configuration;
+        }
+
+        /// <summary>
         /// Kills the containers still running.
         /// </summary>
         protected void StopContainers()

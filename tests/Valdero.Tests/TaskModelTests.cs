@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using Valdero.Entity;
-using Valdero.Security;
 using Valdero.Tasks;
 using Valdero.Tasks.BaseTasks;
 using Xunit;
@@ -19,13 +18,7 @@ namespace Valdero.Tests
         {
             try
             {
-                Configuration configuration = new Configuration();
-                configuration.SchedulerUri = new Uri(StartContainers());
-                configuration.UserCredential = new UserCredentials("demo", "demo");
-                configuration.UseFileTransfer = false;
-                configuration.SingleSubmission = false;
-                configuration.PollingTime = 200;
-                configuration.Workspace = Dir;
+                Configuration configuration = StartContainersForClient();
                 ValderoApplication<ValderoTask, TaskManager> app =
                     new ValderoApplication<ValderoTask, TaskManager>("failing", configuration);
                 ManualResetEvent ended = new ManualResetEvent(false);

@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using Valdero.Entity;
-using Valdero.Security;
 using Valdero.Threading;
 using Xunit;
 
@@ -35,13 +34,7 @@ namespace Valdero.Tests
         {
             try
             {
-                Configuration configuration = new Configuration();
-                configuration.SchedulerUri = new Uri(StartContainers());
-                configuration.UserCredential = new UserCredentials("demo", "demo");
-                configuration.UseFileTransfer = false;
-                configuration.SingleSubmission = false;
-                configuration.PollingTime = 200;
-                configuration.Workspace = Dir;
+                Configuration configuration = StartContainersForClient();
                 ValderoApplication<ValderoThread, ThreadManager> app =
                     new ValderoApplication<ValderoThread, ThreadManager>("threads", configuration);
                 Work work = new Work();

@@ -34,24 +34,6 @@ namespace Valdero.Reservation
     [Serializable]
     public class VirtualSlot
     {
-        private readonly string nodeId;
-        private readonly TimeSlot slot;
-
-        public VirtualSlot(string nodeId, TimeSlot slot)
-        {
-            this.nodeId = nodeId;
-            this.slot = slot;
-        }
-
-        public string NodeId
-        {
-            get { return nodeId; }
-        }
-
-        public TimeSlot Slot
-        {
-            get { return slot; }
-        }
     }
 
     /// <summary>
@@ -93,18 +75,11 @@ namespace Valdero.Reservation
     [Serializable]
     public class ReservationInfo
     {
-        private readonly string reservationId;
         private readonly TimeSlot slot;
 
-        public ReservationInfo(string reservationId, TimeSlot slot)
+        public ReservationInfo(TimeSlot slot)
         {
-            this.reservationId = reservationId;
             this.slot = slot;
-        }
-
-        public string ReservationId
-        {
-            get { return reservationId; }
         }
 
         public TimeSlot Slot
@@ -119,24 +94,6 @@ namespace Valdero.Reservation
     [Serializable]
     public class ReservationResponse
     {
-        private readonly string reservationId;
-        private readonly ResultCode result;
-
-        public ReservationResponse(string reservationId, ResultCode result)
-        {
-            this.reservationId = reservationId;
-            this.result = result;
-        }
-
-        public string ReservationId
-        {
-            get { return reservationId; }
-        }
-
-        public ResultCode Result
-        {
-            get { return result; }
-        }
     }
 
     /// <summary>
@@ -145,38 +102,6 @@ namespace Valdero.Reservation
     [Serializable]
     public class ExecutionRecord
     {
-        private readonly string reservationId;
-        private readonly string workUnitId;
-        private readonly string model;
-        private readonly TimeSlot slot;
-
-        public ExecutionRecord(string reservationId, string workUnitId, string model, TimeSlot slot)
-        {
-            this.reservationId = reservationId;
-            this.workUnitId = workUnitId;
-            this.model = model;
-            this.slot = slot;
-        }
-
-        public string ReservationId
-        {
-            get { return reservationId; }
-        }
-
-        public string WorkUnitId
-        {
-            get { return workUnitId; }
-        }
-
-        public string Model
-        {
-            get { return model; }
-        }
-
-        public TimeSlot Slot
-        {
-            get { return slot; }
-        }
     }
 
     /// <summary>

@@ -521,17 +521,7 @@ namespace Valdero.Scheduling.Algorithms.Independent
 
         private void OnTaskFinished(object sender, TaskEventArgs e)
         {
-            lock (synchLock)
-            {
-                Task task = Leave(e);
-                if (task != null)
-                {
-                    task.Status = TaskStatus.Completed;
-                    task.CompletionTime = DateTime.Now;
-                    PostProcessTask(task);
-                    Forget(task);
-                }
-            }
+            End(e, TaskStatus.Completed, false);
         }
 
         /// <summary>
@@ -540,42 +530,44 @@ namespace Valdero.Scheduling.Algorithms.Independent
         /// </summary>
         private void OnTaskFailed(object sender, TaskEventArgs e)
         {
-            lock (synchLock)
-            {
-                Task task = Leave(e);
-                if (task != null)
-                {
-                    task.Status = e.Preempted ? TaskStatus.Requeued : TaskStatus.Failed;
-                    PostProcessTask(task);
-                    EnqueTask(task);
-                }
-            }
+            End(e, e.Preempted ? TaskStatus.Requeued : TaskStatus.Failed, true);
         }
 
         private void OnTaskAborted(object sender, TaskEventArgs e)
         {
-            lock (synchLock)
-            {
-                Task task = Leave(e);
-                if (task != null)
-                {
-                    task.Status = TaskStatus.Aborted;
-                    PostProcessTask(task);
-                    Forget(task);
-                }
-            }
+            End(e, TaskStatus.Aborted, false);
         }
 
         private void OnTaskRequeued(object sender, TaskEventArgs e)
+        {
+            End(e, TaskStatus.Requeued, true);
+        }
+
+        /// <summary>
+        /// Takes the task of the event off its resource with its new status, then queues it again
+        /// or forgets it.
+        /// </summary>
+        private void End(TaskEventArgs e, TaskStatus status, bool requeue)
         {
             lock (synchLock)
             {
                 Task task = Leave(e);
                 if (task != null)
                 {
-                    task.Status = TaskStatus.Requeued;
+                    task.Status = status;
+                    if (status == TaskStatus.Completed)
+                    {
+                        task.CompletionTime = DateTime.Now;
+                    }
                     PostProcessTask(task);
-                    EnqueTask(task);
+                    if (requeue)
+                    {
+                        EnqueTask(task);
+                    }
+                    else
+                    {
+                        Forget(task);
+                    }
                 }
             }
         }
