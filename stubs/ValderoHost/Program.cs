@@ -92,29 +92,52 @@ namespace Valdero.Runtime.Hosting
 
         /// <summary>
         /// Creates the services the file names in its group "Services": a group a service, named
-        /// as the service, whose property "Type" is the type to create and whose other properties
-        /// set the service's properties of the same name (a type name for a property of a class
-        /// or interface type).
+        /// as the service, made as <see cref="Create"/> says. The properties of the file's group
+        /// "Security", if there is one, are the container's security settings.
         /// </summary>
         private static List<IService> CreateServices(ConfigurationBase servicesConfig)
         {
             List<IService> services = new List<IService>();
+            PropertyGroup security = servicesConfig["Security"];
+            if (security != null)
+            {
+                foreach (Property setting in security.Properties)
+                {
+                    Container.SecurityManager.Properties[setting.Name] = setting.Value;
+                }
+            }
             foreach (PropertyGroup group in servicesConfig["Services"].Groups)
             {
-                Type type = Type.GetType(group["Type"], true);
-                IService service = (IService)Activator.CreateInstance(type);
+                IService service = (IService)Create(group);
                 service.Name = group.Name;
-                foreach (Property setting in group.Properties)
-                {
-                    if (setting.Name != "Type")
-                    {
-                        PropertyInfo property = type.GetProperty(setting.Name);
-                        property.SetValue(service, ToValue(property.PropertyType, setting.Value), null);
-                    }
-                }
                 services.Add(service);
             }
             return services;
+        }
+
+        /// <summary>
+        /// Creates the object of the group's property "Type"; its other properties set the
+        /// object's properties of the same name (a type name for a property of a class or
+        /// interface type), and a nested group sets the property of its name to the object made
+        /// from that group in the same way.
+        /// </summary>
+        private static object Create(PropertyGroup group)
+        {
+            Type type = Type.GetType(group["Type"], true);
+            object instance = Activator.CreateInstance(type);
+            foreach (Property setting in group.Properties)
+            {
+                if (setting.Name != "Type")
+                {
+                    PropertyInfo property = type.GetProperty(setting.Name);
+                    property.SetValue(instance, ToValue(property.PropertyType, setting.Value), null);
+                }
+            }
+            foreach (PropertyGroup setting in group.Groups)
+            {
+                type.GetProperty(setting.Name).SetValue(instance, Create(setting), null);
+            }
+            return instance;
         }
 
         private static object ToValue(Type type, string value)

@@ -12,6 +12,7 @@ namespace Valdero.Provisioning
     /// service for requesting and releasing resource using the Web service protocol inherited from
     /// <see cref="DefaultServiceClient"/> class.
     /// </summary>
+    [Serializable]
     public class DefaultProvisioningClient : DefaultServiceClient, IProvisioningClient
     {
         /// <summary>

@@ -13,6 +13,7 @@ namespace Valdero.Runtime
     ///     </para>
     /// </remarks>
     /// <threadsafety static="true" instance="false"/>
+    [Serializable]
     public class ClientMessage : Message
     {
         #region Fields

@@ -54,7 +54,7 @@ namespace Valdero.Runtime
                         NodeInfo node = memberReply.Members[i];
                         try
                         {
-                            ClientMessage clientMessage = new ClientMessage();
+                            ClientMessage clientMessage = new ClientMessage(serviceName);
                             clientMessage.SecurityToken = securityToken;
                             Message clientReply = MessageDispatcher.SendMessage(clientName, node.Uri, clientMessage);
 
