@@ -55,28 +55,33 @@ namespace Valdero.Tests
             return process;
         }
 
-        private string Node(string name, int port, string extra)
+        /// <summary>
+        /// Writes a node's configuration (with the extra elements) and its services file, the one
+        /// in stubs/ValderoHost changed by the edit if one is given.
+        /// </summary>
+        private string Node(string name, int port, bool master, string extra, Func<string, string> edit)
         {
             string dir = Directory.CreateDirectory(T(name)).FullName;
-            string services = Path.Combine(Root, "stubs", "ValderoHost", name + ".services.xml");
-            File.Copy(services, Path.Combine(dir, name + ".services.xml"));
+            string services = File.ReadAllText(Path.Combine(Root, "stubs", "ValderoHost", name + ".services.xml"));
+            File.WriteAllText(Path.Combine(dir, name + ".services.xml"), edit == null ? services : edit(services));
             File.WriteAllText(Path.Combine(dir, name + ".xml"), "<?xml version=\"1.0\"?><Configuration><Id>" + name
                 + "</Id><HeartbeatInterval>1000</HeartbeatInterval><Port>" + port + "</Port><NodeType>"
-                + (extra == null ? "Master" : "Worker") + "</NodeType><PublicIP>127.0.0.1</PublicIP>"
-                + (extra ?? "") + "</Configuration>");
+                + (master ? "Master" : "Worker") + "</NodeType><PublicIP>127.0.0.1</PublicIP>"
+                + extra + "</Configuration>");
             return dir;
         }
 
         /// <summary>
-        /// Starts the master, then the worker registered with it; gives the master's URI.
+        /// Starts the master, then the worker registered with it; gives the master's URI. The
+        /// edits change the nodes' services files; the extra elements go into both configurations.
         /// </summary>
-        protected string StartContainers()
+        protected string StartContainers(Func<string, string> masterEdit = null, Func<string, string> workerEdit = null, string extra = "")
         {
             string host = Path.Combine(Root, "stubs", "ValderoHost", "bin", "Debug", "ValderoHost.exe");
             int masterPort = FreePort(), workerPort = FreePort();
             string masterUri = "tcp://127.0.0.1:" + masterPort + "/Valdero";
-            string masterDir = Node("master", masterPort, null);
-            string workerDir = Node("worker", workerPort, "<IndexServerUri>" + masterUri + "</IndexServerUri><Queue>1</Queue>");
+            string masterDir = Node("master", masterPort, true, extra, masterEdit);
+            string workerDir = Node("worker", workerPort, false, extra + "<IndexServerUri>" + masterUri + "</IndexServerUri><Queue>1</Queue>", workerEdit);
             nodes.Add(Start(host, "master.xml", masterDir, MasterOut));
             Thread.Sleep(2000);
             nodes.Add(Start(host, "worker.xml", workerDir, WorkerOut));
@@ -86,10 +91,10 @@ namespace Valdero.Tests
         /// <summary>
         /// Starts the containers and gives the configuration of a client of their master.
         /// </summary>
-        protected Valdero.Entity.Configuration StartContainersForClient()
+        protected Valdero.Entity.Configuration StartContainersForClient(Func<string, string> masterEdit = null, Func<string, string> workerEdit = null, string extra = "")
         {
             Valdero.Entity.Configuration configuration = new Valdero.Entity.Configuration();
-            configuration.SchedulerUri = new Uri(StartContainers());
+            configuration.SchedulerUri = new Uri(StartContainers(masterEdit, workerEdit, extra));
             configuration.UserCredential = new Valdero.Security.UserCredentials("demo", "demo");
             configuration.UseFileTransfer = false;
             configuration.SingleSubmission = false;
