@@ -300,9 +300,12 @@ namespace Valdero.MapReduce
                 }
                 else
                 {
-                    // Any reply other than a status ends polling for good, and waitEvent is never
-                    // signalled on this path.
+                    // Any reply other than a status ends polling for good: the job is reported
+                    // failed, so the application finishes.
                     ApplicationManagerBase.logger.Debug("MapReduceManager: Scheduler Error: {0}.", reply.ToString());
+                    ErrorMessage errorMsg = reply as ErrorMessage;
+                    this.HandleError(String.Format("Failed to query the application: {0}.",
+                        (errorMsg != null && errorMsg.Cause != null) ? errorMsg.Cause.Message : reply.ToString()));
                     // Break out of the loop
                     return; 
                 }

@@ -602,7 +602,8 @@ namespace Valdero.MapReduce.Execution
           // go through all active tasks to generate progress
           reportList.Clear ();
           string schedulerUri = null;
-          lock (taskDic) {
+          // jobDic before taskDic, the order RemoveJob takes them in (GetSchedulerUri takes jobDic).
+          lock (jobDic) lock (taskDic) {
             IDictionaryEnumerator ie = taskDic.GetEnumerator ();
             while (ie.MoveNext ()) {
               TaskInExecution task = (TaskInExecution) ie.Value;

@@ -161,7 +161,15 @@ namespace Valdero.MapReduce.Execution {
         /// </summary>
         private void Run() {
             string downloadInputFuilureReasons = null;
-            bool inputReady = PrepareInputs(out downloadInputFuilureReasons);
+            bool inputReady;
+            try {
+                inputReady = PrepareInputs(out downloadInputFuilureReasons);
+            }
+            catch(Exception ex) {
+                // Such as a reduce task without inputs: reported as failed, not thrown on this thread.
+                this.TaskFailed(ex);
+                return;
+            }
             if(!inputReady) {
                 // inputs could not be fetched.
                 this.InputsUnavailable(downloadInputFuilureReasons);

@@ -17,6 +17,11 @@ namespace Valdero.MapReduce.SimFTP
 		private string targetService;  // target managerNode name
 		private Logger logger = new Logger();
 		/// <summary>
+		/// Windows file sharing (the \\host\path share reached through mpr.dll) exists only on
+		/// Windows; elsewhere the nodes share one file system and copy to and from the server's path.
+		/// </summary>
+		private static readonly bool hasFileSharing = Environment.OSVersion.Platform == PlatformID.Win32NT;
+		/// <summary>
 		/// Setup SimFTP client by specifying owner's service/node info.
 		/// </summary>
 		/// <param name="ownerUri"></param>
@@ -59,7 +64,7 @@ namespace Valdero.MapReduce.SimFTP
 			if (uploadReply.IsPermitted)
 			{
 				string name;
-                bool isConnected = WindowsNetworking.HasNetworkConnection(
+                bool isConnected = !hasFileSharing || WindowsNetworking.HasNetworkConnection(
                     uploadReply.Host, uploadReply.Name, uploadReply.Passwd, out name);
 				if (!isConnected)
 				{
@@ -73,7 +78,7 @@ namespace Valdero.MapReduce.SimFTP
 				}
 				// here everything is ok to upload file
 
-				string destination = string.Format( @"\\{0}\{1}\{2}", 
+				string destination = !hasFileSharing ? System.IO.Path.Combine(uploadReply.Path, uploadReply.Name) : string.Format( @"\\{0}\{1}\{2}", 
 					uploadReply.Host, uploadReply.Path, uploadReply.Name );
 
 				try
@@ -138,7 +143,7 @@ namespace Valdero.MapReduce.SimFTP
 			if (downloadReply.IsPermitted)
 			{
 				string name;
-                bool isConnected =  WindowsNetworking.HasNetworkConnection(
+                bool isConnected =  !hasFileSharing || WindowsNetworking.HasNetworkConnection(
                     downloadReply.Host, downloadReply.Name, downloadReply.Passwd, out name);
 				if (!isConnected)
 				{
@@ -152,7 +157,7 @@ namespace Valdero.MapReduce.SimFTP
 				}
 				// here everything is ok to download file
 				
-				string remoteFile = string.Format( @"\\{0}\{1}\{2}", 
+				string remoteFile = !hasFileSharing ? System.IO.Path.Combine(downloadReply.Path, downloadReply.Name) : string.Format( @"\\{0}\{1}\{2}", 
 					downloadReply.Host, downloadReply.Path, downloadReply.Name);
 				try
 				{
