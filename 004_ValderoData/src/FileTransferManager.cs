@@ -400,7 +400,7 @@ namespace Valdero.Data
                 FileTransferItem item = remoteFiles[i];
                 FileData remoteFile = item.FileData;
 
-                string rootDirectory = Path.Combine(remoteFile.OwnerId, remoteFile.Type.ToString());
+                string rootDirectory = Path.Combine(remoteFile.OwnerId, remoteFile.Type == FileDataType.Input ? "Input" : "Output");
                 string remotePath = Path.Combine(rootDirectory, remoteFile.FileName);
 
                 string localPath = null;

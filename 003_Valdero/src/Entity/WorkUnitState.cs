@@ -99,12 +99,12 @@ namespace Valdero.Entity
         Cancelled = Aborted,
         ReSchedulable = ReScheduled,
         Scheduled = Queued,
+        RemoteInput = StagingIn,
         // States of the scheduler's own.
         Complete = 100,
         Paused,
         Unassigned,
         ForwardFailed,
-        RemoteInput,
         DispatchedWaitingForFiles,
         FailedWaitingForFiles,
         ReadyForDispatch

@@ -26,7 +26,7 @@ namespace Valdero.Data.Entity {
         SHARED_FILE = Shared,
         SharedData = Shared,
         SharedInput = Shared,
-        RemoteInput = 8,
+        RemoteInput = Input,
         TMP_SHARED_FILE = 16,
         WorkUnit = 32,
         DirectInput = 64,
@@ -64,7 +64,7 @@ namespace Valdero.Data.Entity {
         /// </summary>
         Optional = 4,
         LocalStorage = Local,
-        Remote = 8,
+        Remote = Local,
         Directory = 16,
         Required = 32
     }

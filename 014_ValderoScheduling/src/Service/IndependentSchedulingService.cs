@@ -315,12 +315,10 @@ namespace Valdero.Scheduling.Service
             byte[] securityToken = null;
 
             List<WorkUnitSubmissionInfo> workUnitInfos = new List<WorkUnitSubmissionInfo>();
+            String storageServer = null;
 
             foreach (WorkUnit unit in workUnits)
             {
-                // This is reset for every unit but only filled for the first, so later units get a
-                // null storage server.
-                String storageServer = null;
                 if (app == null)
                 {
                     DebugUtil.Debug(k, "AppId: " + unit.ApplicationId, k);

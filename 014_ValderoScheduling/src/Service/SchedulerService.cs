@@ -723,11 +723,13 @@ namespace Valdero.Scheduling.Service
 					{
 						// Try to get the WorkUnit from the store with no files and change its state
 						WorkUnit wu = this.ApplicationStore.GetWorkUnit(ownerId, false, true);
+						if (wu != null)
+						{
+							this.SetFileDataReady(file, fileTransferMessage.StorageServer);
+						}
 						if ( wu != null && (wu.State == WorkUnitState.DispatchedWaitingForFiles || 
 							wu.State == WorkUnitState.FailedWaitingForFiles) )
 						{
-							this.SetFileDataReady(file, fileTransferMessage.StorageServer);
-
 							if (fileTransferMessage.FileType == FileDataType.ExecutableInput) 
 							{
 								// It just received its executable
@@ -761,6 +763,7 @@ namespace Valdero.Scheduling.Service
 					logger.Info("{0}: {1}", this.schedulingHandler.ExecutorServiceName, reason);						
 					Message notFound = new ErrorMessage(SchedulingHandler.SchedulerServiceName,
 						fileTransferMessage.SourceService, reason);
+					DebugUtil.ExitLock(debug);
 					return notFound;
 				}
 				DebugUtil.ExitLock(debug);
