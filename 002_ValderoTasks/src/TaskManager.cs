@@ -4,6 +4,7 @@ using Valdero.Entity;
 using System.IO;
 using System.Net;
 using System.Diagnostics;
+using Valdero.Tasks.BaseTasks;
 
 namespace Valdero.Tasks
 {
@@ -105,7 +106,22 @@ namespace Valdero.Tasks
             Stopwatch sw = Stopwatch.StartNew();
             List<String> assemblies = GetAssembliesToExclude();
             assemblies.Add(typeof(ITask).Assembly.FullName);
-            deps = ReflectionUtil.WrapDependencies(((ValderoTask)(workUnit)).UserTask.GetType(), assemblies.ToArray());
+            // The assemblies of the task's type and of the tasks a composite holds, each once.
+            List<ITask> tasks = new List<ITask>();
+            tasks.Add(((ValderoTask)(workUnit)).UserTask);
+            for (int i = 0; i < tasks.Count; i++)
+            {
+                CompositeTask composite = tasks[i] as CompositeTask;
+                if (composite != null)
+                {
+                    tasks.AddRange(composite.Tasks);
+                }
+                foreach (ModuleDependency dependency in ReflectionUtil.WrapDependencies(tasks[i].GetType(), assemblies.ToArray()))
+                {
+                    deps.Add(dependency);
+                    assemblies.Add(dependency.AssemblyFullName);
+                }
+            }
             sw.Stop();
             return deps;
         }

@@ -490,6 +490,12 @@ namespace Valdero.Execution {
             }
             catch (Exception ex)
             {
+                if (ex is ThreadAbortException)
+                {
+                    // Mono raises the abort again inside this block: reset it, so that the status
+                    // below is made and sent.
+                    Thread.ResetAbort();
+                }
                 // try to upload the standard files
                 try
                 {

@@ -2,9 +2,10 @@
 // program does the host's part and no more: it reads the node configuration (012
 // Valdero.Runtime.Configuration) and a file naming the services to host with their settings,
 // fills the Valdero.Runtime.Container facade, publishes the node's message handler over .NET
-// Remoting, hosts the membership catalogue and the licence service on a master (the catalogue
-// refuses nodes past the licence) and sends the heartbeat of a worker to its index server,
-// starts the services and stops them on exit.
+// Remoting (in the secure channel when the configuration says SecureCommunications), hosts the
+// membership catalogue and the licence service on a master (the catalogue refuses nodes past the
+// licence) and sends the heartbeat of a worker to its index server, starts the services and stops
+// them on exit.
 //
 //   mono ValderoHost.exe <node configuration> [<services file>, by default NAME.services.xml beside NAME.xml]
 using System;
@@ -22,6 +23,8 @@ using System.Threading;
 using Valdero.Licensing;
 using Valdero.Runtime.Common;
 using Valdero.Runtime.Membership;
+using Valdero.Security;
+using Valdero.Security.Authentication;
 
 namespace Valdero.Runtime.Hosting
 {
@@ -64,7 +67,12 @@ namespace Valdero.Runtime.Hosting
             }
 
             MessageDispatcher.LogMessages = config.LogMessages;
-            MessageDispatcher.Configure(config.SecureCommunications, node.Uri);
+            if (config.SecureCommunications)
+            {
+                SecureChannel(Container.SecurityManager.Properties["SharedAuthenticationKey"]);
+            }
+            // Mono refuses Remoting's ensureSecurity on a tcp channel; the secure channel above encrypts.
+            MessageDispatcher.Configure(config.SecureCommunications && Type.GetType("Mono.Runtime") == null, node.Uri);
             MessageDispatcher.MessageStore = new InMemoryMessageStore();
             Publish(node);
 
@@ -88,6 +96,21 @@ namespace Valdero.Runtime.Hosting
             exit.WaitOne();
             Shutdown();
             return 0;
+        }
+
+        /// <summary>
+        /// Turns the secure channel on: every message travels encrypted by AES under the shared key
+        /// (Base64 of 16, 24 or 32 bytes) with a MAC made under the same key.
+        /// </summary>
+        private static void SecureChannel(string sharedKey)
+        {
+            byte[] key = Convert.FromBase64String(sharedKey);
+            AESChannelEncryptorFactory factory = new AESChannelEncryptorFactory();
+            factory.Key = key;
+            ChannelEncryptorFactory.DefaultChannelEncryptorFactory = factory;
+            MACAuthenticator.SharedKey = key;
+            SecureChannelHandler.SecureChannelEnabled = true;
+            MessageDispatcher.AuthenticationType = AuthenticationType.SharedSecretKey;
         }
 
         /// <summary>

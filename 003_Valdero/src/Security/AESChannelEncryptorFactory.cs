@@ -9,7 +9,7 @@ namespace Valdero.Security
             set { key = value; }
         }
 
-        private static IChannelEncryptor aesChannelEncryptor = null;
+        private IChannelEncryptor aesChannelEncryptor = null;
         public IChannelEncryptor CreateChannelEncryptor()
         {
             if (null == aesChannelEncryptor)

@@ -712,10 +712,11 @@ namespace Valdero.Scheduling.Service
 
         private void KillWorkUnit(WorkUnit workUnit, byte[] securityToken)
         {
+            bool assigned = workUnit.State == WorkUnitState.Assigned;
             new Thread(
                 delegate()
                 {
-                    if (workUnit.State == WorkUnitState.Assigned)
+                    if (assigned)
                     {
                         NodeInfo assignee = NodeStore.GetMemberById(workUnit.NodeId);
                         WorkUnitAbortMessage message =
@@ -1231,7 +1232,7 @@ namespace Valdero.Scheduling.Service
                                 }
                         }
                         workUnitInfo = new WorkUnitStateInfo(queryWorkUnit.Id, queryWorkUnit.NodeId,
-                            queryWorkUnit.State, time);
+                            queryWorkUnit.State, time, null, queryWorkUnit.Exception);
                     }
                     workUnitInfos.Add(workUnitInfo);
 
