@@ -52,8 +52,9 @@ namespace Valdero.Runtime.Provisioning
         public ProvisionData(ProvisionRequest request, ProvisionResponse response)
 			: this(request)
 		{
-			// Error, failure and resource identifiers come from the response, and the request
-			// supplies the rest.
+			// Status, error, failure and resource identifiers come from the response, and the
+			// request supplies the rest.
+			this.status = response.Status;
 			this.error = response.Error;
 			this.failure = response.Failure;
 			this.resourceIds = response.Resources;

@@ -87,7 +87,7 @@ namespace Valdero.Runtime.Provisioning
                 return new Valdero.Provisioning.ResourcePoolView(
                     configuration.Name,
                     configuration.MaximumSize,
-                    all.Count,
+                    all.Count - released.Count,
                     this.GetType().Name);
             }
         }

@@ -3,6 +3,7 @@ namespace Valdero.Runtime.Provisioning
     using System;
     using System.Collections.Generic;
     using System.Collections;
+    using System.Collections.Concurrent;
     using System.Threading;
 
 	using Valdero;
@@ -520,7 +521,7 @@ namespace Valdero.Runtime.Provisioning
 		/// the set of nodes to be released by mapping the node identifier to the pool
 		/// which has provisioned it.
 		/// </summary>
-		private Dictionary<string, IResourcePool> resourceMapping = new Dictionary<string, IResourcePool>();
+		private ConcurrentDictionary<string, IResourcePool> resourceMapping = new ConcurrentDictionary<string, IResourcePool>();
 		/// <summary>
 		/// The thread pool for executing asynchronous tasks.
 		/// </summary>

@@ -220,6 +220,11 @@ namespace Valdero.Runtime.Provisioning
             switch (input.Method)
             {
                 case ProvisionQueryMethod.Pool:
+                    // Named pools answer with their resources, which DefaultProvisioningClient.QueryPool reads.
+                    if (input.Identifiers != null)
+                    {
+                        return new CollectionMessage<ResourcePoolItemView>(this.QueryResources(null, input.Identifiers));
+                    }
                     ICollection<ResourcePoolView> pools = this.QueryPools(input.Identifiers);
                     result = new CollectionMessage<ResourcePoolView>(pools);
                     return result;
@@ -334,11 +339,15 @@ namespace Valdero.Runtime.Provisioning
                 } 
 
                 // If the request is not in the store, data is null, so this line throws and the
-                // prepared error message is never sent; the catch only logs it.
-                MessageDispatcher.SendMessage(
-                    Container.NodeInfo.Uri,
-                    data.NodeUri,
-                    result);
+                // prepared error message is never sent; the catch only logs it. An external client
+                // gives its bare address, not a node URI: it reads the outcome with QueryRequest.
+                if (Uri.IsWellFormedUriString(data.NodeUri, UriKind.Absolute))
+                {
+                    MessageDispatcher.SendMessage(
+                        Container.NodeInfo.Uri,
+                        data.NodeUri,
+                        result);
+                }
             }
             catch (Exception ex)
             {
@@ -547,7 +556,7 @@ namespace Valdero.Runtime.Provisioning
         /// </summary>
         /// <param name="identifiers">Identifiers of resources.</param>
         /// <returns>List of resources.</returns>
-        private ICollection<ResourcePoolItemView> QueryResources(string[] identifiers)
+        private ICollection<ResourcePoolItemView> QueryResources(string[] identifiers, string[] poolNames = null)
         {
             List<ResourcePoolItem> items = new List<ResourcePoolItem>();
 
@@ -557,6 +566,10 @@ namespace Valdero.Runtime.Provisioning
                 {
                     foreach (IResourcePool pool in poolManager.ResourcePools)
                     {
+                        if (poolNames != null && Array.IndexOf(poolNames, pool.Name) < 0)
+                        {
+                            continue;
+                        }
                         IList<ResourcePoolItem> item = pool.List();
                         items.AddRange(item);
                     }

@@ -119,12 +119,16 @@ namespace Valdero.Runtime.Hosting
         /// Creates the object of the group's property "Type"; its other properties set the
         /// object's properties of the same name (a type name for a property of a class or
         /// interface type), and a nested group sets the property of its name to the object made
-        /// from that group in the same way.
+        /// from that group in the same way, or, for a list property with no setter, adds to the
+        /// list the objects made from its own groups. A type with no parameterless constructor
+        /// is made by the constructor taking the objects made from its nested groups, in order.
         /// </summary>
         private static object Create(PropertyGroup group)
         {
             Type type = Type.GetType(group["Type"], true);
-            object instance = Activator.CreateInstance(type);
+            List<PropertyGroup> groups = new List<PropertyGroup>(group.Groups);
+            bool byConstructor = type.GetConstructor(Type.EmptyTypes) == null;
+            object instance = byConstructor ? Activator.CreateInstance(type, groups.ConvertAll(Create).ToArray()) : Activator.CreateInstance(type);
             foreach (Property setting in group.Properties)
             {
                 if (setting.Name != "Type")
@@ -133,9 +137,20 @@ namespace Valdero.Runtime.Hosting
                     property.SetValue(instance, ToValue(property.PropertyType, setting.Value), null);
                 }
             }
-            foreach (PropertyGroup setting in group.Groups)
+            foreach (PropertyGroup setting in byConstructor ? new List<PropertyGroup>() : groups)
             {
-                type.GetProperty(setting.Name).SetValue(instance, Create(setting), null);
+                PropertyInfo property = type.GetProperty(setting.Name);
+                if (property.CanWrite)
+                {
+                    property.SetValue(instance, Create(setting), null);
+                }
+                else
+                {
+                    foreach (PropertyGroup item in setting.Groups)
+                    {
+                        ((IList)property.GetValue(instance, null)).Add(Create(item));
+                    }
+                }
             }
             return instance;
         }

@@ -77,7 +77,7 @@ namespace Valdero.Tests
         /// Answers the interface calls the QoS algorithm makes: the handler's ApplicationStore
         /// and the store's GetQoS/UpdateQoS.
         /// </summary>
-        private sealed class Fake<T> : RealProxy
+        internal sealed class Fake<T> : RealProxy
         {
             private readonly Func<string, object[], object> answer;
 

@@ -20,6 +20,9 @@ namespace Valdero.Tests
         protected readonly StringBuilder MasterOut = new StringBuilder(), WorkerOut = new StringBuilder();
         private readonly List<Process> nodes = new List<Process>();
 
+        /// <summary>The worker's node Id (a provisioned node joins under the Id its pool gave).</summary>
+        protected string WorkerId = "worker";
+
         private static string FindRoot()
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
@@ -64,7 +67,7 @@ namespace Valdero.Tests
             string dir = Directory.CreateDirectory(T(name)).FullName;
             string services = File.ReadAllText(Path.Combine(Root, "stubs", "ValderoHost", name + ".services.xml"));
             File.WriteAllText(Path.Combine(dir, name + ".services.xml"), edit == null ? services : edit(services));
-            File.WriteAllText(Path.Combine(dir, name + ".xml"), "<?xml version=\"1.0\"?><Configuration><Id>" + name
+            File.WriteAllText(Path.Combine(dir, name + ".xml"), "<?xml version=\"1.0\"?><Configuration><Id>" + (master ? name : WorkerId)
                 + "</Id><HeartbeatInterval>1000</HeartbeatInterval><Port>" + port + "</Port><NodeType>"
                 + (master ? "Master" : "Worker") + "</NodeType><PublicIP>127.0.0.1</PublicIP>"
                 + extra + "</Configuration>");

@@ -125,7 +125,7 @@ namespace Valdero.Provisioning
         /// Written under the same keys the serialization constructor reads, after the base
         /// metadata.
         /// </summary>
-        public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
 

@@ -138,7 +138,7 @@ namespace Valdero.Provisioning
         /// Base metadata is written before the pool fields, under the same keys the serialization
         /// constructor reads.
         /// </summary>
-        public virtual void GetObjectData(SerializationInfo info, StreamingContext context)
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
             info.AddValue("name", this.name);

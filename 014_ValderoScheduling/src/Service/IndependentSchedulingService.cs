@@ -1000,7 +1000,8 @@ namespace Valdero.Scheduling.Service
 
         private void ResourceProvisionRequestedCallback(object sender, ProvisionResourcesArgs e)
         {
-            SendProvisionRequest(e.ProvisionRequest);
+            // Sent from its own thread: the caller may hold the locks the response takes.
+            ThreadPool.QueueUserWorkItem(delegate { SendProvisionRequest(e.ProvisionRequest); });
         }
 
         #endregion

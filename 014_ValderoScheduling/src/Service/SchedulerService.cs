@@ -971,6 +971,12 @@ namespace Valdero.Scheduling.Service
 
 		protected virtual void SendProvisionRequest(ProvisionRequest request)
 		{
+			// cache requests before sending: the response may arrive before the send returns
+			lock (this.synchLock)
+			{
+				this.requests.Add(request.RequestId, request);
+			}
+
 			ProvisionRequestMessage message = new ProvisionRequestMessage(this.SchedulingHandler.SchedulerServiceName, request);
 			message.InternalMessage = true;
 			try
@@ -993,12 +999,6 @@ namespace Valdero.Scheduling.Service
 				ProvisionEventArgs args = new ProvisionEventArgs(
 					request, new ProvisionResponse(request.RequestId, ProvisionFailure.Unreachable, e));
 				FireResourceProvisionProcessed(args);
-			}
-
-			// cache requests
-			lock (this.synchLock)
-			{
-				this.requests.Add(request.RequestId, request);
 			}
 		}
 

@@ -262,11 +262,7 @@ namespace Valdero.Scheduling.Algorithms.Independent
         protected virtual int GetResourceCount(string applicationId)
         {
             int count = 0;
-            // increase resources from private resources
-            if (privateResources.ContainsKey(applicationId))
-            {
-                count += privateResources[applicationId].Count;
-            }
+            // The free private resources are not counted: they are among the provisioned ones.
 
             // increase resource from provisioned resoruces
             if (provisionedResources.ContainsKey(applicationId))
@@ -329,9 +325,9 @@ namespace Valdero.Scheduling.Algorithms.Independent
         {
             string releaseResourceId = task.AllocatedResource;
 
-            // Shared resources are never released here. Only a resource outside sharedResourceIds
-            // is released and disconnected.
-            if (!sharedResourceIds.Contains(releaseResourceId))
+            // Shared resources are never released here, nor a task that ran nowhere. Only a
+            // resource outside sharedResourceIds is released and disconnected.
+            if (!String.IsNullOrEmpty(releaseResourceId) && !sharedResourceIds.Contains(releaseResourceId))
             {
 
                 List<string> resources = new List<string>();

@@ -90,6 +90,9 @@ namespace Valdero.Scheduling.Algorithms.Independent
             int remainingWork = qos.WorkRemaining;
             //nb of resources, not counting the one the task is leaving
             int nbResources = GetResourceCount(task.ApplicationId) - 1;
+            // a lone resource is kept while work remains
+            if (nbResources < 1)
+                return remainingWork == 0;
             
             int numberPerResource = (int)Math.Ceiling((double)remainingWork / (double)nbResources);
             //add one task for the time the task is being processed

@@ -67,9 +67,10 @@ namespace Valdero.Scheduling.Algorithms.Independent {
           freeList.Add(r);
         }
 
-        // The id leaves the pending-provisioned list once the resource has actually joined.
+        // The id leaves the pending-provisioned list for the provisioned ones once the resource
+        // has actually joined.
         if (outstandingProvisionedIDs.Remove(r.Id)) {
-          outstandingProvisionedIDs.Remove(r.Id);
+          provisionedResourses[r.Id] = r;
         }
 
         // maybe an existing provisioned resource coming back from idle
@@ -236,11 +237,9 @@ namespace Valdero.Scheduling.Algorithms.Independent {
       _logger.Info("ProvisioningAlgorithmBase:DoProvisionResource:numberOfResources:" + numberOfResources);		     
       ProvisionRequest req = new ProvisionRequest();
       req.Resources = numberOfResources;
-      FireProvisionResources(req);
-
-      // The request id is read after FireProvisionResources. The entry would throw on a duplicate
-      // id.
+      // Recorded before it is fired, so a response that comes at once finds it.
       outstandingRequests.Add(req.RequestId, numberOfResources);
+      FireProvisionResources(req);
     }
   }
 }
