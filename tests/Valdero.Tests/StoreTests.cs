@@ -8,7 +8,7 @@ using Xunit;
 namespace Valdero.Tests
 {
     /// <summary>
-    /// Tests that change the process-wide current directory run alone, after the others.
+    /// Tests that change process-wide state, such as the current directory, run alone, after the others.
     /// </summary>
     [CollectionDefinition("CurrentDirectory", DisableParallelization = true)]
     public class CurrentDirectoryCollection

@@ -8,6 +8,11 @@ using Xunit;
 
 namespace Valdero.Tests
 {
+    /// <summary>
+    /// ExecuteTask reads a trace listener of its own among the process-wide ones, which the
+    /// clients of other tests write to: these tests run alone.
+    /// </summary>
+    [Collection("CurrentDirectory")]
     public class TasksTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "valdero-task-" + Guid.NewGuid().ToString("N"));
