@@ -64,6 +64,9 @@ namespace Valdero
 		/// </summary>
 		public static void Start()
 		{
+			// Two managers starting at once must not both make the thread.
+			lock (typeof(Logger))
+			{
 			if (loggerThread == null)
 			{
 				synch = new object();
@@ -73,6 +76,7 @@ namespace Valdero
 				loggerThread.Priority = ThreadPriority.Lowest;
 				loggerThread.Name = "Valdero::Logger Thread";
 				loggerThread.Start();
+			}
 			}
 		}
 

@@ -128,7 +128,7 @@ namespace Valdero.Tests
                 Func<string, string> noPool = services => Regex.Replace(queue(services),
                     "<Group name=\"ResourcePools\">.*?</Group>\\s*</Group>\\s*</Group>", "", RegexOptions.Singleline);
                 Assert.Equal(3, RunTasks(StartContainersForClient(noPool), 3));
-                Assert.Contains("There is no resource pool", MasterOut.ToString());
+                Assert.True(Logged(MasterOut, "There is no resource pool"), MasterOut.ToString());
             }
             finally
             {

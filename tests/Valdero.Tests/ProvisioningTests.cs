@@ -104,6 +104,10 @@ namespace Valdero.Tests
                 ProvisionResponse refused = m.Provision(2);
                 Assert.Equal(ProvisionRequestStatus.Failed, refused.Status);
                 Assert.Equal(ProvisionFailure.QuotaExceeded, refused.Failure);
+                for (int i = 0; i < 100 && !m.Pool.Available(); i++)
+                {
+                    Thread.Sleep(10);  // the pool is busy until the handlers of its event return
+                }
                 Assert.True(m.Pool.Available());
 
                 Assert.Equal(ProvisionRequestStatus.Succeeded, m.Provision(1).Status);

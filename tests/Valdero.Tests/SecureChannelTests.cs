@@ -60,7 +60,7 @@ namespace Valdero.Tests
                 ValderoApplication<ValderoTask, TaskManager> refused = new ValderoApplication<ValderoTask, TaskManager>("refused", configuration);
                 Assert.ThrowsAny<Exception>(() => refused.ExecuteWorkUnit(new ValderoTask(new WaitTask())));
                 Assert.Equal(ApplicationState.Error, refused.State & ApplicationState.Error);
-                Assert.Contains("invalid Authentication Code", MasterOut.ToString());
+                Assert.True(Logged(MasterOut, "invalid Authentication Code"), MasterOut.ToString());
             }
             finally
             {

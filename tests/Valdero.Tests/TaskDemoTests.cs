@@ -23,6 +23,30 @@ namespace Valdero.Tests
         /// <summary>The worker's node Id (a provisioned node joins under the Id its pool gave).</summary>
         protected string WorkerId = "worker";
 
+        static ContainerTest()
+        {
+            // The clients' remoting calls hold pool threads, on which the nodes' output is read too.
+            ThreadPool.SetMinThreads(32, 32);
+        }
+
+        /// <summary>
+        /// Waits up to 10 s for the text in a node's output (read on other threads); gives whether it came.
+        /// </summary>
+        protected static bool Logged(StringBuilder output, string text)
+        {
+            for (int i = 0; i < 100; i++, Thread.Sleep(100))
+            {
+                lock (output)
+                {
+                    if (output.ToString().Contains(text))
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
         private static string FindRoot()
         {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
@@ -145,11 +169,7 @@ namespace Valdero.Tests
                 Assert.Contains("WorkUnit Finished", output);
                 Assert.Contains("hostname : " + Dns.GetHostName(), output);
                 Assert.Contains("Application Finished", output);
-                for (int i = 0; i < 50 && !WorkerOut.ToString().Contains("ExecutionService: completed execution"); i++)
-                {
-                    Thread.Sleep(100);  // the worker's logger writes on its own thread
-                }
-                Assert.Contains("ExecutionService: completed execution", WorkerOut.ToString());
+                Assert.True(Logged(WorkerOut, "ExecutionService: completed execution"), WorkerOut.ToString());
             }
             finally
             {
