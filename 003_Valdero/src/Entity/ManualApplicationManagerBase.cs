@@ -157,18 +157,6 @@ namespace Valdero.Entity
         }
 
         /// <summary>
-        /// The destructor is responsible for cleaning out the resources 
-        /// used from the manager.
-        /// </summary>
-        ~ManualApplicationManagerBase()
-        {
-            // The finalizer stops both threads without an error. The event thread is told the
-            // application finished normally.
-            this.StopQueryThread();
-            this.StopEventThread(null);
-        }
-
-        /// <summary>
         /// Shutdown all the threads ananger manager requires and then fire static event.
         /// </summary>
         protected override void Shutdown()
