@@ -98,7 +98,6 @@ namespace Valdero.Entity
         Canceled = Aborted,
         Cancelled = Aborted,
         ReSchedulable = ReScheduled,
-        Scheduled = Queued,
         // States of the scheduler's own.
         Complete = 100,
         Paused,
@@ -107,6 +106,7 @@ namespace Valdero.Entity
         RemoteInput,
         DispatchedWaitingForFiles,
         FailedWaitingForFiles,
-        ReadyForDispatch
+        ReadyForDispatch,
+        Scheduled
     }
 }

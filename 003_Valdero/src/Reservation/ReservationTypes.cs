@@ -29,11 +29,33 @@ namespace Valdero.Reservation
     }
 
     /// <summary>
-    /// A slot of time that may be reserved on a node.
+    /// A slot of time that may be reserved on a node: one execution slot for the time slot, on the
+    /// node named or, when none is named, on a node the reservation service picks.
     /// </summary>
     [Serializable]
     public class VirtualSlot
     {
+        private readonly string nodeId;
+        private readonly TimeSlot slot;
+
+        public VirtualSlot(string nodeId, TimeSlot slot)
+        {
+            this.nodeId = nodeId;
+            this.slot = slot;
+        }
+
+        /// <summary>
+        /// Gets the identifier of the node to reserve on, or null for any node.
+        /// </summary>
+        public string NodeId
+        {
+            get { return nodeId; }
+        }
+
+        public TimeSlot Slot
+        {
+            get { return slot; }
+        }
     }
 
     /// <summary>
@@ -89,11 +111,30 @@ namespace Valdero.Reservation
     }
 
     /// <summary>
-    /// The answer of the reservation service to a request.
+    /// The answer of the reservation service to a request: its outcome and the reservation it is
+    /// about (null when none was made).
     /// </summary>
     [Serializable]
     public class ReservationResponse
     {
+        private readonly string reservationId;
+        private readonly ResultCode code;
+
+        public ReservationResponse(string reservationId, ResultCode code)
+        {
+            this.reservationId = reservationId;
+            this.code = code;
+        }
+
+        public string ReservationId
+        {
+            get { return reservationId; }
+        }
+
+        public ResultCode Code
+        {
+            get { return code; }
+        }
     }
 
     /// <summary>

@@ -64,6 +64,7 @@ namespace Valdero.Scheduling.Service
                     //first lookup for a valid reservation service
                     MembershipCatalogue members = (MembershipCatalogue)Container.GetService("MembershipCatalogue");
                     IList<NodeInfo> reservationServices = members.FindMembers(new string[] { "ReservationService" });
+                    if (reservationServices.Count == 0) return null;
                     Valdero.Entity.Configuration connectionConfiguration = new Valdero.Entity.Configuration();
                     connectionConfiguration.SchedulerUri = new Uri(reservationServices[0].Uri);
                     IReservationClient reservationClient = ReservationClient.GetClient(connectionConfiguration);
@@ -907,9 +908,10 @@ namespace Valdero.Scheduling.Service
 
                     if (finalUnit != null)
                     {
-                        // Only units still Queued are dispatched; any other state means the unit
-                        // was changed meanwhile and the task is aborted in the algorithm.
-                        if (finalUnit.State == WorkUnitState.Queued)
+                        // Only units still Queued, or refused and waiting to be rescheduled, are
+                        // dispatched; any other state means the unit was changed meanwhile and the
+                        // task is aborted in the algorithm.
+                        if (finalUnit.State == WorkUnitState.Queued || finalUnit.State == WorkUnitState.ReSchedulable)
                         {
                             bool addRequest = true;
                             try

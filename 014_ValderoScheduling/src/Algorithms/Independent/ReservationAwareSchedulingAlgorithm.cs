@@ -168,6 +168,7 @@ namespace Valdero.Scheduling.Algorithms.Independent
         {
             MembershipCatalogue mc = (MembershipCatalogue)Container.GetService("MembershipCatalogue");
             IList<NodeInfo> infos = mc.FindMembers(new String[] { "ReservationService" });
+            if (infos.Count == 0) return;
 
             Valdero.Entity.Configuration conf = new Valdero.Entity.Configuration();
             // The first member that offers ReservationService is used as the reservation endpoint.
@@ -245,7 +246,8 @@ namespace Valdero.Scheduling.Algorithms.Independent
                 int lockdebugevent = DebugUtil.EnterLock();
 
                 #region One-By-One Task Assignment For Scheduling
-                // Get the top job from the job queue
+                // Get the top job from the job queue; with none, wait for a change
+                if (jobQueue.Count == 0) { canSchedule.Reset(); return; }
                 string sWorkunitid = jobQueue[0];
                 //We check workunit state at first and sychronized with database
                 WorkUnit work3 = ApplicationStore.GetWorkUnit(sWorkunitid);
@@ -413,7 +415,7 @@ namespace Valdero.Scheduling.Algorithms.Independent
             ApplicationStore.UpdateWorkUnitState(t.Id, WorkUnitState.Scheduled);
             logger.Info("{0} from Queued to Scheduled", t.Id);
             EnqueTask(t);
-
+            PostProcessTask(t);
         }
         /// <summary>
         /// Processing the step when task scheduling is failed
@@ -451,9 +453,9 @@ namespace Valdero.Scheduling.Algorithms.Independent
             lock (synchLock)
             {
                 int lockdebugevent = DebugUtil.EnterLock();
-                // Only rescheduled or requeued tasks are placed into jobQueue. Finished tasks only
+                // New, rescheduled and requeued tasks are placed into jobQueue. Finished tasks only
                 // release their reservation bookkeeping.
-                if (task.Status == TaskStatus.Rescheduled || task.Status == TaskStatus.Requeued)
+                if (task.Status == TaskStatus.Queued || task.Status == TaskStatus.Rescheduled || task.Status == TaskStatus.Requeued)
                 {
                     WorkUnit unit = ApplicationStore.GetWorkUnit(task.Id);
                     string resID = unit.ReservationId;
@@ -565,7 +567,7 @@ namespace Valdero.Scheduling.Algorithms.Independent
                 }
                 else
                 {
-                    jobQueue[jobQueue.Count - 1] = workUnitID;
+                    jobQueue.Add(workUnitID);
                 }
             }
         }
