@@ -98,7 +98,6 @@ namespace Valdero.Entity
         Canceled = Aborted,
         Cancelled = Aborted,
         ReSchedulable = ReScheduled,
-        Scheduled = Queued,
         RemoteInput = StagingIn,
         // States of the scheduler's own.
         Complete = 100,
@@ -107,6 +106,7 @@ namespace Valdero.Entity
         ForwardFailed,
         DispatchedWaitingForFiles,
         FailedWaitingForFiles,
-        ReadyForDispatch
+        ReadyForDispatch,
+        Scheduled
     }
 }
