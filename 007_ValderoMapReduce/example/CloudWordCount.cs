@@ -5,40 +5,10 @@ using Valdero;
 using Valdero.Entity;
 using Valdero.MapReduce;
 using Valdero.MapReduce.Common;
+using WordCount;
 
 namespace CloudWordCount
 {
-    /// <summary>
-    /// Text input gives one record per line: (line key, line). Emits (word, 1) per word.
-    /// </summary>
-    public class WordMapper : Mapper<long, string>
-    {
-        protected override void Map(IMapInput<long, string> input)
-        {
-            foreach (string word in input.Value.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries))
-            {
-                Emit(word, 1);
-            }
-        }
-    }
-
-    /// <summary>
-    /// Sums the counts of one word; used as the reducer and as the combiner. Read Current exactly
-    /// once after each MoveNext: reading it is what moves to the next value.
-    /// </summary>
-    public class SumReducer : Reducer<string, int>
-    {
-        protected override void Reduce(IReduceInputEnumerator<int> values)
-        {
-            int sum = 0;
-            while (values.MoveNext())
-            {
-                sum += values.Current;
-            }
-            Emit(sum);
-        }
-    }
-
     /// <summary>
     /// Usage: CloudWordCount.exe CONF WORKSPACE [PARTITIONS]. CONF names the master (SchedulerUri)
     /// and the user; every *.txt file directly in WORKSPACE is uploaded to the master's MapReduce
