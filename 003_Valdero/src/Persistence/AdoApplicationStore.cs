@@ -1083,7 +1083,8 @@ namespace Valdero.Persistence
                         parameters.Add(new AdoParameter("Name", DbType.String, unit.Name));
                         parameters.Add(new AdoParameter("State", DbType.Int16, unit.State));
                         parameters.Add(new AdoParameter("ReservationId", DbType.String, unit.ReservationId));
-                        parameters.Add(new AdoParameter("NodeId", DbType.String, unit.NodeId));
+                        // A unit on no node clears the node: the procedure keeps the node on null and clears it on "".
+                        parameters.Add(new AdoParameter("NodeId", DbType.String, unit.NodeId ?? String.Empty));
                         parameters.Add(new AdoParameter("ResubmitMode", DbType.Int16, unit.ResubmitMode));
                         parameters.Add(new AdoParameter("SubmissionTime", DbType.DateTime, unit.SubmissionTime));
                         parameters.Add(new AdoParameter("QueuedTime", DbType.DateTime,
