@@ -54,7 +54,24 @@ namespace WordCount
                 return 2;
             }
             Configuration cfg = new Configuration();
-            cfg.Workspace = Path.GetFullPath(args[0]);
+            Configure(cfg, args[0]);
+            var app = new LocalMapReduceApplication<WordMapper, SumReducer, SumReducer>(cfg);
+            app.Partitions = args.Length > 1 ? int.Parse(args[1]) : 2;
+            app.UseCombiner = true;
+            int status = 0;
+            app.InvokeAndWait((s, e) => status = Report(e));
+            // The manager started the logger thread; stop it so the process can exit.
+            Logger.Stop();
+            return status;
+        }
+
+        /// <summary>
+        /// Sets the workspace of a word count, its *.txt inputs and output as text, and prints the
+        /// errors logged.
+        /// </summary>
+        public static void Configure(Configuration cfg, string workspace)
+        {
+            cfg.Workspace = Path.GetFullPath(workspace);
             PropertyGroup mapReduce = new PropertyGroup("MapReduce");
             PropertyGroup input = new PropertyGroup("Input");
             input.Add("Format", "text");
@@ -69,26 +86,23 @@ namespace WordCount
             {
                 if (e.Level == LogLevel.Error) Console.Error.WriteLine(e.Message);
             };
-            var app = new LocalMapReduceApplication<WordMapper, SumReducer, SumReducer>(cfg);
-            app.Partitions = args.Length > 1 ? int.Parse(args[1]) : 2;
-            app.UseCombiner = true;
-            int status = 0;
-            app.InvokeAndWait((s, e) =>
+        }
+
+        /// <summary>
+        /// Prints the error of the finished job and the output files it gives; gives the exit status.
+        /// </summary>
+        public static int Report(ApplicationEventArgs e)
+        {
+            if (e.Exception != null)
             {
-                if (e.Exception != null)
-                {
-                    Console.Error.WriteLine("failed: " + e.Exception.Message);
-                    status = 1;
-                }
-                foreach (string file in (IList<string>)e.Data)
-                {
-                    Console.WriteLine("== " + file);
-                    Console.Write(File.ReadAllText(file));
-                }
-            });
-            // The manager started the logger thread; stop it so the process can exit.
-            Logger.Stop();
-            return status;
+                Console.Error.WriteLine("failed: " + e.Exception.Message);
+            }
+            foreach (string file in (IList<string>)e.Data ?? new string[0])
+            {
+                Console.WriteLine("== " + file);
+                Console.Write(File.ReadAllText(file));
+            }
+            return e.Exception == null ? 0 : 1;
         }
     }
 }
