@@ -47,6 +47,7 @@ namespace Valdero.Tests
             }
             AdoApplicationStore store = DatabaseCollection.NewApplicationStore();
             HashSet<string> before = new HashSet<string>(store.GetApplications().Select(a => a.Id));
+            DynamicNodeInfo node = store.GetDynamicNodeInfo("worker") ?? new DynamicNodeInfo("worker", "", 0, 0, 0, 0);
             string group = "<Group name=\"ApplicationStore\"><Property name=\"Type\" value=\"Valdero.Persistence.AdoApplicationStore, Valdero\" />"
                 + "<Property name=\"DbProviderString\" value=\"MySqlConnector\" /><Property name=\"DbConnectionString\" value=\""
                 + DatabaseCollection.ConnectionString + "\" /></Group>";
@@ -71,6 +72,11 @@ namespace Valdero.Tests
             WorkUnit unit = Assert.Single(store.GetWorkUnits(app.Id));
             Assert.Equal(WorkUnitState.Completed, unit.State);
             Assert.Equal("worker", unit.NodeId);
+            // The node's statistics count the unit done, with none left active or queued.
+            DynamicNodeInfo after = store.GetDynamicNodeInfo("worker");
+            Assert.Equal(new[] { node.FinishedWorkUnits + 1, node.ActiveWorkUnits, node.QueuedWorkUnits, node.FailedWorkUnits },
+                new[] { after.FinishedWorkUnits, after.ActiveWorkUnits, after.QueuedWorkUnits, after.FailedWorkUnits });
+            Assert.DoesNotContain("quarantined previously", MasterOut.ToString());
             Assert.True(store.RemoveApplication(app.Id));
         }
     }

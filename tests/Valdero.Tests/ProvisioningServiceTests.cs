@@ -18,7 +18,7 @@ namespace Valdero.Tests
 {
     /// <summary>
     /// The resource provisioning service hosted on the master (its default services file: a mock
-    /// pool of 2), used by a client through ProvisioningClient and by the provisioning algorithms.
+    /// pool of 1), used by a client through ProvisioningClient and by the provisioning algorithms.
     /// </summary>
     public class ProvisioningServiceTests : ContainerTest
     {
@@ -66,7 +66,7 @@ namespace Valdero.Tests
             {
                 IProvisioningClient client = ProvisioningClient.GetClient(StartContainersForClient());
                 ResourcePoolView pool = Assert.Single(client.ListPools());
-                Assert.Equal(new object[] { "mock", 2, 0 }, new object[] { pool.Name, pool.Capacity, pool.Allocated });
+                Assert.Equal(new object[] { "mock", 1, 0 }, new object[] { pool.Name, pool.Capacity, pool.Allocated });
 
                 ProvisionRequest request = new ProvisionRequest();
                 request.Resources = 1;

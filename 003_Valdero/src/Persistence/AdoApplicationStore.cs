@@ -1535,7 +1535,7 @@ namespace Valdero.Persistence
                                 long queuedWorkUnits = reader.GetInt32(3);
                                 long activeWorkUnits = reader.GetInt32(4);
                                 bool quarantine = reader.GetBoolean(5);
-                                dynamicNodeInfo = new DynamicNodeInfo(nodeId, name, queuedWorkUnits, activeWorkUnits, finishedWorkUnits, failedWorkUnits);
+                                dynamicNodeInfo = new DynamicNodeInfo(nodeId, name, activeWorkUnits, queuedWorkUnits, finishedWorkUnits, failedWorkUnits);
                                 dynamicNodeInfo.Quarantine = quarantine;
                             }
                             reader.Close();

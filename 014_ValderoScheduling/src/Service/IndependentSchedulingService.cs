@@ -1373,9 +1373,6 @@ namespace Valdero.Scheduling.Service
                                         DynamicNodeInfo newDnInfo = new DynamicNodeInfo(dnInfo.NodeId, dnInfo.Name, active,
                                                                                 dnInfo.QueuedWorkUnits, finished, failed);
 
-                                        // When no quarantine is required, the updated statistics
-                                        // are not saved at all, so finished and failed counts for
-                                        // a healthy result stay unchanged in the store.
                                         bool requireQuarantine = RequireQuarantine(info);
                                         if (requireQuarantine)
                                         {
@@ -1389,14 +1386,14 @@ namespace Valdero.Scheduling.Service
                                                 logger.Debug(info.NodeId + " generates runtime error, the system will quarantine the Valdero on this node. Please contact the admin to solve the node problem!");
                                                 quarantineChanged = true;
                                             }
+                                        }
 
-                                            ApplicationStore.UpdateDynamicNodeInfo(newDnInfo);
-                                            logger.Debug(newDnInfo.ToString());
-                                        }
-                                        else
-                                        {
-                                            logger.Warn(string.Format("Skip updating dynamic node info [id: {0}] related to work statistics as the node has been quarantined previously.", info.NodeId));
-                                        }
+                                        ApplicationStore.UpdateDynamicNodeInfo(newDnInfo);
+                                        logger.Debug(newDnInfo.ToString());
+                                    }
+                                    else
+                                    {
+                                        logger.Warn(string.Format("Skip updating dynamic node info [id: {0}] related to work statistics as the node has been quarantined previously.", info.NodeId));
                                     }
                                 }
 
