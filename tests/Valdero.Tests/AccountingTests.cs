@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Text;
 using System.Threading;
 using Valdero.Accounting;
 using Valdero.Entity;
@@ -45,7 +44,7 @@ namespace Valdero.Tests
         [Fact]
         public void FinishedApplicationIsRecordedQueriedRemovedAndCleared()
         {
-            StringBuilder demoOut = new StringBuilder();
+            Output demoOut = new Output();
             try
             {
                 string masterUri = StartContainers();

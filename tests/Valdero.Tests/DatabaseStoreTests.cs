@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Text;
 using Valdero.Data.Entity;
 using Valdero.Entity;
 using Valdero.Persistence;
@@ -51,7 +50,7 @@ namespace Valdero.Tests
             string group = "<Group name=\"ApplicationStore\"><Property name=\"Type\" value=\"Valdero.Persistence.AdoApplicationStore, Valdero\" />"
                 + "<Property name=\"DbProviderString\" value=\"MySqlConnector\" /><Property name=\"DbConnectionString\" value=\""
                 + DatabaseCollection.ConnectionString + "\" /></Group>";
-            StringBuilder demoOut = new StringBuilder();
+            Output demoOut = new Output();
             try
             {
                 string masterUri = StartContainers(s => s.Replace("<Property name=\"ApplicationStore\" value=\"Valdero.Persistence.InMemoryApplicationStore, Valdero\" />", group));

@@ -17,7 +17,7 @@ namespace Valdero.Tests
     public abstract class ContainerTest : TempDirTest
     {
         protected static readonly string Root = FindRoot();
-        protected readonly StringBuilder MasterOut = new StringBuilder(), WorkerOut = new StringBuilder();
+        protected readonly Output MasterOut = new Output(), WorkerOut = new Output();
         private readonly List<Process> nodes = new List<Process>();
 
         /// <summary>The worker's node Id (a provisioned node joins under the Id its pool gave).</summary>
@@ -32,19 +32,40 @@ namespace Valdero.Tests
         /// <summary>
         /// Waits up to 10 s for the text in a node's output (read on other threads); gives whether it came.
         /// </summary>
-        protected static bool Logged(StringBuilder output, string text)
+        protected static bool Logged(Output output, string text)
         {
             for (int i = 0; i < 100; i++, Thread.Sleep(100))
             {
-                lock (output)
+                if (output.ToString().Contains(text))
                 {
-                    if (output.ToString().Contains(text))
-                    {
-                        return true;
-                    }
+                    return true;
                 }
             }
             return false;
+        }
+
+        /// <summary>
+        /// A process's output, appended on the threads that read it and read on the test's.
+        /// </summary>
+        protected sealed class Output
+        {
+            private readonly StringBuilder text = new StringBuilder();
+
+            public void AppendLine(string line)
+            {
+                lock (text)
+                {
+                    text.AppendLine(line);
+                }
+            }
+
+            public override string ToString()
+            {
+                lock (text)
+                {
+                    return text.ToString();
+                }
+            }
         }
 
         private static string FindRoot()
@@ -66,7 +87,7 @@ namespace Valdero.Tests
             return port;
         }
 
-        protected static Process Start(string exe, string args, string dir, StringBuilder output)
+        protected static Process Start(string exe, string args, string dir, Output output)
         {
             ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + exe + "\" " + args);
             info.WorkingDirectory = dir;
@@ -74,7 +95,7 @@ namespace Valdero.Tests
             info.RedirectStandardOutput = true;
             info.RedirectStandardError = true;
             Process process = Process.Start(info);
-            DataReceivedEventHandler collect = (s, e) => { lock (output) { output.AppendLine(e.Data); } };
+            DataReceivedEventHandler collect = (s, e) => output.AppendLine(e.Data);
             process.OutputDataReceived += collect;
             process.ErrorDataReceived += collect;
             process.BeginOutputReadLine();
@@ -154,7 +175,7 @@ namespace Valdero.Tests
         public void DemoRunsItsTaskOnTheWorkerAndEnds()
         {
             string demo = Path.Combine(Root, "001_ValderoTaskDemo", "bin", "Debug", "ValderoTaskDemo.exe");
-            StringBuilder demoOut = new StringBuilder();
+            Output demoOut = new Output();
             try
             {
                 string masterUri = StartContainers();
