@@ -71,7 +71,7 @@ namespace Valdero.Tests
             WorkUnit unit = Assert.Single(store.GetWorkUnits(app.Id));
             Assert.Equal(WorkUnitState.Completed, unit.State);
             Assert.Equal("worker", unit.NodeId);
-            // The node's statistics count the unit done, with none left active or queued.
+            // The node's statistics count the unit done and end with the active and queued counts as before.
             DynamicNodeInfo after = store.GetDynamicNodeInfo("worker");
             Assert.Equal(new[] { node.FinishedWorkUnits + 1, node.ActiveWorkUnits, node.QueuedWorkUnits, node.FailedWorkUnits },
                 new[] { after.FinishedWorkUnits, after.ActiveWorkUnits, after.QueuedWorkUnits, after.FailedWorkUnits });
