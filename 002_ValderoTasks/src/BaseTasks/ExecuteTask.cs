@@ -130,7 +130,7 @@ namespace Valdero.Tasks.BaseTasks
                 if (variables != null)
                 {
                     foreach (EnvironmentVariable ev in variables)
-                        process.StartInfo.EnvironmentVariables.Add(ev.Name, ev.Value);
+                        process.StartInfo.EnvironmentVariables[ev.Name] = ev.Value;
                 }
                 process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 process.StartInfo.UseShellExecute = false;
@@ -306,7 +306,8 @@ namespace Valdero.Tasks.BaseTasks
                         string localPath = Path.Combine(WorkingDirectory, processFileName);
                         Trace.Write(string.Format("{0} :: Searching for executable at: {1}..",
                             processFileName, localPath));
-                        if (File.Exists(localPath))
+                        if (File.Exists(localPath) && string.Equals(Path.GetFullPath(processPath), Path.GetFullPath(localPath),
+                            Environment.OSVersion.Platform == PlatformID.Unix ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase))
                         {
                             Trace.WriteLine("..[FOUND]");
                             try
