@@ -102,8 +102,16 @@ namespace Valdero.Tasks.BaseTasks
 
         public byte[] Execute(byte[] taskInstance, TaskDependency[] dependencies)
         {
-            SetupDependencies(dependencies);
-            byte[] result = ExecuteTaskInstance(taskInstance);
+            byte[] result;
+            try
+            {
+                SetupDependencies(dependencies);
+                result = ExecuteTaskInstance(taskInstance);
+            }
+            finally
+            {
+                AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(OnResolveAssembly);
+            }
             
             return result;
         }
