@@ -228,7 +228,9 @@ namespace Valdero.Cache
                 return null;
             }
 
-            return specificCache[key];
+            object value;
+            specificCache.TryGetValue(key, out value);
+            return value;
         }
 
         public void Delete(string cacheName, string key)
