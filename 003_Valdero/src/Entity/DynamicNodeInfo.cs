@@ -115,7 +115,7 @@ namespace Valdero.Entity
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return unchecked(((nodeId == null ? 0 : nodeId.GetHashCode()) * 397) ^ (name == null ? 0 : name.GetHashCode()));
         }
 
         /// <summary>
