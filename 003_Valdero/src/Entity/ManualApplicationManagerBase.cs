@@ -64,6 +64,11 @@ namespace Valdero.Entity
         private Queue<EventArgsWrapper> events;
 
         /// <summary>
+        /// Guards access to the events queue.
+        /// </summary>
+        private readonly object eventsLock = new object();
+
+        /// <summary>
         /// The done workunits.
         /// </summary>
         protected IDictionary<string, W> doneUnits = new Dictionary<string, W>();
@@ -561,12 +566,18 @@ namespace Valdero.Entity
                                                             // remove all files in the temp store
                                                             string cacheDir = GetCacheStore();
 
-                                                            // The cache directory is wiped and recreated, so it
-                                                            // holds exactly the units paused now. Any pending
-                                                            // units cached earlier are deleted with it.
+                                                            // The cache directory is cleared, so it holds the
+                                                            // units paused now. Files of units still pending
+                                                            // for a free slot are kept.
                                                             if (Directory.Exists(cacheDir))
                                                             {
-                                                                Directory.Delete(cacheDir, true);
+                                                                foreach (string cached in Directory.GetFiles(cacheDir))
+                                                                {
+                                                                    if (!pendingWorkUnitIds.Contains(Path.GetFileName(cached)))
+                                                                    {
+                                                                        File.Delete(cached);
+                                                                    }
+                                                                }
                                                             }
 
                                                             if (!Directory.Exists(cacheDir))
@@ -652,6 +663,11 @@ namespace Valdero.Entity
                         string[] files = Directory.GetFiles(cacheDir);
                         foreach (string file in files)
                         {
+                            // Pending units are submitted later by LoadPendingWorkUnits.
+                            if (pendingWorkUnitIds.Contains(Path.GetFileName(file)))
+                            {
+                                continue;
+                            }
                             W unit = this.LoadWorkUnitFromCache(file);
 
                             if (unit != null)
@@ -661,7 +677,10 @@ namespace Valdero.Entity
                                 SubmitWorkUnit(unit);
                             }
                             // delete workunit after submission
-                            File.Delete(file);
+                            if (!pendingWorkUnitIds.Contains(Path.GetFileName(file)))
+                            {
+                                File.Delete(file);
+                            }
                         }
                     }                    
                 });
@@ -1278,7 +1297,7 @@ namespace Valdero.Entity
                     {
                         // Other exceptions from a query pass are dropped here. Only a missing
                         // application shuts down event dispatch.
-                        if (ex is ApplicationNotExistException)
+                        if (ex is ApplicationNotExistException || ex.InnerException is ApplicationNotExistException)
                         {
                             this.StopEventThread(ex);
                         }
@@ -1475,14 +1494,17 @@ namespace Valdero.Entity
             try
             {
                 EventArgsWrapper args = new EventArgsWrapper(evt, type);
-                // The event is used as a lock around the queue. It is waited on, but it is never
+                // The queue is guarded by eventsLock. The event is waited on, but it is never
                 // reset anywhere, so it stays signalled.
                 this.semEventThread.WaitOne();
 
                 // Once ApplicationFinished has been dispatched, further events are dropped.
                 if (this.bStopEvents == false)
                 {
-                    this.events.Enqueue(args);
+                    lock (eventsLock)
+                    {
+                        this.events.Enqueue(args);
+                    }
 
                     string argsStr = null;
                     if (evt is WorkUnitEventArgs<WorkUnit>)
@@ -1521,10 +1543,13 @@ namespace Valdero.Entity
                     Queue<EventArgsWrapper> events2dispatch = new Queue<EventArgsWrapper>();
 
                     semEventThread.WaitOne();
-                    while (this.events.Count > 0)
+                    lock (eventsLock)
                     {
-                        evt = this.events.Dequeue();
-                        events2dispatch.Enqueue(evt);
+                        while (this.events.Count > 0)
+                        {
+                            evt = this.events.Dequeue();
+                            events2dispatch.Enqueue(evt);
+                        }
                     }
 
                     //Release dispatch event thread so that persist workunit thread is able to make submission
