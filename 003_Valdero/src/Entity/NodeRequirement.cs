@@ -46,6 +46,7 @@ namespace Valdero.Entity
             }
             catch (Exception)
             {
+                nr = null;
             }
 
             return nr;
