@@ -102,14 +102,14 @@ namespace Valdero.Entity
 
         /// <summary>
         /// Example: submitted at 10:00 and scheduled at 10:05 gives 5 minutes. The second branch
-        /// runs only when the schedule time is earlier than the submit time.
+        /// runs when the schedule time is not yet set or is earlier than the submit time.
         /// </summary>
         [Category("Statistics"), Description("The time spent for waiting to schedule"), DisplayName("Total waiting time")]
         public TimeSpan TotalWaitingTime
         {
             get
             {
-                if (scheduleTime >= submitTime)
+                if (scheduleTime != DateTime.MaxValue && scheduleTime >= submitTime)
                 {
                     return scheduleTime.Subtract(submitTime);
                 }
