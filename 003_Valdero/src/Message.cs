@@ -88,6 +88,12 @@ namespace Valdero
                 this.replyMessage = (Message)value;
             }
         }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("replyMessage", replyMessage, typeof(Message));
+        }
     }
 
 
@@ -384,7 +390,11 @@ namespace Valdero
 
         public string Host
         {
-            get { return Dns.GetHostName(); }
+            get
+            {
+                RemoteEndPoint remote = this as RemoteEndPoint;
+                return remote != null ? remote.Host : Dns.GetHostName();
+            }
         }
 	
 
@@ -638,7 +648,12 @@ namespace Valdero
 
         public static Message SendMessage(NodeInfo targetNode, Message messageToSend)
         {
-            Message returnMessage = SendMessage(LocalNode, targetNode.Uri.ToString(), messageToSend);
+            string sourceNode = LocalNode;
+            if (string.IsNullOrEmpty(sourceNode))
+            {
+                sourceNode = NetworkUtil.GetIPByHostName(Dns.GetHostName());
+            }
+            Message returnMessage = SendMessage(sourceNode, targetNode.Uri.ToString(), messageToSend);
             return returnMessage;
         }
 
