@@ -1380,7 +1380,10 @@ namespace Valdero.Persistence
                 if (workUnit != null)
                 {
                     // update the work unit
-                    this.UpdateWorkUnit(workUnit, false);
+                    if (!this.UpdateWorkUnit(workUnit, false))
+                    {
+                        return false;
+                    }
 
                     // remove juk file
                     try
