@@ -221,22 +221,24 @@ namespace Valdero.Persistence
 		{
 			IList<ApplicationData> result = new List<ApplicationData>();
 
-			// Unlike the other readers, this loop runs without taking syncLock. A concurrent
-			// create or remove can change the dictionary while it is being enumerated, which makes
-			// the enumerator throw.
-			foreach (string key in workUnitMapping.Keys)
+			// Like the other readers, this loop runs under syncLock, so a concurrent create or
+			// remove cannot change the dictionary while it is being enumerated.
+			lock (syncLock)
 			{
-				try
+				foreach (string key in workUnitMapping.Keys)
 				{
-					ApplicationData app = LoadApplicationData(key);
-					if (app != null)
+					try
 					{
-						result.Add(app);
+						ApplicationData app = LoadApplicationData(key);
+						if (app != null)
+						{
+							result.Add(app);
+						}
 					}
-				}
-				catch (System.Exception ex)
-				{
-					logger.Error("InMemoryApplicationStore::GetApplications : cannot read metadata of application [Id: " + key + "]", ex);
+					catch (System.Exception ex)
+					{
+						logger.Error("InMemoryApplicationStore::GetApplications : cannot read metadata of application [Id: " + key + "]", ex);
+					}
 				}
 			}
 
@@ -1027,8 +1029,8 @@ namespace Valdero.Persistence
 		/// <summary>
 		/// The unit comes from a fresh load, so clearing its file lists when fetchFiles is false
 		/// only strips the copy handed back, not the stored data. When fetchInstance is false, a
-		/// new WorkUnit is returned with a subset of fields copied across. QueuedTime is not among
-		/// them, and the file lists are shared with the loaded copy rather than duplicated.
+		/// new WorkUnit is returned with a subset of fields copied across, and the file lists are
+		/// shared with the loaded copy rather than duplicated.
 		/// </summary>
 		public WorkUnit GetWorkUnit(string id, bool fetchFiles, bool fetchInstance)
 		{
@@ -1059,6 +1061,7 @@ namespace Valdero.Persistence
 						result.NodeId = unit.NodeId;
 						result.Name = unit.Name;
 						result.ReservationId = unit.ReservationId;
+						result.QueuedTime = unit.QueuedTime;
 						result.ScheduleTime = unit.ScheduleTime;
 						result.State = unit.State;
 						result.SubmissionTime = unit.SubmissionTime;
@@ -1077,9 +1080,9 @@ namespace Valdero.Persistence
 		}
 
 		/// <summary>
-		/// The unit is stored, then reloaded without files or the fields the copy leaves out, and
-		/// that stripped copy is stored over it. The persisted unit therefore ends with empty input
-		/// and output file lists.
+		/// The unit is stored, then reloaded whole with its files and all its fields, and that
+		/// copy is stored over it. The persisted unit therefore keeps its input and output file
+		/// lists.
 		/// </summary>
 		public bool PersistWorkUnit(WorkUnit workUnit)
 		{
@@ -1090,7 +1093,7 @@ namespace Valdero.Persistence
 				try
 				{
 					UpdateWorkUnit(workUnit, false);
-					WorkUnit savedUnit = GetWorkUnit(workUnit.Id, false, false);
+					WorkUnit savedUnit = GetWorkUnit(workUnit.Id, true, true);
 					StoreWorkUnit(savedUnit);
 
 					bReturn = true;
