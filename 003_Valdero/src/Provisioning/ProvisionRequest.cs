@@ -80,6 +80,8 @@ namespace Valdero.Provisioning
         public ProvisionRequest(IDictionary<string, string> metadata)
             : base(metadata)
         {
+            // create the id
+            this.requestId = ProvisionRequest.GetId();
         }
 
         /// <summary>
