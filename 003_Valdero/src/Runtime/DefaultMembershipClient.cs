@@ -11,6 +11,7 @@ namespace Valdero.Runtime
     /// <summary>
     /// Wrapper for accessing MembershipCatalogue service.
     /// </summary>
+    [Serializable]
     public class DefaultMembershipClient : DefaultServiceClient, IMembershipClient
     {
         /// <summary>
@@ -99,6 +100,16 @@ namespace Valdero.Runtime
             if (replyMsg != null)
             {
                 result = replyMsg.Members;
+            }
+            else
+            {
+                ErrorMessage error = reply as ErrorMessage;
+                if (error != null)
+                {
+                    throw error.Cause;
+                }
+
+                throw new UnknownReplyException(reply);
             }
 
             return result;
