@@ -114,6 +114,8 @@ namespace Valdero.Runtime {
             this.serviceUrl = info.GetString("serviceUrl");
             this.clientName = info.GetString("clientName");
             configuration = info.GetValue("configuration", typeof(Configuration)) as Configuration;
+            if (configuration != null)
+                this.Configuration = configuration;
         }
         #endregion
 
