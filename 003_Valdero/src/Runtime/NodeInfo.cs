@@ -379,7 +379,7 @@ namespace Valdero.Runtime
 
             if (other != null)
             {
-                result = other.Id.Equals(this.Id, StringComparison.InvariantCultureIgnoreCase);
+                result = String.Equals(other.Id, this.Id, StringComparison.InvariantCultureIgnoreCase);
             }
 
             return result;
