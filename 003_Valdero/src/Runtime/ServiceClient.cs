@@ -31,7 +31,10 @@ namespace Valdero.Runtime
             string binPath = configuration.GetProperty(dynamicPathKey, false);
 
             IServiceClient client = GetClient(clientName, serviceName, masterUri, securityToken, binPath);
-            client.Configuration = configuration;
+            if (client != null)
+            {
+                client.Configuration = configuration;
+            }
             return client;
         }
 
