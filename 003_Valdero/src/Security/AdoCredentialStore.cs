@@ -90,9 +90,9 @@ namespace Valdero.Security
         private void SaveGroupCredential(string groupName,
             string userName)
         {
-            IDbConnection dbConnection = OpenConnection();
+            IDbConnection dbConnection = (groupName != null && userName != null) ? OpenConnection() : null;
 
-            if (dbConnection != null && groupName != null && userName != null)
+            if (dbConnection != null)
             {
                 try
                 {
