@@ -37,6 +37,13 @@ namespace Valdero.Security
             StreamingContext context)
             : base(info, context)
         {
+            this.details = (AuthenticationErrorDetails)info.GetValue("ErrorDetails", typeof(AuthenticationErrorDetails));
+        }
+
+        public override void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            base.GetObjectData(info, context);
+            info.AddValue("ErrorDetails", this.details, typeof(AuthenticationErrorDetails));
         }
     }
 }
