@@ -184,7 +184,11 @@ namespace Valdero.Execution {
             AppDomain.CurrentDomain.AssemblyResolve -= new ResolveEventHandler(OnAssemblyResolve);
 
             if (this.runningThreads != null) {
-                foreach (KeyValuePair<string, Thread> keyPair in this.runningThreads) {
+                List<KeyValuePair<string, Thread>> threads;
+                lock (syncLock) {
+                    threads = new List<KeyValuePair<string, Thread>>(this.runningThreads);
+                }
+                foreach (KeyValuePair<string, Thread> keyPair in threads) {
                     try {
                         if (keyPair.Value.IsAlive) {
                             keyPair.Value.Abort();
