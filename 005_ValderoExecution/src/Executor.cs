@@ -101,7 +101,7 @@ namespace Valdero.Execution
                 // partial copy as the cache.
                 if (Directory.Exists(sharedDir))
                 {
-                    Directory.Delete(sharedDir);
+                    Directory.Delete(sharedDir, true);
                 }
                 throw new ValderoException(ex.Message);
             }
