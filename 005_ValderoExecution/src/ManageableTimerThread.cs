@@ -20,6 +20,11 @@ namespace Valdero.Execution
         private Thread runningThead;
         private Thread endThread;
 
+        private readonly object sync = new object();
+        private bool aborted;
+        private ThreadPriority? priority;
+        private string threadName;
+
         public ManageableTimerThread(string workUnitID, DateTime startTime, TimeSpan duration,
             ParameterizedThreadStart start, object startObject, EventHandler<ThreadEventArgs> endMethod,ExecutionDelegate method)
         {
@@ -39,25 +44,40 @@ namespace Valdero.Execution
 
         public void SetThreadPriority(ThreadPriority tp)
         {
-            runningThead.Priority = tp;
-            endThread.Priority = tp;
+            lock (sync)
+            {
+                priority = tp;
+                if (runningThead != null) runningThead.Priority = tp;
+                if (endThread != null) endThread.Priority = tp;
+            }
         }
 
         public void SetRunningThreadName(string name)
         {
-            runningThead.Name = name;
+            lock (sync)
+            {
+                threadName = name;
+                if (runningThead != null) runningThead.Name = name;
+            }
         }
 
         public void AbortJob()
         {
-            runningThead.Abort();
-            endThread.Abort();
+            lock (sync)
+            {
+                aborted = true;
+                if (runningThead != null) runningThead.Abort();
+                if (endThread != null) endThread.Abort();
+            }
         }
 
         void InitThreads()
         {
             StartRunningThread();
-            StartEndThread();
+            if (runningThead != null)
+            {
+                StartEndThread();
+            }
         }
 
         public void PauseThread()
@@ -79,14 +99,24 @@ namespace Valdero.Execution
         void StartRunningThread()
         {
             DateTime current = DateTime.Now;
-            if (current < startTime)
+            while (current < startTime)
             {
-                double timeSpan = (startTime - current).TotalSeconds;
-                // The seconds are truncated before multiplying, so a wait of 2.9 s sleeps 2000 ms.
-                Thread.Sleep((int)timeSpan * 1000);
+                double timeSpan = (startTime - current).TotalMilliseconds;
+                // Long waits are slept in chunks that fit in an int of milliseconds.
+                Thread.Sleep((int)Math.Min(Math.Ceiling(timeSpan), int.MaxValue));
+                current = DateTime.Now;
             }
-            runningThead = new Thread(start);
-            runningThead.Start(startObject);
+            lock (sync)
+            {
+                if (aborted)
+                {
+                    return;
+                }
+                runningThead = new Thread(start);
+                if (threadName != null) runningThead.Name = threadName;
+                if (priority.HasValue) runningThead.Priority = priority.Value;
+                runningThead.Start(startObject);
+            }
             //execution start delegate
             if (method != null)
             {
@@ -96,8 +126,12 @@ namespace Valdero.Execution
 
         void StartEndThread()
         {
-            endThread = new Thread(EndThreadMethod);
-            endThread.Start();
+            lock (sync)
+            {
+                endThread = new Thread(EndThreadMethod);
+                if (priority.HasValue) endThread.Priority = priority.Value;
+                endThread.Start();
+            }
         }
 
         void EndThreadMethod()
@@ -105,12 +139,12 @@ namespace Valdero.Execution
             try
             {
                 // Only whole seconds count. For example, 10.7 s allows 10 ticks. A tick is counted
-                // only while the unit is in the Running state, and any other state ends the watch.
+                // while the unit is alive, and the watch ends once the unit has finished.
                 double leftToEnd = Math.Floor(duration.TotalSeconds);
                 while (true)
                 {
                     Thread.Sleep(1000);
-                    if (runningThead.ThreadState == System.Threading.ThreadState.Running)
+                    if (runningThead.IsAlive)
                     {
                         leftToEnd--;
                         if (leftToEnd == 0)
