@@ -93,6 +93,18 @@ namespace Valdero.MapReduce.Common
 		}
 		
 
+		private static bool RawEquals(BufferInMemory a, BufferInMemory b)
+		{
+			if (a.Length != b.Length)
+				return false;
+			for (int i = 0; i < a.Length; i++)
+			{
+				if (a.Data[a.Position + i] != b.Data[b.Position + i])
+					return false;
+			}
+			return true;
+		}
+
 		private void GetNext()
 		{
 			bMoreKey = source.MoveNext();
@@ -137,7 +149,9 @@ namespace Valdero.MapReduce.Common
 				}
 				else
 				{
-					if (comparator.Compare(rawLastKey.Data, rawLastKey.Position, rawLastKey.Length, rawKey.Data, rawKey.Position, rawKey.Length) == 0)
+					if (comparator != null
+						? comparator.Compare(rawLastKey.Data, rawLastKey.Position, rawLastKey.Length, rawKey.Data, rawKey.Position, rawKey.Length) == 0
+						: RawEquals(rawLastKey, rawKey))
 					{
 						bHasNextKey = true;
 					}
