@@ -13,6 +13,7 @@ namespace Valdero.MapReduce.IO
 		private char[] textBuffer;
 		private int textPointer;
 		private int cache;
+		private int textEnd;
 
 		private string line;
 		private long pointer;
@@ -53,16 +54,9 @@ namespace Valdero.MapReduce.IO
 
 		public override bool HaxNext()
 		{
-			try
-			{
-				pointer = CurrentPosition();
-				line = DoReadLine();
-				return line != null;
-			}
-			catch(Exception)
-			{
-				return false;
-			}
+			pointer = CurrentPosition();
+			line = DoReadLine();
+			return line != null;
 		}
 
 		public override object NextKey()
@@ -120,6 +114,7 @@ namespace Valdero.MapReduce.IO
 				DoReadLine = CustomReadLine;
 				textPointer = 0;
 				cache = 0;
+				textEnd = 0;
 				textBuffer = new char[512];
 			}
 		}
@@ -145,9 +140,16 @@ namespace Valdero.MapReduce.IO
 						textPointer = cache;
 						textBuffer = newBuffer;
 					}
+					textEnd = textPointer;
+					buffLeft = textBuffer.Length - textPointer;
 				}
 
-				int rd = reader.Read(textBuffer, textPointer, buffLeft);
+				int rd = textEnd - textPointer;
+				if (rd == 0)
+				{
+					rd = reader.Read(textBuffer, textPointer, buffLeft);
+					textEnd = textPointer + rd;
+				}
 				if (rd > 0)
 				{
 					int nl = SearchNewLine(this.textBuffer, this.textPointer - cache, rd + cache);
@@ -155,7 +157,7 @@ namespace Valdero.MapReduce.IO
 					{
 						sb.Append(textBuffer, this.textPointer - cache, nl);
 						
-						textPointer += nl + 1;
+						textPointer += nl - cache + newLine.Length;
 						cache = 0;
 						fin = true;
 					}
@@ -191,7 +193,7 @@ namespace Valdero.MapReduce.IO
 
 			int status = 0;
 			
-			for (int i = start, j=0; i < count; i++)
+			for (int i = start, j=0; i < start + count; i++)
 				{
 					switch (status)
 					{
@@ -208,8 +210,8 @@ namespace Valdero.MapReduce.IO
 								j++;
 								if (j == newLine.Length)
 								{
-									where = i - j;
-									continue;
+									where = i - j + 1 - start;
+									return where;
 								}
 							}
 							else
