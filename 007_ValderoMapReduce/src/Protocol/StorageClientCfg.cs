@@ -135,8 +135,7 @@ namespace Valdero.MapReduce.Protocol
 
 
 		/// <summary>
-		/// metaHost, metaPort and localPort are not serialized, so a deserialized non-built-in
-		/// config reports a null host and port 0.
+		/// metaHost, metaPort and localPort are serialized only for a non-built-in config.
 		/// </summary>
 		public StorageClientCfg(SerializationInfo info, StreamingContext context)
 		{
@@ -144,6 +143,12 @@ namespace Valdero.MapReduce.Protocol
 			this.ownerService = info.GetString("ownerService");
 			this.targetService = info.GetString("targetService");
 			this.isBuiltIn = info.GetBoolean("isBuiltIn");
+			if(!this.isBuiltIn)
+			{
+				this.metaHost = info.GetString("metaHost");
+				this.metaPort = info.GetInt32("metaPort");
+				this.localPort = info.GetInt32("localPort");
+			}
 		}
 
 
@@ -154,6 +159,12 @@ namespace Valdero.MapReduce.Protocol
 			info.AddValue("ownerService", this.ownerService);
 			info.AddValue("targetService", this.targetService);
 			info.AddValue("isBuiltIn", this.isBuiltIn);
+			if(!this.isBuiltIn)
+			{
+				info.AddValue("metaHost", this.metaHost);
+				info.AddValue("metaPort", this.metaPort);
+				info.AddValue("localPort", this.localPort);
+			}
 		}
 	}
 }
