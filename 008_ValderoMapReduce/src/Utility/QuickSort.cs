@@ -44,23 +44,24 @@ namespace Valdero.MapReduce.Utility
                 
                 int pivot = low+random.Next(high-low);
                 Swap(array, low, pivot);
-                int i = low;
-                for (int j = low + 1; j <= high; ++j)
+                int v = array[low];
+                int lt = low, gt = high, j = low + 1;
+                while (j <= gt)
                 {
-                    // Keys equal to the pivot stay on the right side, so many duplicates can
-                    // unbalance the split.
-                    if (comparator.Compare(array[j], array[low]) < 0)
-                    {
-                        ++i;
-                        if (j != i)
-                            Swap(array, j, i);
-                    }
+                    // Keys equal to the pivot are gathered in the middle, so duplicates
+                    // do not unbalance the split.
+                    int cmp = comparator.Compare(array[j], v);
+                    if (cmp < 0)
+                        Swap(array, lt++, j++);
+                    else if (cmp > 0)
+                        Swap(array, j, gt--);
+                    else
+                        ++j;
                 }
-                // The pivot moves to i, its final position. Everything before it is smaller.
-                Swap(array, low, i);
+                // Keys equal to the pivot are now at lt..gt, their final positions.
                 // Call self recursively
-                Sort(array, low, i - 1);
-                Sort(array, i + 1, high);
+                Sort(array, low, lt - 1);
+                Sort(array, gt + 1, high);
             }
         }
 
