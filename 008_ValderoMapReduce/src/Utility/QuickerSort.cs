@@ -157,9 +157,8 @@ namespace Valdero.MapReduce.Utility
 
         private void SwapIfBigger(int[] src, int i, int j)
         {
-            // The indices themselves are passed to the comparator, not src[i] and src[j]. This
-            // gives the same result only while src still maps each slot to itself.
-            if (comparator.Compare(i, j) > 0)
+            // The keys held in the two slots, src[i] and src[j], are passed to the comparator.
+            if (comparator.Compare(src[i], src[j]) > 0)
                 Swap(src, i, j);
         }
 
