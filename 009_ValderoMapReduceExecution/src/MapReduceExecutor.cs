@@ -119,7 +119,7 @@ namespace Valdero.MapReduce.Execution {
         public void AbortTask() {
             if( execTask != null ) {
                 if( executionThread != null ) {
-                    execTask.SetStop(false);
+                    execTask.SetStop(true);
                     if( executionThread.IsAlive ) { // if the thread is still running after stopping
                         int abortTime = 3;
                         while( executionThread.IsAlive && abortTime > 0 ) {
@@ -455,7 +455,17 @@ namespace Valdero.MapReduce.Execution {
                         mapInfo.ExecutionID, i);
                     // Store the result file in system and get a global ID for reducer to fetch
                     string globalFileId = Guid.NewGuid().ToString();
-                    globalFileId = storageClient.MoveFile(outputFile, globalFileId);
+                    try {
+                        globalFileId = storageClient.MoveFile(outputFile, globalFileId);
+                    }
+                    catch(Exception ex) {
+                        logger.Error("Cannot move map result " + outputFile, ex);
+                        MapTaskFinish failFinish = new MapTaskFinish(mapInfo.JobID,
+                            mapInfo.ExecutionID, 0, TaskStatus.FAILED);
+                        failFinish.Failure = ex.ToString();
+                        this.FireTaskFinshedEvent(failFinish);
+                        return;
+                    }
 
                     logger.Info("MapTaskResult result:{0}, global ID: {1}", outputFile, globalFileId);
                     mapFinish.AddChunk( i, globalFileId);
@@ -492,12 +502,16 @@ namespace Valdero.MapReduce.Execution {
                 try {
                     // Store the reduce result. 
                     globalResult = Guid.NewGuid().ToString();
-                    // If the move fails, the error is only logged, and completion is still
-                    // reported with a null globalResult.
+                    // If the move fails, the error is logged and the task is reported as failed.
                     globalResult = storageClient.MoveFile(reduceInfo.LocalResult, globalResult);
                 }
                 catch(Exception ex) {
                     logger.Error("\nCannot move chunk for " + reduceInfo.LocalResult, ex);
+                    ReduceTaskFinish failFinish = new ReduceTaskFinish(reduceInfo.JobID,
+                        reduceInfo.ExecutionID, null, TaskStatus.FAILED);
+                    failFinish.Failure = ex.ToString();
+                    this.FireTaskFinshedEvent(failFinish);
+                    return;
                 }
 
                 if(delGlobal) {
