@@ -122,7 +122,9 @@ namespace Valdero.MapReduce.Execution {
                     collector.MergeTempFiles();
 
                     // stop reporter
-                    reporter.Stop();
+                    if(reporter != null) {
+                        reporter.Stop();
+                    }
                     mapStream.Close();
                 }
             }
