@@ -127,11 +127,9 @@ namespace Valdero.MapReduce.Execution {
                 }
                 if(myRecord != lastRecord || myPos != lastPos) {
                     if( TaskProgress != null ) {
-                        // The constructor takes the record count before the position, but this
-                        // call passes them the other way round, so Position ends up holding the
-                        // count and Record holds the position.
+                        // The constructor takes the record count before the position.
                         TaskProgressEventArgs args = new TaskProgressEventArgs(taskID,
-                            myPos, myRecord);
+                            myRecord, myPos);
                         TaskProgress(this, args);
                     }
                 }
