@@ -70,7 +70,7 @@ namespace Valdero.MapReduce.Execution
             StreamWriter writer = null;
             try
             {
-                fileStream = File.OpenWrite(SecurityConfig.ConfigFile);
+                fileStream = File.Create(SecurityConfig.ConfigFile);
                 writer = new StreamWriter(fileStream);
                 writer.Write(this.permissions.ToXml().ToString());
             }
