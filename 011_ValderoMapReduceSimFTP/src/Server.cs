@@ -340,8 +340,8 @@ namespace Valdero.MapReduce.SimFTP
 							counter = new ReferenceCounter();
 							downloads.Add(fileID, counter);
 						}
+						counter.IncreaseCounter();
 					}
-					counter.IncreaseCounter();
 					reply = new DownloadReplyMessage(fileID, true, ownerService,
 						request.SourceService);
 					reply.Host = host;
@@ -368,6 +368,7 @@ namespace Valdero.MapReduce.SimFTP
 		{
 			DownloadReplyMessage reply = null;
 			string fileID = request.FileID;
+			lock (files)
 			lock (downloads)
 			{
 				if ( downloads.ContainsKey(fileID) ) // client is downloading file
@@ -450,6 +451,7 @@ namespace Valdero.MapReduce.SimFTP
 		{
 			UploadConfirmReplyMessage reply = null;
 			string fileID = request.FileID;
+			lock (files)
 			lock (uploads)
 			{
 				if ( uploads.ContainsKey(fileID) )
