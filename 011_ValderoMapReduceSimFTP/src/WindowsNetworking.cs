@@ -87,11 +87,7 @@ namespace Valdero.MapReduce.SimFTP
             // A flags value of 0 does not store the connection in the user profile, so it is not
             // restored at the next logon.
             int ret = WindowsNetworking.WNetAddConnection2(netResource, passwd, fullUser, 0);
-            if (NO_ERROR == ret)
-            {
-                return ret;
-            }
-            return WindowsNetworking.GetLastError();
+            return ret;
         }
         public static int CancelNetworkConnection(string host)
         {
@@ -150,9 +146,9 @@ namespace Valdero.MapReduce.SimFTP
                             // Every share seen is appended to failure, tab-separated, so a caller
                             // gets the list when no match is found.
                             failure += res.lpRemoteName + "\t";
-                            // The match is a case-insensitive prefix test on the remote name, so
-                            // "\\host" also matches "\\host2\share".
-                            if (res.lpRemoteName.ToLower().StartsWith(shareDir.ToLower()))
+                            // The match is a case-insensitive prefix test on the remote name up to
+                            // the separator, so "\\host" does not match "\\host2\share".
+                            if (res.lpRemoteName.ToLower().StartsWith(shareDir.ToLower() + @"\"))
                             {
                                 found = true;
                                 // This break leaves only the inner loop, so enumeration goes on
