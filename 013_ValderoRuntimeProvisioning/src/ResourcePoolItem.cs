@@ -187,7 +187,7 @@ namespace Valdero.Runtime.Provisioning
             sb.Append("requestId" + requestId);
             sb.Append(":powerShellUrl:" + powerShellUrl);
             sb.Append(":user:" + user);
-            sb.Append(":password:" + password);
+            sb.Append(":password:" + (password == null ? "" : "****"));
             sb.Append(":state:" + state);
             sb.Append(":startTime:" + startTime);
             sb.Append(":indexServerUri:" + indexServerUri);
