@@ -83,9 +83,9 @@ namespace Valdero.Scheduling.Algorithms.Independent
                 {
                     workRemained = qos.TotalWork - qos.WorkCompleted;
                 }
-                // Integer division drops the remainder. For example, 10 tasks on 3 resources
-                // counts as 3 per resource, which underestimates the time needed.
-                int workPerRes = workRemained / curResource;
+                // Round up so a remainder counts as a full task. For example, 10 tasks on 3 resources
+                // counts as 4 per resource.
+                int workPerRes = (workRemained + curResource - 1) / curResource;
                 TimeSpan unitTime = qos.AverageTaskExecutionTime;
                 TimeSpan notCostTime = qos.TimeRemaining;
 
