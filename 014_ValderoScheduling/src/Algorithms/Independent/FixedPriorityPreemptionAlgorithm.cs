@@ -143,6 +143,11 @@ namespace Valdero.Scheduling.Algorithms.Independent
                         GracefulPreemptionSchedule();
                     }
 				}
+				else
+				{
+					// Scheduling pauses until a new task or resource sets canSchedule again.
+					canSchedule.Reset();
+				}
 				DebugUtil.ExitLock(tag);
 			}
         }
@@ -252,10 +257,9 @@ namespace Valdero.Scheduling.Algorithms.Independent
 				{
 					task = taskQueue[Priority.Below].Peek();
 				}
-				else
+				else if (taskQueue[Priority.Low].Count > 0)
 				{
-					// When every queue is empty, Peek on the Low queue throws
-					// InvalidOperationException.
+					// The Low queue is peeked last; with every queue empty no task is returned.
 					task = taskQueue[Priority.Low].Peek();
 				}
 				DebugUtil.ExitLock(tag);
