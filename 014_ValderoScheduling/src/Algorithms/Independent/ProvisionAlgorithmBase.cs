@@ -182,7 +182,9 @@ namespace Valdero.Scheduling.Algorithms.Independent {
               // it waits in outstandingProvisionedIDs until AddFreeResource sees it.
               if (provisionedResourses.ContainsKey(rId)) {
                 // NOTE: if the resource has been registered in the service, then put event notification ahead, it can help user tracking..
-                freeList.Add(provisionedResourses[rId]);
+                if (!freeList.Contains(provisionedResourses[rId])) {
+                  freeList.Add(provisionedResourses[rId]);
+                }
               } else {
                 // NOTE: put ids to this collection as the event that ResourceJoinEvent is not fired yet
                 //       such registration is asynchronized
