@@ -314,7 +314,7 @@ namespace Valdero.Scheduling.Algorithms.Independent {
             //regardless of which jobs come in.
 
             //we only wait for half the time-slice
-            Thread.Sleep((int)sleepTime.TotalMilliseconds / 2);
+            Monitor.Wait(this.synchLock, (int)sleepTime.TotalMilliseconds / 2);
           }
         }
       } else {
@@ -358,9 +358,8 @@ namespace Valdero.Scheduling.Algorithms.Independent {
       if(this.budgetCache.ContainsKey(applicationId)) {
         globalBudget = this.budgetCache[applicationId];
       }
-      // This reads qos.BudgetRemaining, so the cached budget in globalBudget does not feed the
-      // result.
-      double averageBudget = qos.BudgetRemaining / qos.WorkRemaining;
+      // This reads the cached budget when one is held, else qos.BudgetRemaining.
+      double averageBudget = globalBudget / qos.WorkRemaining;
       //normalize over hour...
       if(qos.AverageTaskExecutionTime.TotalHours > 1) {
         averageBudget /= qos.AverageTaskExecutionTime.TotalHours;
@@ -426,7 +425,7 @@ namespace Valdero.Scheduling.Algorithms.Independent {
                     Resource ownerResource = this.GetConnectedResources().Find(delegate(Resource newResource) {
                       return resourceId == newResource.Id;
                     });
-                    double rate = ownerResource.CostPerHour;
+                    double rate = ownerResource != null ? ownerResource.CostPerHour : 0;
                     //proportional cost    
                     double cost = rate * elapsed.TotalHours;
                     metric.ReMeasure(elapsed);
