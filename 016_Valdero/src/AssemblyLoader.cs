@@ -77,7 +77,7 @@ namespace Valdero
                 {
                     for (int i = 0; i < subpaths.Length; i++)
                     {
-                        filepath = LookupFile(subpaths[i], asmName);
+                        filepath = LookupFile(Path.Combine(lookuppath, subpaths[i]), asmName);
                         if (filepath != null)
                         {
                             return filepath;
