@@ -624,6 +624,7 @@ namespace Valdero
             {
                 writer.WriteStartElement("Group");
                 g.WriteXml(writer);
+                writer.WriteEndElement();
             }
             writer.WriteEndElement();
         }
