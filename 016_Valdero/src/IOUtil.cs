@@ -184,6 +184,7 @@ namespace Valdero
 			if( serialisedObjectList != null )
 			{
 				BinaryFormatter deserializer = new BinaryFormatter();
+				deserializer.Binder = new DynamicTypeBinder();
 				int index = 0;
 				if( serialisedObjectList.Count > 0 )
 				{
@@ -285,8 +286,13 @@ namespace Valdero
 							{
 								Directory.CreateDirectory(destDir);
 							}
+							string destFile = Path.Combine(destDir, Path.GetFileName(file));
+							if( !overwrite && File.Exists( destFile ) )
+							{
+								continue;
+							}
 							FileInfo fi = new FileInfo( file );
-							fi.CopyTo(Path.Combine(destDir, Path.GetFileName(file)), overwrite);
+							fi.CopyTo(destFile, overwrite);
 						}
 					}
 				}
