@@ -69,7 +69,6 @@ namespace Valdero
 			{
 			if (loggerThread == null)
 			{
-				synch = new object();
 				bContinue = true;
 				ThreadStart threadStart = Dispatch;
 				loggerThread = new Thread(threadStart);
@@ -343,7 +342,7 @@ namespace Valdero
 		#region Static members section
 
 		private static Thread loggerThread;
-		private static object synch;
+		private static object synch = new object();
 		private static bool bContinue;
 		private static Queue<LogEventArgs> messages =
 			new Queue<LogEventArgs>();
