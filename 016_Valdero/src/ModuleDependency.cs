@@ -122,7 +122,7 @@ namespace Valdero
 			{
 				ModuleDependency other = obj as ModuleDependency;
 				
-				if( other != this )
+				if( other != null )
 				{
 					if( other.FileName == this.FileName )
 					{
