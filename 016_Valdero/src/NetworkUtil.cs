@@ -470,7 +470,7 @@ namespace Valdero
             {
                 // The input is wrapped in an http URI only to classify its host type; names and
                 // IPv6 text are resolved to IPv4 before comparing.
-                Uri uri = new Uri(string.Format("http://{0}/", ipOrHost));
+                Uri uri = new Uri(string.Format(IsIPv6Address(ipOrHost) && !ipOrHost.StartsWith("[") ? "http://[{0}]/" : "http://{0}/", ipOrHost));
                 if (uri.HostNameType != UriHostNameType.IPv4)
                 {
                     ipOrHost = GetIPByHostName(ipOrHost);
@@ -604,6 +604,11 @@ namespace Valdero
                 if (Localhost.Equals(hostip, StringComparison.InvariantCultureIgnoreCase) || LoopbackAddress.Equals(hostip))
                 {
                     string[] ipAndSubnet = GetIPAndSubnetMaskForLocalhost();
+                    IPAddress hostAddress = GetHostIPAddress();
+                    if (ipAndSubnet != null && ipAndSubnet.Length > 0 && LoopbackAddress.Equals(ipAndSubnet[0]) && hostAddress != null)
+                    {
+                        ipAndSubnet = new String[] { hostAddress.ToString() };
+                    }
                     if (ipAndSubnet != null && ipAndSubnet.Length > 0)
                     {
                         hostip = ipAndSubnet[0]; 
