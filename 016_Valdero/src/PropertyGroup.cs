@@ -1104,15 +1104,22 @@ namespace Valdero
 				throw new XmlException("Expected attribute 'name' on node 'group'.");
 			}
 
-			// Moves onto the first child node, or onto the end tag if the group has no children.
+			// Moves onto the first child node. A group with no children is written as an empty
+			// element, which has no end tag to read.
+			reader.MoveToElement();
+			if (reader.IsEmptyElement)
+			{
+				reader.ReadStartElement();
+				return;
+			}
 			reader.ReadStartElement();
 
 			XmlSerializer propertySerializer = new XmlSerializer(typeof(Property));
 			XmlSerializer groupSerializer = new XmlSerializer(typeof(PropertyGroup));
 
 			// Loops until the end tag of this group. Each Deserialize call consumes its whole
-			// child element, so the reader always moves forward. Comments are skipped explicitly,
-			// because they would otherwise stop the reader from advancing.
+			// child element, so the reader always moves forward. Comments, whitespace and other
+			// nodes are skipped explicitly, because they would otherwise stop the reader from advancing.
 			while (!(reader.NodeType == XmlNodeType.EndElement))
 			{
 				if (reader.NodeType == XmlNodeType.Element)
@@ -1133,7 +1140,7 @@ namespace Valdero
                         properties.Add(property);
 					}
 				}
-                else if (reader.NodeType == XmlNodeType.Comment)
+                else
                 {
                     reader.Skip();
                 }
@@ -1148,12 +1155,13 @@ namespace Valdero
 		public void WriteXml(XmlWriter writer)
 		{
 			writer.WriteAttributeString("name", this.name);
-			// Each child element written here is closed by the child's own WriteXml, which ends
-			// with WriteEndElement. This final call closes the element for this group.
+			// Each subgroup element written here is closed after its WriteXml returns. The element
+			// for this group is closed by whoever opened it.
 			foreach (PropertyGroup innerGroup in this.groups)
 			{
 				writer.WriteStartElement("Group");
 				innerGroup.WriteXml(writer);
+				writer.WriteEndElement();
 			}
 
 			foreach (Property property in this.properties)
@@ -1161,8 +1169,6 @@ namespace Valdero
 				writer.WriteStartElement("Property");
 				property.WriteXml(writer);
 			}
-
-			writer.WriteEndElement();	
 		}
 		#endregion
 
@@ -1177,6 +1183,11 @@ namespace Valdero
             {
                 Property p = (Property)this.properties[i];
                 clone.properties.Add(p.Clone());
+            }
+
+            foreach (PropertyGroup g in this.groups)
+            {
+                clone.groups.Add(g.Clone());
             }
 
             return clone;
