@@ -84,7 +84,7 @@ namespace Valdero
                     {
                         try
                         {
-                            if (!File.Exists(fullFilePath))
+                            if (!File.Exists(fullFilePath) || bOverride)
                             {
                                 IOUtil.WriteByteArrayToFile(fullFilePath, dep.GetAssemblyContent(), false);
                             }
