@@ -18,6 +18,7 @@ namespace Valdero {
             } finally {
                 if (tcpClient.Connected) {
                     tcpClient.Close();
+                    tcpClient = new TcpClient();
                 }
             }
         }
