@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Valdero.Tests
@@ -15,12 +16,16 @@ namespace Valdero.Tests
             var tcp = new PropertyGroup("tcp");
             tcp.Add("timeout", TimeSpan.FromSeconds(90));
             net.Add(tcp);
+            conf.Add("empty");                                  // written as an empty element
+            conf.Add("log").Add("level", "debug");
             string file = Path.Combine(Dir, "sub", "conf.xml"); // dir created by Save
             conf.Save(file);
 
             ConfigurationBase back = ConfigurationBase.FromFile(file);
             Assert.Equal(8080, back["net"].GetInt32("port"));
             Assert.Equal(TimeSpan.FromSeconds(90), back["net"].GetTimeSpan("tcp.timeout"));
+            Assert.Equal(new[] { "net", "empty", "log" }, back.Groups.Select(g => g.Name));
+            Assert.Equal("debug", back.GetProperty("log.level"));
             back.SetProperty("net.port", "9090");
             back.Save();                                        // back to the loaded file
             Assert.Equal("9090", ConfigurationBase.FromFile(file).GetProperty("net.port"));

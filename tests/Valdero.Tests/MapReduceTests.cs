@@ -99,7 +99,22 @@ namespace Valdero.Tests
             string nl = Environment.NewLine;
             Assert.Equal("a,1" + nl + "b,2.5" + nl, File.ReadAllText(F("t")));
 
-            TextSeqReader r = new TextSeqReader(F("t"));
+            Assert.Equal(new[] { "a,1", "b,2.5" }, ReadLines(new TextSeqReader(F("t"))));
+
+            // A job's own line separator (Input.NewLine): one read of the file holds every line.
+            w = new TextSeqWriter(F("crlf"));
+            w.NewLine = "\r\n";
+            w.Append("a", 1);
+            w.Append("bb", 22);
+            w.Append("ccc", 333);
+            w.Close();
+            TextSeqReader crlf = new TextSeqReader(F("crlf"));
+            crlf.NewLine = "\r\n";
+            Assert.Equal(new[] { "a 1", "bb 22", "ccc 333" }, ReadLines(crlf));
+        }
+
+        private static List<string> ReadLines(TextSeqReader r)
+        {
             var lines = new List<string>();
             while (r.HaxNext())
             {
@@ -107,7 +122,7 @@ namespace Valdero.Tests
                 lines.Add((string)r.NextValue());
             }
             r.Close();
-            Assert.Equal(new[] { "a,1", "b,2.5" }, lines);
+            return lines;
         }
 
         [Fact]

@@ -38,7 +38,12 @@ namespace Valdero.Tests
             {
                 for (int i = 0; i < 50 && !NetworkUtil.Probe("127.0.0.1", ep.Port); i++) Thread.Sleep(100);
                 Assert.True(NetworkUtil.Probe("127.0.0.1", ep.Port));
-                new ValderoTcpClient(ep).Send(new Dictionary<string, string> { { "cmd", "stop" } });
+                ValderoTcpClient client = new ValderoTcpClient(ep);
+                client.Send(new Dictionary<string, string> { { "cmd", "start" } });
+                Assert.True(received.Task.Wait(10000));
+                Assert.Equal("start", received.Task.Result["cmd"]);
+                received = new TaskCompletionSource<IDictionary<string, string>>();
+                client.Send(new Dictionary<string, string> { { "cmd", "stop" } });   // the same client sends again
                 Assert.True(received.Task.Wait(10000));
                 Assert.Equal("stop", received.Task.Result["cmd"]);
             }

@@ -45,11 +45,13 @@ namespace Valdero.Tests
         [Fact]
         public void ExecuteTask_RunsCommandInWorkingDirectory_WithSwappedParameters()
         {
-            ExecuteTask task = new ExecuteTask("/bin/echo", "hello " + TaskParameters.TASK_ID_PLACE_HOLDER, null);
+            // HOME is inherited from the node's environment too: the task's value replaces it.
+            ExecuteTask task = new ExecuteTask("/bin/echo", "hello " + TaskParameters.TASK_ID_PLACE_HOLDER + " $HOME",
+                new List<EnvironmentVariable> { new EnvironmentVariable("HOME", "/task-home") });
 
             RunAsOnNode(task, new Dictionary<string, string> { { TaskParameters.TASK_ID_PLACE_HOLDER, "t1" } });
 
-            Assert.Equal("hello t1", File.ReadAllText(Path.Combine(dir, TaskConstants.STDOUT_FILE)).Trim());
+            Assert.Equal("hello t1 /task-home", File.ReadAllText(Path.Combine(dir, TaskConstants.STDOUT_FILE)).Trim());
             Assert.Contains("Task completed.", File.ReadAllText(Path.Combine(dir, TaskConstants.TRACE_FILE)));
         }
 
