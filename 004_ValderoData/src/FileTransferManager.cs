@@ -494,7 +494,7 @@ namespace Valdero.Data
         /// </summary>
         private void OnBulkUploadDone(object sender, ThreadTaskEventArgs args)
         {
-            IList<FileTransferItem> files = (IList<FileTransferItem>)((object[])args.Parameters)[0];
+            IList<FileTransferItem> files = (IList<FileTransferItem>)args.Parameters[0];
             RaiseBulkDone(files, FileTransferType.UPLOAD);
         }
 
@@ -505,7 +505,7 @@ namespace Valdero.Data
         /// </summary>
         private void OnBulkDownloadDone(object sender, ThreadTaskEventArgs args)
         {
-            IList<FileTransferItem> files = (IList<FileTransferItem>)((object[])args.Parameters)[0];
+            IList<FileTransferItem> files = (IList<FileTransferItem>)args.Parameters[0];
             RaiseBulkDone(files, FileTransferType.DOWNLOAD);
         }
 
@@ -534,9 +534,9 @@ namespace Valdero.Data
             {
 
                 bool filterMatchs = false;
-                if ((object[])threadTask.Parameters != null && ((object[])threadTask.Parameters).Length > 0)
+                if (threadTask.Parameters != null && threadTask.Parameters.Length > 0)
                 {
-                    FileData file = ((object[])threadTask.Parameters)[0] as FileData;
+                    FileData file = threadTask.Parameters[0] as FileData;
                     if (file != null && file.OwnerId.Equals(this.ownerId))
                     {
                         filterMatchs = true;

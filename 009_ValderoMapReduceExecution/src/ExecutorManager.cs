@@ -178,7 +178,7 @@ namespace Valdero.MapReduce.Execution
     {
       lock (taskDic) {
         if (taskDic.ContainsKey (args.TaskID)) {
-          TaskInExecution taskInExec = (TaskInExecution) taskDic [args.TaskID];
+          TaskInExecution taskInExec = taskDic [args.TaskID];
           // Progress for a task that is not in taskDic, for example after its job was removed, is
           // ignored.
           taskInExec.CurrentPos = args.Position;
@@ -272,7 +272,7 @@ namespace Valdero.MapReduce.Execution
         TaskInExecution newTask = null;
         lock (taskDic) {
           if (taskDic.ContainsKey (newActiveTask)) {
-            newTask = (TaskInExecution) taskDic [newActiveTask];
+            newTask = taskDic [newActiveTask];
           }
         }
 
@@ -280,7 +280,7 @@ namespace Valdero.MapReduce.Execution
           // get the property group
           PropertyGroup pg = null;
           lock (jobDic) {
-            JobInExecution jobInExec = (JobInExecution) jobDic [((TaskInExecution) newTask).JobID];
+            JobInExecution jobInExec = jobDic [newTask.JobID];
             pg = jobInExec.Context;
           }
 
@@ -321,7 +321,7 @@ namespace Valdero.MapReduce.Execution
       lock (jobDic) {
         JobInExecution job = null;
         if (jobDic.ContainsKey (info.JobID)) {
-          job = (JobInExecution) jobDic [info.JobID];
+          job = jobDic [info.JobID];
         } else {
           // create a new Job
           job = new JobInExecution (info.JobID, schedulerUri, context);
@@ -369,7 +369,7 @@ namespace Valdero.MapReduce.Execution
     {
       // Create a sandbox
       SandboxFactory factory = SandboxFactory.Instance;
-      MapReduceExecutor executor = (MapReduceExecutor) factory.CreateSandbox (task.ExecutionID, typeof (MapReduceExecutor));
+      MapReduceExecutor executor = factory.CreateSandbox (task.ExecutionID, typeof (MapReduceExecutor));
 
       // Check whethter the sandbox has been created successfully
       if (executor == null) {
@@ -417,7 +417,7 @@ namespace Valdero.MapReduce.Execution
     {
       logger.Info ("-=<>=- Stopping task {0}", executionID);
       if (taskDic.ContainsKey (executionID)) {
-        TaskInExecution task = (TaskInExecution) taskDic [executionID];
+        TaskInExecution task = taskDic [executionID];
         task.Stop ();
         logger.Info ("-=<>=- Task {0} stopped!");
       }
@@ -516,7 +516,7 @@ namespace Valdero.MapReduce.Execution
         finish = null;
         lock (finishQueue) {
           if (finishQueue.Count > 0) {
-            finish = (TaskFinish) finishQueue.Dequeue ();
+            finish = finishQueue.Dequeue ();
           }
         }
 
@@ -526,7 +526,7 @@ namespace Valdero.MapReduce.Execution
 
           lock (taskDic) {
             if (taskDic.ContainsKey (finish.ExecutionID)) {
-              task = (TaskInExecution) taskDic [finish.ExecutionID];
+              task = taskDic [finish.ExecutionID];
             }
           } // End lock (taskDic)
 

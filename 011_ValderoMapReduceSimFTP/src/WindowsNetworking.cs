@@ -62,10 +62,10 @@ namespace Valdero.MapReduce.SimFTP
         [StructLayout(LayoutKind.Sequential)]
         class NETRESOURCE
         {
-            public RESOURCE_SCOPE dwScope = (RESOURCE_SCOPE)0;
+            public RESOURCE_SCOPE dwScope = 0;
             public RESOURCE_TYPE dwType = RESOURCE_TYPE.RESOURCETYPE_ANY;
             public RESOURCE_DISPLAYTYPE dwDisplayType = RESOURCE_DISPLAYTYPE.RESOURCEDISPLAYTYPE_GENERIC;
-            public RESOURCE_USAGE dwUsage = (RESOURCE_USAGE)0;
+            public RESOURCE_USAGE dwUsage = 0;
             public string lpLocalName = null;
             public string lpRemoteName = null;
             public string lpComment = null;

@@ -215,7 +215,7 @@ namespace Valdero.Runtime.Provisioning
             // not overwritten.
             foreach (KeyValuePair<string, string> entry in properties)
             {
-                ((ICollection<KeyValuePair<string, string>>)this.metadata).Add(entry);
+                this.metadata.Add(entry);
             }
         }
 

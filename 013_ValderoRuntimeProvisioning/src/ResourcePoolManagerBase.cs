@@ -179,7 +179,7 @@ namespace Valdero.Runtime.Provisioning
 				{
 					// Identifiers with no recorded pool are only logged and skipped, so they are
 					// never released.
-					IResourcePool pool = this.resourceMapping[resourceId] as IResourcePool;
+					IResourcePool pool = this.resourceMapping[resourceId];
 
 					if (map.ContainsKey(pool) == false)
 					{

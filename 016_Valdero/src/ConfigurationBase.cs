@@ -418,7 +418,7 @@ namespace Valdero
                 bool bSearchFlag = false;
                 for (int i = 0; i < groups.Count; i++)
                 {
-                    PropertyGroup g = (PropertyGroup) groups[i];
+                    PropertyGroup g = groups[i];
                     if (g.Name == value.Name)
                     {
                         groups[i] = value;
@@ -470,7 +470,7 @@ namespace Valdero
 
             for (int i = 0; i < groups.Count; i++)
             {
-                PropertyGroup g = (PropertyGroup) groups[i];
+                PropertyGroup g = groups[i];
                 if (g.Name == groupName)
                 {
                     throw new ArgumentException("A PropertyGroup with the same name is already in the list!", "group");
@@ -559,7 +559,7 @@ namespace Valdero
             ConfigurationBase newConfig = new ConfigurationBase();
             for (int i = 0; i < groups.Count; i++)
             {
-                PropertyGroup group = (PropertyGroup) groups[i];
+                PropertyGroup group = groups[i];
                 newConfig.groups.Add(group.Clone());
             }
             newConfig.path = path;

@@ -79,7 +79,7 @@ namespace Valdero
             object data = null;
             if (!string.IsNullOrEmpty(key) && dataCache.ContainsKey(key))
             {
-                byte[] rawData = (byte[]) dataCache[key];
+                byte[] rawData = dataCache[key];
                 try
                 {
                     data = IOUtil.Deserialize(rawData);

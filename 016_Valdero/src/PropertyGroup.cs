@@ -185,7 +185,7 @@ namespace Valdero
 			{
 				for (int i=0; i<this.properties.Count; i++)
 				{
-					Property property = (Property)this.properties[i];
+					Property property = this.properties[i];
 					if (property.Name == propertyName)
 					{
 						return property;
@@ -202,7 +202,7 @@ namespace Valdero
 				PropertyGroup group = null;
 				for (int i=0; i<this.groups.Count; i++)
 				{
-					group = (PropertyGroup) this.groups[i];
+					group = this.groups[i];
 					if (group.Name == groupName)
 					{
 						return group.GetProperty(remainer);
@@ -737,7 +737,7 @@ namespace Valdero
 
 			for (int i=0; i< this.groups.Count; i++)
 			{
-				PropertyGroup group = (PropertyGroup)this.groups[i];
+				PropertyGroup group = this.groups[i];
 				if (group.Name == topLevelGroupName)
 				{
 					if (nestedLevelGroupNames != null)
@@ -769,7 +769,7 @@ namespace Valdero
 			// so each Add costs O(n).
 			for (int i=0; i<this.properties.Count; i++)
 			{
-				Property p = (Property)this.properties[i];
+				Property p = this.properties[i];
 				if (p.Name == property.Name)
 				{
 					throw new ArgumentException("A Property with the same name is already in the list!",
@@ -962,7 +962,7 @@ namespace Valdero
 			{
 				// Compares by reference. An equal-looking Property that is a different instance is
 				// not removed, and nothing happens if the instance is absent.
-				if ((Property)this.properties[i] == property)
+				if (this.properties[i] == property)
 				{
 					this.properties.RemoveAt(i);
 					return;
@@ -991,7 +991,7 @@ namespace Valdero
                 bool removeSucceed = false;
                 for (i=0; i<this.properties.Count; i++)
                 {
-                    Property property = (Property)this.properties[i];
+                    Property property = this.properties[i];
                     if (property.Name == name)
                     {
                         this.properties.RemoveAt(i);
@@ -1005,7 +1005,7 @@ namespace Valdero
                     PropertyGroup group = null;
                     for(i=0; i<this.groups.Count; i++)
                     {
-                        group = (PropertyGroup)this.groups[i];
+                        group = this.groups[i];
                         if (group.Name == name)
                         {
                             this.groups.RemoveAt(i);
@@ -1022,7 +1022,7 @@ namespace Valdero
                 string remainer = name.Substring(delim + 1);
                 for (i = 0; i < this.groups.Count; i++)
                 {
-                    PropertyGroup group = (PropertyGroup)this.groups[i];
+                    PropertyGroup group = this.groups[i];
                     if (group.Name == groupName)
                     {
                         group.Remove(remainer);
@@ -1046,7 +1046,7 @@ namespace Valdero
 			// names are checked separately, so a property and a group may share a name.
 			for (int i=0; i<this.groups.Count; i++)
 			{
-				PropertyGroup g = (PropertyGroup)this.groups[i];
+				PropertyGroup g = this.groups[i];
 				if (g.Name == group.Name)
 				{
 					throw new ArgumentException("A PropertyGroup with the same name is already in the list!",
@@ -1070,7 +1070,7 @@ namespace Valdero
 			// Compares by reference, like Remove(Property).
 			for (int i=0; i<this.groups.Count; i++)
 			{
-				if ((PropertyGroup)this.groups[i] == group)
+				if (this.groups[i] == group)
 				{
 					this.groups.RemoveAt(i);
 					return;
@@ -1181,7 +1181,7 @@ namespace Valdero
             // Each property is cloned, so changing a value in the clone does not alter this group.
             for (int i = 0; i < this.properties.Count; ++i)
             {
-                Property p = (Property)this.properties[i];
+                Property p = this.properties[i];
                 clone.properties.Add(p.Clone());
             }
 

@@ -1679,7 +1679,7 @@ namespace Valdero.Entity
                             }
                             if (added)
                             {
-                                doneUnits[workUnit.Id] = (W) workUnit;
+                                doneUnits[workUnit.Id] = workUnit;
                             }
 
                             // empty the local cache

@@ -124,7 +124,7 @@ namespace Valdero.MapReduce.Common
 				{
 					MemoryStream ms = new MemoryStream(rawKey.Data, rawKey.Position, rawKey.Length);
 					BinaryFormatter bf = new BinaryFormatter(); 
-					key = (object)bf.Deserialize(ms);
+					key = bf.Deserialize(ms);
 				}
 				else
 				{
@@ -135,7 +135,7 @@ namespace Valdero.MapReduce.Common
 				{
 					MemoryStream ms = new MemoryStream(rawValue.Data, rawValue.Position, rawValue.Length);
 					BinaryFormatter bf = new BinaryFormatter(); 
-					value = (object)bf.Deserialize(ms);
+					value = bf.Deserialize(ms);
 				}
 				else
 				{

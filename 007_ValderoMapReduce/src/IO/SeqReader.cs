@@ -72,7 +72,7 @@ namespace Valdero.MapReduce.IO
 			if (typeof(IPersistent).IsAssignableFrom(keyType))
 			{
 				MemoryStream ms = new MemoryStream(pair, 0, keyLength);
-				key = (object)(formatter.Deserialize(ms));
+				key = formatter.Deserialize(ms);
 			}
 			else
 			{
@@ -90,7 +90,7 @@ namespace Valdero.MapReduce.IO
 			{
 				MemoryStream ms = new MemoryStream(pair, keyLength, allLength - keyLength);
 				BinaryFormatter bf = new BinaryFormatter(); 
-				v = (object)(bf.Deserialize(ms));
+				v = bf.Deserialize(ms);
 			}
 			else
 			{
@@ -136,9 +136,9 @@ namespace Valdero.MapReduce.IO
 			}
 
 			byte version = versionBuffer[3];
-			if (version != (byte)SequenceFile.VERSION_NUMBER)
+			if (version != SequenceFile.VERSION_NUMBER)
 			{
-				throw new VersionMismatchException((int)SequenceFile.VERSION_NUMBER, (int)version);
+				throw new VersionMismatchException(SequenceFile.VERSION_NUMBER, version);
 			}
 
 			if (keyType != null && BuiltinTypeCache.IsBuiltinType(keyType))

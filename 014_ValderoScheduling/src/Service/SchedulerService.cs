@@ -459,7 +459,7 @@ namespace Valdero.Scheduling.Service
 					// if there is a file staging, choose a file transfer server to handle all the request for this application.
 					if (newApp.UseFileTransfer)
 					{
-						IList<NodeInfo> storageServers = this.nodeStore.FindMembers((String)Constants.StorageService);
+						IList<NodeInfo> storageServers = this.nodeStore.FindMembers(Constants.StorageService);
 						logger.Debug("SchedulerService: There are {0} storage servers available in the Valdero Cloud.",  
 							storageServers.Count);
 						HostData primaryStorage = null;
@@ -863,13 +863,13 @@ namespace Valdero.Scheduling.Service
 				byte[] userCredentials = appData.UserCredential;
 				// need to broadcast the cancellation message to all storage servers
 				logger.Info("SchedulerService: Cleaning the related files on the storage service for ownerId {0}", applicationId);
-				IList<NodeInfo> nodes = this.NodeStore.FindMembers((String)Constants.StorageService);
+				IList<NodeInfo> nodes = this.NodeStore.FindMembers(Constants.StorageService);
 				foreach(NodeInfo node in nodes)
 				{
 					try
 					{
                         Message cleanUpMessage = new ApplicationCleanUpMessage(SchedulingHandler.SchedulerServiceName,
-                            (String)Constants.StorageService, applicationId);
+                            Constants.StorageService, applicationId);
                         cleanUpMessage.SecurityToken = userCredentials;
                         Message dummy = 
                             MessageDispatcher.SendMessage(Container.NodeInfo.Uri, node.Uri, cleanUpMessage);
@@ -913,7 +913,7 @@ namespace Valdero.Scheduling.Service
 			// look for the AccountingService.
 			// call all accounting service with the completed application
 			logger.Info("SchedulerService: Record application in the accounting system {0}", applicationId);
-			IList<NodeInfo> accountingNodes = this.NodeStore.FindMembers((String)Constants.AccountingService);
+			IList<NodeInfo> accountingNodes = this.NodeStore.FindMembers(Constants.AccountingService);
 
 			foreach(NodeInfo node in accountingNodes)
 			{
@@ -1042,7 +1042,7 @@ namespace Valdero.Scheduling.Service
 		protected IList<NodeInfo> GetServices(string svcName)
 		{
 			MembershipCatalogue catalogue = (MembershipCatalogue)Container.GetService(Constants.MembershipCatalogue);
-			IList<NodeInfo> available = catalogue.FindMembers((String)svcName);
+			IList<NodeInfo> available = catalogue.FindMembers(svcName);
 			return available;
 		}
 

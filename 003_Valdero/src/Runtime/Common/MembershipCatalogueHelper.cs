@@ -181,7 +181,7 @@ namespace Valdero.Runtime.Common
         public static IList<NodeInfo> GetMembers(string clientUri, 
             string indexServerUri)
         {
-            return FindMembers(clientUri, indexServerUri, (string[])null);
+            return FindMembers(clientUri, indexServerUri, null);
         }
 
         public static IList<NodeInfo> GetMembers(string clientUri, 
@@ -193,7 +193,7 @@ namespace Valdero.Runtime.Common
         public static IList<NodeInfo> FindMembers(string clientUri, 
             string indexServerUri, string[] serviceNames)
         {
-            return FindMembers(clientUri, indexServerUri, serviceNames, (byte[]) null);
+            return FindMembers(clientUri, indexServerUri, serviceNames, null);
         }
 
         /// <summary>

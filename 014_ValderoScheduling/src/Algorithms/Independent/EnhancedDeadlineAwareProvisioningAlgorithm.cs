@@ -67,7 +67,7 @@ namespace Valdero.Scheduling.Algorithms.Independent
                 
             // The work is rounded up per resource. For example, 10 tasks on 3 resources gives 4
             // tasks, which at 30s each is 120s.
-            int numberPerResource = (int)Math.Ceiling((double)remainingWork / (double)nbResources); 
+            int numberPerResource = (int)Math.Ceiling((double)remainingWork / nbResources); 
             double executionTimeNeeded = numberPerResource * qos.AverageTaskExecutionTime.TotalSeconds;
             
             // Both sides are floored to whole seconds, so growth needs at least a full second of
@@ -94,7 +94,7 @@ namespace Valdero.Scheduling.Algorithms.Independent
             if (nbResources < 1)
                 return remainingWork == 0;
             
-            int numberPerResource = (int)Math.Ceiling((double)remainingWork / (double)nbResources);
+            int numberPerResource = (int)Math.Ceiling((double)remainingWork / nbResources);
             //add one task for the time the task is being processed
             double executionTimeNeeded = (numberPerResource + 1) * qos.AverageTaskExecutionTime.TotalSeconds;
             return executionTimeNeeded < qos.TimeRemaining.TotalSeconds;
@@ -161,7 +161,7 @@ namespace Valdero.Scheduling.Algorithms.Independent
             
             // This is how many task slots are lost while a new resource starts up. For example,
             // 240s of startup at 60s per task gives 4.
-            int startupTaskNb = (int)Math.Floor((Double)startupTime / totalExecTime);
+            int startupTaskNb = (int)Math.Floor(startupTime / totalExecTime);
             
             int waitingTaskNb = qos.WorkRemaining - localResources;
 

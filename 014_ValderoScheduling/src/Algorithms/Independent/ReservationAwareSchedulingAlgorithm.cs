@@ -423,8 +423,8 @@ namespace Valdero.Scheduling.Algorithms.Independent
         private void FailTheTask(WorkUnit unit)
         {
             _logger.Debug("***Task Scheduling Failed, Sending back its information***");
-            WorkUnitStateInfo info = new WorkUnitStateInfo(unit.Id, (string)null, WorkUnitState.Failed,
-                DateTime.Now, (byte[])null, new Exception("Task Scheduling Failed"));
+            WorkUnitStateInfo info = new WorkUnitStateInfo(unit.Id, null, WorkUnitState.Failed,
+                DateTime.Now, null, new Exception("Task Scheduling Failed"));
             WorkUnitStatusMessage WorkUnitMessage = new WorkUnitStatusMessage(Scheduler.SchedulingHandler.SchedulerServiceName,
                                                        Scheduler.SchedulingHandler.SchedulerServiceName,
                                                        info);
