@@ -18,9 +18,9 @@ namespace Valdero.Runtime.Provisioning
             IResourcePool smallest = null;
             IList<IResourcePool> selected_pools = new List<IResourcePool>(pools);
             string avMsg = "";
-            // When every pool is unavailable the list empties and SmallOrder throws on pools[0],
-            // so an empty or fully unavailable list ends in an exception rather than a null
-            // return.
+            // An empty list makes SmallOrder throw on pools[0]. When every pool is unavailable,
+            // the last one dropped is returned, and its own Provision answers the request
+            // (QuotaExceeded when it is full).
             while (smallest == null || selected_pools.Count > 0)
             {
                 smallest = SmallOrder(selected_pools);
