@@ -48,9 +48,9 @@ namespace Valdero.Tests
             try
             {
                 string masterUri = StartContainers();
-                File.WriteAllText(T("conf.xml"), File.ReadAllText(Path.Combine(Root, "001_ValderoTaskDemo", "conf.xml"))
+                File.WriteAllText(T("conf.xml"), File.ReadAllText(Path.Combine(Root, "ValderoTaskDemo", "conf.xml"))
                     .Replace("tcp://127.0.0.1:9090/Valdero", masterUri).Replace("value=\".\"", "value=\"" + T("") + "\""));
-                Process demo = Start(Path.Combine(Root, "001_ValderoTaskDemo", "bin", "Debug", "ValderoTaskDemo.exe"),
+                Process demo = Start(Path.Combine(Root, "ValderoTaskDemo", "bin", "Debug", "ValderoTaskDemo.exe"),
                     "\"" + T("conf.xml") + "\"", T(""), demoOut);
                 Assert.True(demo.WaitForExit(120000), demoOut.ToString() + MasterOut + WorkerOut);
                 manager = new AccountingManager(new ServiceAddress(masterUri, "AccountingService"));

@@ -13,7 +13,7 @@ namespace Valdero.Tests
 {
     /// <summary>
     /// The database stores on MariaDB, whose connection string is the environment variable
-    /// VALDERO_TEST_DB (.ci/run starts the server, loads 003_Valdero/db/valdero.sql and sets it).
+    /// VALDERO_TEST_DB (.ci/run starts the server, loads Valdero/db/valdero.sql and sets it).
     /// Without it these tests return at once. They share the database, so they run one at a time
     /// (beside the other tests).
     /// </summary>
@@ -54,9 +54,9 @@ namespace Valdero.Tests
             try
             {
                 string masterUri = StartContainers(s => s.Replace("<Property name=\"ApplicationStore\" value=\"Valdero.Persistence.InMemoryApplicationStore, Valdero\" />", group));
-                File.WriteAllText(T("conf.xml"), File.ReadAllText(Path.Combine(Root, "001_ValderoTaskDemo", "conf.xml"))
+                File.WriteAllText(T("conf.xml"), File.ReadAllText(Path.Combine(Root, "ValderoTaskDemo", "conf.xml"))
                     .Replace("tcp://127.0.0.1:9090/Valdero", masterUri).Replace("value=\".\"", "value=\"" + T("") + "\""));
-                Process client = Start(Path.Combine(Root, "001_ValderoTaskDemo", "bin", "Debug", "ValderoTaskDemo.exe"), "\"" + T("conf.xml") + "\"", T(""), demoOut);
+                Process client = Start(Path.Combine(Root, "ValderoTaskDemo", "bin", "Debug", "ValderoTaskDemo.exe"), "\"" + T("conf.xml") + "\"", T(""), demoOut);
                 bool ended = client.WaitForExit(120000);
                 client.WaitForExit();
                 Assert.True(ended && demoOut.ToString().Contains("Application Finished"), demoOut.ToString() + MasterOut + WorkerOut);

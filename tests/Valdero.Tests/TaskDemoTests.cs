@@ -174,12 +174,12 @@ namespace Valdero.Tests
         [Fact]
         public void DemoRunsItsTaskOnTheWorkerAndEnds()
         {
-            string demo = Path.Combine(Root, "001_ValderoTaskDemo", "bin", "Debug", "ValderoTaskDemo.exe");
+            string demo = Path.Combine(Root, "ValderoTaskDemo", "bin", "Debug", "ValderoTaskDemo.exe");
             Output demoOut = new Output();
             try
             {
                 string masterUri = StartContainers();
-                string conf = File.ReadAllText(Path.Combine(Root, "001_ValderoTaskDemo", "conf.xml"))
+                string conf = File.ReadAllText(Path.Combine(Root, "ValderoTaskDemo", "conf.xml"))
                     .Replace("tcp://127.0.0.1:9090/Valdero", masterUri).Replace("value=\".\"", "value=\"" + T("") + "\"");
                 File.WriteAllText(T("conf.xml"), conf);
                 Process client = Start(demo, "\"" + T("conf.xml") + "\"", T(""), demoOut);
