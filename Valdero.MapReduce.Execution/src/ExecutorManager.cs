@@ -374,6 +374,8 @@ namespace Valdero.MapReduce.Execution
       // Check whethter the sandbox has been created successfully
       if (executor == null) {
         logger.Info ("Cannot create SandboxFactory for task {0}", task.ExecutionID);
+        task.Status = TaskStatus.TaskFailed;
+        TaskFinishAndTryExecutePendingTask (task.ExecutionID);
         if (task.TaskInfo is MapTaskInfo) {
           MapTaskFinish finish = new MapTaskFinish (task.JobID, task.ExecutionID,
             0, TaskStatus.TaskFailed);
@@ -500,6 +502,9 @@ namespace Valdero.MapReduce.Execution
           logger.Info ("ExecutorManager: [JobID: {0}] Removed.", jobID);
         } // End of the job clean up
       } // End of lock (jobDic)
+
+      // The slots of the removed tasks go to pending tasks of other jobs.
+      TaskFinishAndTryExecutePendingTask (null);
     }
     #endregion
 

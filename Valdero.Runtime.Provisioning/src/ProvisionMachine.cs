@@ -76,8 +76,8 @@ namespace Valdero.Runtime.Provisioning
                     // A single configuration object is shared by all machines, and each pass
                     // overwrites the per-machine values before Install.
                     config.Home = home;
-                    // When pool is null, Install gets only Home, and any other values are left
-                    // over from the previous machine.
+                    // When pool is null, the repository and FTP values are left over from the
+                    // previous machine; the machine's own values are always written.
                     if (pool != null)
                     {                        
                         config.InstallationTotal = pool.Configuration.InstallationTotal;
@@ -87,17 +87,17 @@ namespace Valdero.Runtime.Provisioning
                         config.SetProperty("Repository.Location", pool.Configuration.FtpRepositoryServer, false);
                         config.SetProperty("Repository.Username", pool.Configuration.FtpUser, false);
                         config.SetProperty("Repository.Password", pool.Configuration.FtpPassword, false);
-                        config.SetProperty("Daemon.IPMaster", machine.IPMaster, false);//PUBIP MASTER
-                        config.SetProperty("Daemon.PublicDNS", machine.DNS, false);//machine DNS
-                        config.SetProperty("Daemon.IsMaster", "false", false);
-                        config.SetProperty("Daemon.PublicIP", machine.Address, false);//machine IP
-                        config.SetProperty("Daemon.HomeDirectory", home, false);
-                        config.SetProperty("Daemon.IP", machine.DaemonUri, false);
-                        config.SetProperty("Daemon.Port", "9000", false);
-                        config.SetProperty("Daemon.FreshInstall", (true).ToString(), false);
-                        config.SetProperty("Daemon.EnableAutoUpdate", (false).ToString(), false);
-                        config.SetProperty("Repository.Platform", machine.Platform, false);
                     }
+                    config.SetProperty("Daemon.IPMaster", machine.IPMaster, false);//PUBIP MASTER
+                    config.SetProperty("Daemon.PublicDNS", machine.DNS, false);//machine DNS
+                    config.SetProperty("Daemon.IsMaster", "false", false);
+                    config.SetProperty("Daemon.PublicIP", machine.Address, false);//machine IP
+                    config.SetProperty("Daemon.HomeDirectory", home, false);
+                    config.SetProperty("Daemon.IP", machine.DaemonUri, false);
+                    config.SetProperty("Daemon.Port", "9000", false);
+                    config.SetProperty("Daemon.FreshInstall", (true).ToString(), false);
+                    config.SetProperty("Daemon.EnableAutoUpdate", (false).ToString(), false);
+                    config.SetProperty("Repository.Platform", machine.Platform, false);
                     DaemonManager daemonManager = new DaemonManager();
                     daemonManager.Install(machine, config, location);
                 }

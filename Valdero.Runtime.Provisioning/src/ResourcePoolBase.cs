@@ -211,11 +211,10 @@ namespace Valdero.Runtime.Provisioning
         /// <param name="properties">Attributes used to configure the pool</param>
         public virtual void Init(IDictionary<string, string> properties)
         {
-            // Each entry goes through ICollection.Add, so a key that is already in the metadata is
-            // not overwritten.
+            // A key that is already in the metadata takes the new value.
             foreach (KeyValuePair<string, string> entry in properties)
             {
-                this.metadata.Add(entry);
+                this.metadata[entry.Key] = entry.Value;
             }
         }
 

@@ -53,8 +53,10 @@ namespace Valdero.Runtime.Provisioning
 				pool.ContainerPort = nodePort;
 				pool.IndexServerUri = indexUri;
 				pool.PoolManager = this;
-                // Init adds the handlers again on every call, so calling it twice makes each event
-                // fire twice.
+                // The handlers are removed before they are added, so a second Init leaves each
+                // event handled once.
+                pool.ProvisionCompleted -= new EventHandler<ProvisionEventArgs>(this.OnProvisionCompleted);
+                pool.ProvisionFailed -= new EventHandler<ProvisionEventArgs>(this.OnProvisionFailed);
                 pool.ProvisionCompleted += new EventHandler<ProvisionEventArgs>(this.OnProvisionCompleted);
 				pool.ProvisionFailed += new EventHandler<ProvisionEventArgs>(this.OnProvisionFailed);
 			}
@@ -62,9 +64,8 @@ namespace Valdero.Runtime.Provisioning
 			// copy properties for all pools
 			foreach (KeyValuePair<string, string> property in properties)
 			{
-				// Dictionary Add throws on a duplicate key, so a second Init with the same
-				// properties fails here.
-				this.metadata.Add(property);
+				// A second Init replaces the values of the first.
+				this.metadata[property.Key] = property.Value;
 			}
 
 			// initialize asynchronous provision threads

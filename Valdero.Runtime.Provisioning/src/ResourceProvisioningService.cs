@@ -104,7 +104,10 @@ namespace Valdero.Runtime.Provisioning
                 logger.Debug("Set ResourcePool IndexServerUri to " + Container.NodeInfo.ToStringTest());
 
                 // The handlers are attached before Init so that events raised while the pools
-                // start up are not lost.
+                // start up are not lost, and removed first so a restart attaches them once.
+                poolManager.ProvisionCompleted -= OnProvisionProcessed;
+                poolManager.ProvisionFailed -= OnProvisionProcessed;
+                poolManager.ResourceActive -= OnProvisionResourceConnected;
                 poolManager.ProvisionCompleted += OnProvisionProcessed;
                 poolManager.ProvisionFailed += OnProvisionProcessed;
                 poolManager.ResourceActive += OnProvisionResourceConnected;   //we need to register heart beat source

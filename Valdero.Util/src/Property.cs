@@ -420,9 +420,6 @@ namespace Valdero
 			// write attributes
 			writer.WriteAttributeString("name", name);
 			writer.WriteAttributeString("value", value);
-			
-			// end the element  
-			writer.WriteEndElement();
 		}
 		#endregion
 		

@@ -1155,8 +1155,8 @@ namespace Valdero
 		public void WriteXml(XmlWriter writer)
 		{
 			writer.WriteAttributeString("name", this.name);
-			// Each subgroup element written here is closed after its WriteXml returns. The element
-			// for this group is closed by whoever opened it.
+			// Each subgroup and property element written here is closed after its WriteXml
+			// returns. The element for this group is closed by whoever opened it.
 			foreach (PropertyGroup innerGroup in this.groups)
 			{
 				writer.WriteStartElement("Group");
@@ -1168,6 +1168,7 @@ namespace Valdero
 			{
 				writer.WriteStartElement("Property");
 				property.WriteXml(writer);
+				writer.WriteEndElement();
 			}
 		}
 		#endregion

@@ -239,8 +239,8 @@ namespace Valdero
         {
             double Value = 0;
 
-            // Start minus end: a start two days before the end gives -2 for Day.
-            TimeSpan tsDiff = new TimeSpan(startDate.Ticks - endDate.Ticks);
+            // End minus start: a start two days before the end gives 2 for Day.
+            TimeSpan tsDiff = new TimeSpan(endDate.Ticks - startDate.Ticks);
 
             switch (compareInterval)
             {

@@ -49,6 +49,7 @@ namespace Valdero {
                     memoryStream.Write(buffer, 0, bytesRead);
                 }
             }
+            tcpClient.Close();
 
             byte[] message = memoryStream.ToArray();
             IDictionary<string, string> properties = (IDictionary<string, string>) (IOUtil.Deserialize(message));

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Xml.Serialization;
 using Xunit;
 
 namespace Valdero.Tests
@@ -32,6 +33,12 @@ namespace Valdero.Tests
 
             var ex = Assert.ThrowsAny<Exception>(() => ConfigurationBase.FromFile(T("none.xml")));
             Assert.IsType<FileNotFoundException>(ex.InnerException);
+
+            // A property alone, through the XML serializer.
+            var serializer = new XmlSerializer(typeof(Property));
+            var text = new StringWriter();
+            serializer.Serialize(text, new Property("level", "debug"));
+            Assert.Equal("debug", ((Property)serializer.Deserialize(new StringReader(text.ToString()))).Value);
         }
 
         [Fact]

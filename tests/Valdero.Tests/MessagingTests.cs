@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
 using Valdero.Entity;
 using Valdero.Runtime;
 using Valdero.Security;
@@ -84,13 +87,47 @@ namespace Valdero.Tests
         }
 
         [Fact]
-        public void MacMadeUnderAnotherKeyIsRefused()
+        public void MacMadeUnderAnotherKeyOrForAnotherMessageIsRefused()
         {
             SecureOn(new byte[] { 1, 2, 3, 4 });
             IChannelMessage envelope = SecureChannelHandler.CreateChannelMessage(new ProbeQueryMessage("Test"), AuthenticationType.SharedSecretKey);
+            SecuredChannelMessage other = (SecuredChannelMessage)SecureChannelHandler.CreateChannelMessage(new ProbeQueryMessage("Other"), AuthenticationType.SharedSecretKey);
+            other.MAC = ((SecuredChannelMessage)envelope).MAC;     // the valid code of another message
+            Assert.Throws<ValderoAuthenticationException>(() => SecureChannelHandler.GetMessage(other));
             MACAuthenticator.SharedKey = new byte[] { 9, 9, 9, 9 };
 
             Assert.Throws<ValderoAuthenticationException>(() => SecureChannelHandler.GetMessage(envelope));
+        }
+
+        [Serializable]
+        public class NotACredential
+        {
+            public static bool Made;
+
+            [OnDeserialized]
+            private void OnMade(StreamingContext context) { Made = true; }
+        }
+
+        [Fact]
+        public void CredentialPayloadGivesItsUserOtherTypesAreNotMadeAndAnAssociationIsKeptOnce()
+        {
+            AnonymousAuthenticationProvider provider = new AnonymousAuthenticationProvider();
+            provider.SecurityMapping = Path.Combine(Path.GetTempPath(), "valdero-security-" + Guid.NewGuid().ToString("N"));
+            try
+            {
+                Assert.Equal("demo", ((UserCredentials)provider.GetCredential(new UserCredentials("demo", "pw").ToByte())).Username);
+                Assert.Equal("anonymous", ((UserCredentials)provider.GetCredential(IOUtil.Serialize(new NotACredential()))).Username);
+                Assert.False(NotACredential.Made);
+
+                provider.AssociateUser("u1", new UserCredentials("alice", "pw"));
+                provider.AssociateUser("u2", new UserCredentials("alice", "pw"));
+                var mapping = (Dictionary<byte[], List<string>>)IOUtil.Deserialize(File.ReadAllBytes(provider.SecurityMapping));
+                Assert.Equal(new[] { "u1", "u2" }, Assert.Single(mapping.Values));
+            }
+            finally
+            {
+                File.Delete(provider.SecurityMapping);
+            }
         }
 
         [Fact]

@@ -46,6 +46,15 @@ namespace Valdero.Tests
                 client.Send(new Dictionary<string, string> { { "cmd", "stop" } });   // the same client sends again
                 Assert.True(received.Task.Wait(10000));
                 Assert.Equal("stop", received.Task.Result["cmd"]);
+                using (TcpClient raw = new TcpClient())
+                {
+                    raw.Connect(ep);
+                    byte[] bytes = IOUtil.Serialize(new Dictionary<string, string> { { "cmd", "raw" } });
+                    raw.GetStream().Write(bytes, 0, bytes.Length);
+                    raw.Client.Shutdown(SocketShutdown.Send);
+                    raw.ReceiveTimeout = 10000;
+                    Assert.Equal(0, raw.GetStream().Read(new byte[1], 0, 1));   // the listener closes its end
+                }
             }
             finally { listener.Stop(); }
             Assert.False(NetworkUtil.Probe(IPAddress.Loopback, ep.Port));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using Valdero.PAL.Management.Model;
 using Valdero.Provisioning;
 using Valdero.Runtime.Provisioning;
 using Valdero.Runtime.Provisioning.Mock;
@@ -26,15 +27,22 @@ namespace Valdero.Tests
                 this.Pool = new MockResourcePool(configuration);
                 this.PoolManager = new ResourcePoolManager();
                 this.PoolManager.ResourcePools.Add(this.Pool);
-                this.PoolManager.Init(new Dictionary<string, string>
-                {
-                    { "IndexServerUri", "tcp://127.0.0.1:9090/Valdero" }, { "ContainerIP", "127.0.0.1" }, { "ContainerPort", "9090" }
-                });
+                this.PoolManager.Init(this.Properties);
                 this.PoolManager.ProvisionCompleted += this.OnResponse;
                 this.PoolManager.ProvisionFailed += this.OnResponse;
             }
 
+            public readonly Dictionary<string, string> Properties = new Dictionary<string, string>
+            {
+                { "IndexServerUri", "tcp://127.0.0.1:9090/Valdero" }, { "ContainerIP", "127.0.0.1" }, { "ContainerPort", "9090" }
+            };
+
             public MockResourcePool Pool { get; private set; }
+
+            public int Responses
+            {
+                get { lock (responses) return responses.Count; }
+            }
 
             public ResourcePoolManager PoolManager { get; private set; }
 
@@ -93,7 +101,27 @@ namespace Valdero.Tests
                 Assert.Equal(ProvisionRequestStatus.Succeeded, again.Status);
                 Assert.Equal(new[] { granted.Resources[0] }, again.Resources);
                 Assert.Equal(2, ActiveIds(m.Pool).Count);
+
+                // Started again, as the service does on a restart: one answer per request.
+                m.PoolManager.Shutdown();
+                m.PoolManager.Init(m.Properties);
+                int seen = m.Responses;
+                Assert.Equal(ProvisionRequestStatus.Succeeded, m.Provision(1).Status);
+                Thread.Sleep(300);
+                Assert.Equal(seen + 1, m.Responses);
             }
+        }
+
+        [Fact]
+        public void InstallWithoutAPoolStillWritesTheMachinesDaemonSettings()
+        {
+            ConfigurationBase config = new ConfigurationBase();
+            Machine machine = new Machine("127.0.0.1") { DaemonUri = "tcp://127.0.0.1:9000/daemon", IPMaster = "127.0.0.1" };
+
+            ProvisionMachine.InstallMachines(new List<Machine> { machine }, null, config, "repository");
+
+            Assert.Equal("tcp://127.0.0.1:9000/daemon", config.GetProperty("Daemon.IP"));
+            Assert.Equal("127.0.0.1", config.GetProperty("Daemon.PublicIP"));
         }
 
         [Fact]

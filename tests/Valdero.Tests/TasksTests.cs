@@ -56,7 +56,7 @@ namespace Valdero.Tests
         }
 
         [Fact]
-        public void ExecuteTask_FailingCommand_IsTracedWithItsExitCode()
+        public void ExecuteTask_FailingCommand_IsTracedWithItsExitCode_AndATaskThatCannotStartThrows()
         {
             File.WriteAllText(Path.Combine(dir, "fail.sh"), "echo oops >&2\nexit 3\n");
             ExecuteTask task = new ExecuteTask("fail.sh", "", null);
@@ -65,6 +65,10 @@ namespace Valdero.Tests
 
             Assert.Equal("oops", File.ReadAllText(Path.Combine(dir, TaskConstants.STDERR_FILE)).Trim());
             Assert.Contains("Task completed with error code 3", File.ReadAllText(Path.Combine(dir, TaskConstants.TRACE_FILE)));
+
+            File.Delete(Path.Combine(dir, "execute.sh"));
+            Directory.CreateDirectory(Path.Combine(dir, "execute.sh"));    // the script cannot be written
+            Assert.ThrowsAny<Exception>(() => RunAsOnNode(task, null));
         }
 
         [Fact]
@@ -131,6 +135,10 @@ namespace Valdero.Tests
             native = RunAsOnNode(native, null);
 
             Assert.Equal(TimeSpan.FromMilliseconds(1), ((WaitTask)IOUtil.Deserialize(native.TaskData)).Delay);
+            File.WriteAllText(Path.Combine(dir, "a.txt"), "a");
+            native.TaskData = IOUtil.Serialize(new LocalCopyTask { Source = "a.txt", Destination = "b.txt" });
+            RunAsOnNode(native, null);
+            Assert.Equal("a", File.ReadAllText(Path.Combine(dir, "b.txt")));
             native.Runtime = "JVM";
             Assert.Throws<NotSupportedException>(() => native.Execute());
         }

@@ -37,6 +37,13 @@ namespace Valdero.Tests
         }
 
         [Fact]
+        public void DateDiff_CountsFromStartToEnd()
+        {
+            DateTime start = new DateTime(2026, 1, 1);
+            Assert.Equal(2, Util.DateDiff(DateTimeInterval.Day, start, start.AddDays(2)));
+        }
+
+        [Fact]
         public void GetSerializableException_WrapsNonSerializableChain()
         {
             var plain = new InvalidOperationException("ok");

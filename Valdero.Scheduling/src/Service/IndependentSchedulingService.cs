@@ -638,11 +638,10 @@ namespace Valdero.Scheduling.Service
             // node is failed and put back to Queued.
             foreach (WorkUnit workUnitOnnode in workUnitsOnnode)
             {
-                bool isAborted = true;
+                bool isAborted = !appIDList.Contains(workUnitOnnode.ApplicationId);
 
-                // Only the first unit seen for each aborted application is skipped; its id is then
-                // recorded, so later units of the same application are failed and requeued like
-                // any other.
+                // The id of an aborted application is recorded with its first unit, so its later
+                // units are skipped without asking for its state again.
                 if (!appIDList.Contains(workUnitOnnode.ApplicationId))
                 {
                     ApplicationState appState = GetApplicationStateFromCache(workUnitOnnode.ApplicationId);

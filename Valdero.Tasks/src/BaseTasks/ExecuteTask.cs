@@ -262,6 +262,7 @@ namespace Valdero.Tasks.BaseTasks
             catch (Exception ex)
             {
                 Trace.WriteLine(ex.StackTrace);
+                throw;
             }
             finally
             {

@@ -173,6 +173,11 @@ namespace Valdero.Tasks.BaseTasks
             try
             {
                 taskInst = (ITask)IOUtil.Deserialize(taskInstance);
+                ILocationAware locationAware = taskInst as ILocationAware;
+                if (locationAware != null)
+                {
+                    locationAware.WorkingDirectory = WorkingDirectory;
+                }
                 taskInst.Execute();
             }
             finally

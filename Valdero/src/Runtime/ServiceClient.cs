@@ -27,7 +27,7 @@ namespace Valdero.Runtime
         {
             string masterUri = configuration.SchedulerUri.ToString();
             byte[] securityToken = configuration.UserCredential != null ? configuration.UserCredential.ToByte() : null;
-            string dynamicPathKey = String.Format(DynamicGroup, DynamicPath);
+            string dynamicPathKey = String.Format("{0}.{1}", DynamicGroup, DynamicPath);
             string binPath = configuration.GetProperty(dynamicPathKey, false);
 
             IServiceClient client = GetClient(clientName, serviceName, masterUri, securityToken, binPath);

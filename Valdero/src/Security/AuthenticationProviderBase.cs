@@ -5,6 +5,8 @@ namespace Valdero.Security
     using System;
     using System.Collections.Generic;
     using System.IO;
+    using System.Runtime.Serialization;
+    using System.Runtime.Serialization.Formatters.Binary;
     using System.Xml.Serialization;
 
     #endregion
@@ -57,6 +59,13 @@ namespace Valdero.Security
             {
                 Dictionary<byte[], List<string>> securityMappings = LoadCredentialsMapping();
                 byte[] payload = credentials.ToByte();
+                foreach (byte[] key in securityMappings.Keys)
+                {
+                    if (System.Linq.Enumerable.SequenceEqual(key, payload))
+                    {
+                        payload = key;
+                    }
+                }
 
                 List<string> users = new List<string>();
                 if (securityMappings.ContainsKey(payload))
@@ -93,7 +102,12 @@ namespace Valdero.Security
             UserCredentials usercredential = null;
             try
             {
-                usercredential = (UserCredentials) IOUtil.Deserialize(payload);
+                BinaryFormatter deserializer = new BinaryFormatter();
+                deserializer.Binder = new CredentialTypeBinder();
+                using (MemoryStream buffer = new MemoryStream(payload))
+                {
+                    usercredential = (UserCredentials) deserializer.Deserialize(buffer);
+                }
             }
             catch (Exception)
             {
@@ -191,6 +205,23 @@ namespace Valdero.Security
             return securityMappings;
         }
 
+
+        /// <summary>
+        /// Binds the types of a user credential alone, so a payload of any other type is refused
+        /// before an object of it is made.
+        /// </summary>
+        private class CredentialTypeBinder : DynamicTypeBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = base.BindToType(assemblyName, typeName);
+                if (type != typeof(UserCredentials) && type != typeof(List<string>))
+                {
+                    throw new SerializationException("Not a user credential: " + typeName);
+                }
+                return type;
+            }
+        }
 
         #endregion
 

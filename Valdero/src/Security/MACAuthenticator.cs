@@ -5,8 +5,9 @@ namespace Valdero.Security
 {
     /// <summary>
     /// Makes and checks the message authentication codes of secured channel messages. A code is
-    /// the time it was made followed by an HMAC-SHA256 of that time under the key shared by the
-    /// nodes, so only a peer that holds the same key makes a code that checks.
+    /// the time it was made followed by an HMAC-SHA256 of that time and the message's encrypted
+    /// payload under the key shared by the nodes, so only a peer that holds the same key makes a
+    /// code that checks, and only for that payload.
     /// </summary>
     public class MACAuthenticator
     {
@@ -29,12 +30,12 @@ namespace Valdero.Security
         }
 
         /// <summary>
-        /// Makes a new code under the shared key.
+        /// Makes a new code for the payload under the shared key.
         /// </summary>
-        public byte[] GetMAC()
+        public byte[] GetMAC(byte[] payload)
         {
             byte[] stamp = BitConverter.GetBytes(DateTime.UtcNow.Ticks);
-            byte[] hash = Hash(stamp);
+            byte[] hash = Hash(stamp, payload);
             byte[] mac = new byte[StampLength + hash.Length];
             Buffer.BlockCopy(stamp, 0, mac, 0, StampLength);
             Buffer.BlockCopy(hash, 0, mac, StampLength, hash.Length);
@@ -42,9 +43,9 @@ namespace Valdero.Security
         }
 
         /// <summary>
-        /// Tells whether the code was made under the shared key.
+        /// Tells whether the code was made for the payload under the shared key.
         /// </summary>
-        public bool CheckMAC(byte[] mac)
+        public bool CheckMAC(byte[] mac, byte[] payload)
         {
             if (mac == null || mac.Length <= StampLength)
             {
@@ -52,7 +53,7 @@ namespace Valdero.Security
             }
             byte[] stamp = new byte[StampLength];
             Buffer.BlockCopy(mac, 0, stamp, 0, StampLength);
-            byte[] hash = Hash(stamp);
+            byte[] hash = Hash(stamp, payload);
             if (mac.Length != StampLength + hash.Length)
             {
                 return false;
@@ -65,8 +66,12 @@ namespace Valdero.Security
             return diff == 0;
         }
 
-        private static byte[] Hash(byte[] data)
+        private static byte[] Hash(byte[] stamp, byte[] payload)
         {
+            payload = payload ?? new byte[0];
+            byte[] data = new byte[stamp.Length + payload.Length];
+            Buffer.BlockCopy(stamp, 0, data, 0, stamp.Length);
+            Buffer.BlockCopy(payload, 0, data, stamp.Length, payload.Length);
             using (HMACSHA256 hmac = new HMACSHA256(sharedKey))
             {
                 return hmac.ComputeHash(data);

@@ -19,7 +19,7 @@ namespace Valdero.Security
             {
                 SecuredChannelMessage securedMsg = new SecuredChannelMessage(message, authenticationType);
                 MACAuthenticator authenticator = MACAuthenticator.GetMACAuthenticator();
-                byte[] msgMAC = authenticator.GetMAC();
+                byte[] msgMAC = authenticator.GetMAC(securedMsg.EncryptedPayload);
                 securedMsg.MAC = msgMAC;
                 channelMessage = securedMsg;
             }
@@ -58,7 +58,7 @@ namespace Valdero.Security
 
                 SecuredChannelMessage securedMsg = (SecuredChannelMessage)channelMessage;
                 MACAuthenticator mac = MACAuthenticator.GetMACAuthenticator();
-                bool check = mac.CheckMAC(securedMsg.MAC);
+                bool check = mac.CheckMAC(securedMsg.MAC, securedMsg.EncryptedPayload);
                 if (check)
                 {
                     message = channelMessage.Message;

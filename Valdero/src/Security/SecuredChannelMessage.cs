@@ -34,6 +34,11 @@ namespace Valdero.Security
             set { mac = value; }
         }
 
+        internal byte[] EncryptedPayload
+        {
+            get { return encryptedPayload; }
+        }
+
         internal SecuredChannelMessage(Message message, AuthenticationType authenticationType)
         {
             this.AuthenticationType = authenticationType;

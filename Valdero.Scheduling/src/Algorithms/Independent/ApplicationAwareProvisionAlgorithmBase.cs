@@ -138,12 +138,9 @@ namespace Valdero.Scheduling.Algorithms.Independent
             bRunning = false;
             if (applicationChecker != null)
             {
-                // Only a thread blocked in Sleep can be woken by Interrupt here. If it is busy, it
-                // finishes that pass and then sees bRunning is false.
-                if (applicationChecker.ThreadState == ThreadState.WaitSleepJoin)
-                {
-                    applicationChecker.Interrupt();
-                }
+                // Interrupt wakes a thread blocked in Sleep. A busy thread finishes its pass and
+                // is interrupted as soon as it sleeps again.
+                applicationChecker.Interrupt();
             }
         }
 
