@@ -642,7 +642,7 @@ namespace Valdero.Scheduling.Service
 
                 // The id of an aborted application is recorded with its first unit, so its later
                 // units are skipped without asking for its state again.
-                if (!appIDList.Contains(workUnitOnnode.ApplicationId))
+                if (isAborted)
                 {
                     ApplicationState appState = GetApplicationStateFromCache(workUnitOnnode.ApplicationId);
 
