@@ -254,11 +254,10 @@ namespace Valdero.Runtime.Provisioning
 					
 					if (!string.IsNullOrEmpty(uri))
 					{
-						// The event fires again on every pass for a node that already responded,
-						// so listeners may see the same URI more than once.
-						FireResourceActiveEvent(requestId, uri);
+						// The event fires once for each node, on its first answer.
 						if (pinged.Contains(name) == false)
 						{
+							FireResourceActiveEvent(requestId, uri);
 							pinged.Add(name);
 						}
 					}

@@ -273,6 +273,7 @@ namespace Valdero
 		[System.Diagnostics.CodeAnalysis.SuppressMessage( "Microsoft.Performance", "CA1809:AvoidExcessiveLocals" )]
 		public static void CopyTo( string srcDir, string destDir, bool overwrite )
 		{
+			int attempts = 0;
 			while( true )
 			{
 				try
@@ -298,6 +299,11 @@ namespace Valdero
 				}
 				catch( IOException )
 				{					
+					// An I/O error that is still there at the third attempt is thrown.
+					if( ++attempts == 3 )
+					{
+						throw;
+					}
 					Thread.Sleep( 1000 );
 					continue;
 				}

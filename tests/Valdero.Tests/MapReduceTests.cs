@@ -99,7 +99,9 @@ namespace Valdero.Tests
             string nl = Environment.NewLine;
             Assert.Equal("a,1" + nl + "b,2.5" + nl, File.ReadAllText(F("t")));
 
-            Assert.Equal(new[] { "a,1", "b,2.5" }, ReadLines(new TextSeqReader(F("t"))));
+            var keys = new List<long>();
+            Assert.Equal(new[] { "a,1", "b,2.5" }, ReadLines(new TextSeqReader(F("t")), keys));
+            Assert.Equal(new long[] { 0, 3 + nl.Length }, keys);    // each key is its line's byte offset
 
             // A job's own line separator (Input.NewLine): one read of the file holds every line.
             w = new TextSeqWriter(F("crlf"));
@@ -111,14 +113,33 @@ namespace Valdero.Tests
             TextSeqReader crlf = new TextSeqReader(F("crlf"));
             crlf.NewLine = "\r\n";
             Assert.Equal(new[] { "a 1", "bb 22", "ccc 333" }, ReadLines(crlf));
+
+            // An empty line, a line longer than one read and a last line without a separator.
+            string longLine = new string('x', 1200);
+            File.WriteAllText(F("lines"), "a\r\n\r\n" + longLine + "\r\nend");
+            crlf = new TextSeqReader(F("lines"));
+            crlf.NewLine = "\r\n";
+            keys.Clear();
+            Assert.Equal(new[] { "a", "", longLine, "end" }, ReadLines(crlf, keys));
+            Assert.Equal(new long[] { 0, 3, 5, 1207 }, keys);
+
+            // A three-character separator, with a read of 512 characters ending one past it.
+            File.WriteAllText(F("hash"), longLine.Substring(0, 508) + "#|#bc#|#");
+            TextSeqReader hash = new TextSeqReader(F("hash"));
+            hash.NewLine = "#|#";
+            Assert.Equal(new[] { longLine.Substring(0, 508), "bc" }, ReadLines(hash));
         }
 
-        private static List<string> ReadLines(TextSeqReader r)
+        private static List<string> ReadLines(TextSeqReader r, List<long> keys = null)
         {
             var lines = new List<string>();
             while (r.HaxNext())
             {
-                Assert.IsType<long>(r.NextKey());
+                long key = Assert.IsType<long>(r.NextKey());
+                if (keys != null)
+                {
+                    keys.Add(key);
+                }
                 lines.Add((string)r.NextValue());
             }
             r.Close();

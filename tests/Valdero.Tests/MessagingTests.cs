@@ -109,7 +109,7 @@ namespace Valdero.Tests
         }
 
         [Fact]
-        public void CredentialPayloadGivesItsUserOtherTypesAreNotMadeAndAnAssociationIsKeptOnce()
+        public void CredentialPayloadGivesItsUserOtherTypesAreNotMadeAndAnAssociationIsKeptOnceAndAnUnreadableMapIsNotOverwritten()
         {
             AnonymousAuthenticationProvider provider = new AnonymousAuthenticationProvider();
             provider.SecurityMapping = Path.Combine(Path.GetTempPath(), "valdero-security-" + Guid.NewGuid().ToString("N"));
@@ -123,6 +123,12 @@ namespace Valdero.Tests
                 provider.AssociateUser("u2", new UserCredentials("alice", "pw"));
                 var mapping = (Dictionary<byte[], List<string>>)IOUtil.Deserialize(File.ReadAllBytes(provider.SecurityMapping));
                 Assert.Equal(new[] { "u1", "u2" }, Assert.Single(mapping.Values));
+
+                // A stored map that cannot be read is kept, not written over with an empty one.
+                byte[] damaged = new byte[] { 1, 2, 3 };
+                File.WriteAllBytes(provider.SecurityMapping, damaged);
+                Assert.False(provider.AssociateUser("u3", new UserCredentials("bob", "pw")));
+                Assert.Equal(damaged, File.ReadAllBytes(provider.SecurityMapping));
             }
             finally
             {

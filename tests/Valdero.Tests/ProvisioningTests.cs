@@ -19,12 +19,12 @@ namespace Valdero.Tests
         {
             private readonly List<ProvisionResponse> responses = new List<ProvisionResponse>();
 
-            public Manager(int maximumSize)
+            public Manager(int maximumSize, bool pushMode = false)
             {
                 MockResourcePoolConfiguration configuration = new MockResourcePoolConfiguration();
                 configuration.Name = "mock";
                 configuration.MaximumSize = maximumSize;
-                this.Pool = new MockResourcePool(configuration);
+                this.Pool = pushMode ? new PushPool(configuration) : new MockResourcePool(configuration);
                 this.PoolManager = new ResourcePoolManager();
                 this.PoolManager.ResourcePools.Add(this.Pool);
                 this.PoolManager.Init(this.Properties);
@@ -79,6 +79,24 @@ namespace Valdero.Tests
             }
         }
 
+        /// <summary>A pool in push mode whose second resource answers from the second ping pass on.</summary>
+        private sealed class PushPool : MockResourcePool
+        {
+            private int pings;
+
+            public PushPool(MockResourcePoolConfiguration configuration) : base(configuration) { }
+
+            public override bool SupportPushMode
+            {
+                get { return true; }
+            }
+
+            public override string PingResource(string resource)
+            {
+                return Interlocked.Increment(ref pings) == 2 ? null : base.PingResource(resource);
+            }
+        }
+
         private static List<string> ActiveIds(MockResourcePool pool)
         {
             return new List<ResourcePoolItem>(pool.List()).ConvertAll(delegate(ResourcePoolItem i) { return i.Id; });
@@ -109,6 +127,28 @@ namespace Valdero.Tests
                 Assert.Equal(ProvisionRequestStatus.Succeeded, m.Provision(1).Status);
                 Thread.Sleep(300);
                 Assert.Equal(seen + 1, m.Responses);
+            }
+        }
+
+        [Fact]
+        public void PushModeResourcesAreEachReportedActiveOnce()
+        {
+            using (Manager m = new Manager(2, true))
+            {
+                List<string> active = new List<string>();
+                m.PoolManager.ResourceActive += delegate(object sender, ResourceActiveEventArgs e)
+                {
+                    lock (active) active.Add(e.ResourceUri);
+                };
+                Assert.Equal(ProvisionRequestStatus.Succeeded, m.Provision(2).Status);
+                int answered = 0;
+                for (int i = 0; i < 450 && answered < 2; i++)
+                {
+                    Thread.Sleep(100);  // the second resource answers on the pass 30 s after the first
+                    lock (active) answered = new HashSet<string>(active).Count;
+                }
+                Assert.Equal(2, answered);
+                Assert.Equal(2, active.Count);
             }
         }
 

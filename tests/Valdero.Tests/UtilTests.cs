@@ -76,6 +76,8 @@ namespace Valdero.Tests
             IOUtil.MoveTo(src, moved);
             Assert.False(IOUtil.ContainsFiles(src));
             Assert.True(IOUtil.ContainsFiles(moved));
+            File.WriteAllText(T("file"), "F");    // a copy that fails on each attempt ends, and throws
+            Assert.Throws<IOException>(() => IOUtil.CopyTo(moved, T("file"), true));
             IOUtil.CreateDirectory(copy, true);    // overwrite: recreated empty
             Assert.False(IOUtil.ContainsFiles(copy));
         }

@@ -54,7 +54,9 @@ namespace Valdero.MapReduce.IO
 
 		public override bool HaxNext()
 		{
-			pointer = CurrentPosition();
+			// A key is the line's byte offset. The reader reads the stream ahead, so the offset
+			// counts on from the previous line and its separator.
+			pointer = line == null ? CurrentPosition() : pointer + reader.CurrentEncoding.GetByteCount(line + newLine);
 			line = DoReadLine();
 			return line != null;
 		}
@@ -163,24 +165,27 @@ namespace Valdero.MapReduce.IO
 					}
 					else
 					{
-						int copyLen = rd - newLine.Length + 1;
-						sb.Append(textBuffer, textPointer, copyLen);
+						int copyLen = Math.Max(rd + cache - newLine.Length + 1, 0);
+						sb.Append(textBuffer, textPointer - cache, copyLen);
 
 						textPointer += rd;
-						cache = newLine.Length - 1;
+						cache += rd - copyLen;
 					}
 				}
 				else
 				{
 					if (reader.EndOfStream)
 					{
-						fin = true;
+						// The characters kept back in case they began a separator end the last line.
+						sb.Append(textBuffer, textPointer - cache, cache);
+						cache = 0;
+						break;
 					}
 				}
 
 			}
 
-			string ret = sb.Length == 0 ? null : sb.ToString();
+			string ret = sb.Length == 0 && !fin ? null : sb.ToString();
 			return ret;
 		}
 

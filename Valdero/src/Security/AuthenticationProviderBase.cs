@@ -58,6 +58,11 @@ namespace Valdero.Security
             if(AcceptedCredentials.IsAssignableFrom(credentials.GetType()))
             {
                 Dictionary<byte[], List<string>> securityMappings = LoadCredentialsMapping();
+                if (securityMappings == null)
+                {
+                    // The stored map could not be read; writing over it would erase its associations.
+                    return false;
+                }
                 byte[] payload = credentials.ToByte();
                 foreach (byte[] key in securityMappings.Keys)
                 {
@@ -195,7 +200,7 @@ namespace Valdero.Security
             }
             finally
             {
-                if (securityMappings == null)
+                if (securityMappings == null && !File.Exists(SecurityMapping))
                 {
                     //If no map exist, which is the case first time user try to logon
                     //to valdero, initialize security map
